@@ -1,0 +1,70 @@
+using System;
+using IXSALIA.mobile.Android.Setting.windows;
+using IXSALIA.xmpp;
+using System.Windows;
+using System.Windows.Controls;
+using IXSALIA.windows;
+
+namespace IXSALIA.mobile.Android.Setting.SetUserControl
+{
+    /// <summary>
+    /// SetSecurity.xaml 的交互逻辑
+    /// </summary>
+    public partial class SetSecurity : UserControl
+    {
+        private Device device;
+        private string param;
+        public SetSecurity(Device device)
+        {
+            InitializeComponent();
+            this.device = device;
+            this.DataContext = this.device;
+
+            if (device.Deviceinfo == null)
+            {
+                grdSecurity.IsEnabled = false;
+                return;
+            }
+        }
+        private void doQuery()
+        {
+            IQTaskListener Listener = new IQTaskListener();
+            Listener.Callback = new IQCallBack((IQ iqResult) =>
+            {
+                if (iqResult.isError())
+                {
+                    XMPPError error = iqResult.getError();
+                    if (XMPPError.Condition.no_acceptable.Equals(error.getCondition()))
+                    {
+                        App.Roster.MobileAuth(device);
+                    }
+                    return;
+                }
+                else
+                {
+                    this.Dispatcher.Invoke((Action)(() =>
+                    {
+                        string json = (string)iqResult.JsonData;
+                    }));
+                }
+            });
+            Listener.Timeout = new IQTimeout(() =>
+            {
+            });
+            MbSettingIQ iq = new MbSettingIQ(device.JID, device.Authorize, MbSettingIQ.RequestType.security, param);
+            Listener.send(iq, 15, false);
+        }
+
+        private void cbPassedVisible_Click_1(object sender, RoutedEventArgs e)
+        {
+            param = "\"PasswdVisible\":" + cbPassedVisible.IsChecked.ToString();
+            doQuery();
+        }
+
+        private void cbUnknowSource_Click_1(object sender, RoutedEventArgs e)
+        {
+            param = "\"UnknownSource\":" + cbUnknowSource.IsChecked.ToString();
+            doQuery();
+        }
+    }
+}

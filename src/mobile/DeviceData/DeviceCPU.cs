@@ -1,0 +1,9 @@
+namespace IXSALIA.mobile.DeviceData
+{
+    /// <summary>
+    /// Empty class, visible only inside this assembly.
+    /// </summary>
+    class DeviceCPU
+    {
+    }
+}

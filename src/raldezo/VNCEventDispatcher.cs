@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+
+namespace IXSALIA.raldezo
+{
+   public static class VNCEventDispatcher
+    {
+        static List<VNCEvenListener> listeners = new List<VNCEvenListener>();
+        public static void addListener(VNCEvenListener listener)
+        {
+            if (listener == null)
+            {
+                return;
+            }
+            listeners.Add(listener);
+        }
+        public static void removeListener(VNCEvenListener listener)
+        {
+            listeners.Remove(listener);
+        }
+        public static void dispatchEvent(UInt32 clientid, int vncEvent, int msg, IntPtr param0, IntPtr param1)
+        {
+            for (int i = 0; i < listeners.Count; ++i )
+            {
+                try
+                {
+                    listeners[i].onRemoteControlEvent(clientid, vncEvent, msg, param0, param1);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e);
+                }
+            }
+
+        }
+            public static void dispatchFrameUpdate(UInt32 clientid, IntPtr buf, int size, int x, int y, int width, int height,int type)
+        {
+             for (int i = 0; i < listeners.Count; ++i)
+            {
+                try
+                {
+                    listeners[i].onRemoteControlFrameUpdate(clientid, buf, size, x, y, width, height,type);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e);
+                }
+            }
+               
+            }
+        public static void dispatchRequest(UInt32 sid, IntPtr uid, int type, IntPtr param0, IntPtr param1)
+        {
+            for (int i = 0; i < listeners.Count; ++i)
+            {
+                try
+                {
+                    if (type == 10 || type == 0)
+                    { 
+                        listeners[i].onRemoteControlRequest(sid, uid, type, param0, param1);
+                    }
+                  
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e);
+                }
+            }
+        }
+    }
+}
