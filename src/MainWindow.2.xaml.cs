@@ -16,7 +16,6 @@ using IXSALIA.queue;
 using IXSALIA.xmpp.ext;
 using IXSALIA.device;
 using IXSALIA.raldezo;
-using IXSALIA.config;
 using IXSALIA.monitor;
 using IXSALIA.deliver;
 using System.Windows.Interop;

@@ -4,19 +4,14 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using IXSALIA.util;
-using Wilson.ORMapper;
 using System.Threading;
 using System.ComponentModel;
 using Microsoft.Win32;
-using HLAPI.util;
-using Eulert.Communications.Forms.Sockets;
 using System.Net.Sockets;
 
 
 using AutoUpdaterDotNET;
 using System.Windows.Threading;
-using HLAPI;
-using XTSSH;
 
 namespace IXSALIA
 {

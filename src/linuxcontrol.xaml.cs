@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using HLAPI;
 using IXSALIA.linux;
 
 namespace IXSALIA

@@ -13,7 +13,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Interop;
 
 using IXSALIA.raldezo;
-using HLAPI;
 
 namespace IXSALIA.RemoteControl
 {

@@ -1,5 +1,4 @@
 using Intel.Manageability;
-using Intel.Manageability.AME;
 using System;
 using System.IO;
 using System.Windows;

@@ -1,6 +1,5 @@
 using Intel.Manageability;
 using Intel.Manageability.BootControl;
-using Intel.Manageability.Cira;
 using Intel.Manageability.Exceptions;
 using Intel.Manageability.Power;
 using Intel.Manageability.Redirection;

@@ -11,7 +11,7 @@ using System.Windows.Media;
 using DataGrid = System.Windows.Controls.DataGrid;
 using MessageBox = System.Windows.MessageBox;
 using IXSALIA.raldezo;
-using IXSALIA.raldezo.XTService;
+using static IXSALIA.raldezo.XTService;
 using IXSALIA.util;
 using IXSALIA.model;
 

@@ -13,13 +13,10 @@ using System.Collections.Generic;
 namespace IXSALIA.linux
 {
     using IXSALIA.device;
-    using IXSALIA.Download;
-    using IXSALIA.Ftp;
     using IXSALIA.util;
     using System.Collections;
     using System.Collections.ObjectModel;
     using System.Windows.Media;
-    using IXSALIA.Wellcome;
 
     public class SSHFileManager : IRemoteFileManager
     {

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.ComponentModel;
 using IXSALIA.util;
-using ImageProcess;
 using System.Windows.Threading;
 
 namespace IXSALIA.monitor

@@ -10,7 +10,6 @@ using System.Windows.Threading;
 using System.Windows.Media.Animation;
 
 using IXSALIA.raldezo;
-using HLAPI;
 
 namespace IXSALIA.monitor
 {

@@ -44,7 +44,7 @@ namespace IXSALIA.monitor {
         private void RequestRemoteControl_Click(System.Object sender, System.Windows.RoutedEventArgs e) {
             this.RemoteControlByInvite();
         }
-        private IXSALIA.monitor.LoadingWindow LoadingWind {
+        private IXSALIA.LoadingWindow LoadingWind {
             get {
                 if ((this.loadingWind == null)) {
                     this.loadingWind = new LoadingWindow(("远程连接 - " 

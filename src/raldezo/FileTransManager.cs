@@ -110,6 +110,8 @@ namespace IXSALIA.raldezo
     public enum ZoomMode
     {
         ZOOM_MODE_AUTOSIZE,
-        ZOOM_MODE_ORIGINAL
+        ZOOM_MODE_ORIGINAL,
+        FIXED,
+        NONE
     }
 }

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Threading;
 using System.IO;
-using XTLib;
 
 namespace IXSALIA.raldezo
 {

@@ -710,11 +710,11 @@ namespace IXSALIA.raldezo
         {
             // Request types other than remote control, assist or file transfer are dropped without
             // logging.
-            if (type == (int)RequestType.REMOTE_CONTROL || type == (int)RequestType.Assist)
+            if (type == (int)eRequestType.REQUEST_REMOTE_CONTROL_FROM_SERVER || type == (int)eRequestType.REQEUST_REMOTE_CONTROL_FROM_VIEWER)
             {
                 VNCEventDispatcher.dispatchRequest(sid, uid, type, param0, param1);
             }
-            else if (type == (int)RequestType.FILE_TRANSFER)
+            else if (type == (int)eRequestType.REQUEST_FILE_TRANSFER)
             {
                 FileTransEventDispatcher.OnReceiveRequest(sid, uid, type, param0, param1);
             }

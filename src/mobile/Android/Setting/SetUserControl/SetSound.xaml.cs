@@ -3,7 +3,6 @@ using IXSALIA.mobile.Android.Setting.windows;
 using IXSALIA.xmpp;
 using System.Windows;
 using System.Windows.Controls;
-using IXSALIA.windows;
 
 namespace IXSALIA.mobile.Android.Setting.SetUserControl
 {
