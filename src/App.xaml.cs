@@ -85,6 +85,7 @@ namespace IXSALIA
             AgentService agent = AgentService.Instance;
             if (agent.LoadRaldeZo())
             {
+                agent.SetLogOutputDelegate(log => App.Log(log, 0));
                 agent.InitCallback();
                 agent.Init(IXSALIA.raldezo.XTService.XMPP_LOG_INFO);
                 // Port

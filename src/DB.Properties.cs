@@ -15,12 +15,14 @@ namespace IXSALIA
 
         private SQLiteConnection conn;
 
-        public AppDB()
+        public AppDB() : this(XTGlobals.getAppDataPath() + "app.db")
         {
             // The app data path is used as a prefix with no separator added, so it must already
             // end in one.
-            string dataPath = XTGlobals.getAppDataPath() + "app.db";
+        }
 
+        protected AppDB(string dataPath)
+        {
             conn = new SQLiteConnection();
             SQLiteConnectionStringBuilder builder = new SQLiteConnectionStringBuilder();
             builder.DataSource = dataPath;

@@ -67,7 +67,7 @@ namespace IXSALIA
                                 }
                             }
                             // Every computer found is marked online without being probed.
-                            list.Add(new Device { Name = de.Name, IP = ip, Status = "online", Group = subRoot.Name });
+                            list.Add(new Device { ID = de.Name, Name = de.Name, IP = ip, Status = "online", Group = subRoot.Name });
                         }
                     }
                 }// end of foreach(root)

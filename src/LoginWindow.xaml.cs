@@ -216,11 +216,11 @@ namespace IXSALIA {
 
         private void Reg_Hyperlink_Click(object sender, RoutedEventArgs e) {
             string packageID = "116";
-            Process.Start(XTApiUtils.getRedirectURL(new Dictionary<string, string>() { { "pid", packageID } }));
+            Process.Start(new ProcessStartInfo(XTApiUtils.getRedirectURL(new Dictionary<string, string>() { { "pid", packageID } })) { UseShellExecute = true });
         }
 
         private void Forgot_Hyperlink_Click(object sender, RoutedEventArgs e) {
-            Process.Start("http://www.vendor.example/forgot");
+            Process.Start(new ProcessStartInfo("http://www.vendor.example/forgot") { UseShellExecute = true });
         }
 
         private void PasswordBox_KeyDown_1(object sender, KeyEventArgs e) {

@@ -909,7 +909,7 @@ namespace IXSALIA
 
             if (url.StartsWith("http://"))
             {
-                System.Diagnostics.Process.Start(url);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
                 return;
             }
             int width = 800;

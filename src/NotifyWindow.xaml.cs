@@ -74,7 +74,7 @@ namespace IXSALIA {
         }
 
         private void hyperLink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e) {
-            Process.Start(e.Uri.ToString());
+            Process.Start(new ProcessStartInfo(e.Uri.ToString()) { UseShellExecute = true });
             this.Close();
         }
 

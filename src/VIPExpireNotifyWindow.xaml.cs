@@ -24,7 +24,7 @@ namespace IXSALIA
         private void Help_Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             // This opens the link with the system's default handler for http URLs.
-            Process.Start("http://wpa.b.qq.com/cgi/wpa.php?ln=1&key=YOUR_WPA_KEY");
+            Process.Start(new ProcessStartInfo("http://wpa.b.qq.com/cgi/wpa.php?ln=1&key=YOUR_WPA_KEY") { UseShellExecute = true });
         }
 
         private void OkBtn_Click(object sender, RoutedEventArgs e)

@@ -31,14 +31,14 @@ namespace IXSALIA.amt
         }
         void bw_DoWork(object sender, DoWorkEventArgs e)
         {
-            // The state's text is compared with "On" and "Off". Only S0 and S5 change the buttons,
-            // and any other state leaves them as they were.
+            // Only S0 and S5 change the text and the buttons, and any other state leaves them as
+            // they were.
             string Amtstate = amt.Power.CurrentPowerState.ToString();
             if (amt.Power.CurrentPowerState == Intel.Manageability.Power.PowerState.S0)
             {
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    if (Amtstate == "On")
+                    if (Amtstate == "S0")
                     {
                         txtCurrntState.Text = "开机状态";
                     }
@@ -60,7 +60,7 @@ namespace IXSALIA.amt
                     {
                         txtCurrntState.Text = "开机状态";
                     }
-                    else if (Amtstate == "Off")
+                    else if (Amtstate == "S5")
                     {
                         txtCurrntState.Text = "关机状态";
                     }

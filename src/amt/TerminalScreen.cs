@@ -214,8 +214,8 @@ namespace IXSALIA.amt
 
                         if (args.Length == 1 && args[0] == 1)
                         { // Clear from BOL to cursor.
-                            EraseCursorToEol();
-                            for (int i = 0; i < Termy - 1; ++i)
+                            EraseBolToCursor();
+                            for (int i = 0; i < Termy; ++i)
                             {
                                 EraseLine(i);
                             }

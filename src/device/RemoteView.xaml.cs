@@ -89,6 +89,7 @@ namespace IXSALIA.device
             VNCEventDispatcher.addListener(this);
             this.GotFocus += new RoutedEventHandler(this.RemoteView_GotFocus);
             App.AppActivatedHandler += new EventHandler(this.App_AppActivatedHandler);
+            this.initInput();
         }
 
         private void initInput()
@@ -1330,7 +1331,7 @@ namespace IXSALIA.device
             }
         }
 
-        private void CommandBinding_CanExecute_1(object sender, CanExecuteRoutedEventArgs e)
+        private void CommandBinding_CanExecute_1(object sender, ExecutedRoutedEventArgs e)
         {
             ScreenShot.SendScreenshot(App.User.JID, this.device.JID);
         }

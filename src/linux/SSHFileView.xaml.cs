@@ -680,6 +680,7 @@ namespace IXSALIA.linux
                     FullName = info.FullName,
                     Name = info.Name,
                     Size = StringUtils.formatSize(info.Length),
+                    TotalSize = info.Length,
                     RemotePath = remotePath + "/" + info.Name,
                     LocalPath = info.FullName,
                     IsDirectory = false,

@@ -417,7 +417,7 @@ namespace IXSALIA.raldezo
                            }
 
                            frame = (byte*)bd.Scan0;
-                           frame += (y + j) * bd.Stride + x * 3;
+                           frame += (y + j + 1) * bd.Stride + x * 3;
                         }
                      }
 

@@ -13,6 +13,7 @@ namespace IXSALIA.mobile.DeviceData
     {
         private string path;
         private string token;
+        private string param;
 
         public string Path
         {
@@ -24,6 +25,11 @@ namespace IXSALIA.mobile.DeviceData
             {
                 path = value;
             }
+        }
+
+        public void setParam(string param)
+        {
+            this.param = param;
         }
 
         public MobileConfigIQ()

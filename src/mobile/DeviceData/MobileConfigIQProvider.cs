@@ -14,7 +14,7 @@ namespace IXSALIA.mobile.DeviceData
         {
             MobileConfigIQ _moblieConfigIQ = new MobileConfigIQ();
             // If no cmd element exists an empty IQ is returned, with neither error nor data.
-            if (parser.ReadToDescendant("cmd"))
+            if (parser.IsStartElement("cmd"))
             {
                 _moblieConfigIQ.setParam(parser.GetAttribute("param"));
                 // Only the node right after cmd is checked, so an error or data element must come

@@ -36,7 +36,7 @@ namespace IXSALIA.xmpp.ext
                     }
                     else if (name.Equals("corp"))
                     {
-                        acl.CorpName = PacketParserUtils.parseContent(parser);
+                        acl.CorpName = value;
                     }
                     else if (name.Equals("sn"))
                     {

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using IXSALIA;
+using IXSALIA.device;
+using IXSALIA.model;
+using IXSALIA.util;
+using Xunit;
+
+namespace IXSALIA.Tests
+{
+    /// <summary>
+    /// Stores, settings and corp-property parsing. The personal folder (Documents) is pointed at a
+    /// temporary HOME, so app.db and the Sync folder land there.
+    /// </summary>
+    [Collection("engine")]
+    public class SettingsTests : IDisposable
+    {
+        private readonly string home = Path.Combine(Path.GetTempPath(), "ixsalia-" + Guid.NewGuid().ToString("N"));
+        private readonly string oldHome = Environment.GetEnvironmentVariable("HOME");
+        private readonly Dictionary<string, string> oldCorp = XTGlobals.CorpProperties;
+
+        public SettingsTests()
+        {
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("HOME", oldHome);
+            XTGlobals.CorpProperties = oldCorp;
+            Directory.Delete(home, true);
+        }
+
+        [Fact]
+        public void AppDBKeepsAPropertyInAppDbAndUpdatesIt()
+        {
+            AppDB db = new AppDB();
+            db.SetProperty(AppDB.PROP_KEY_ACCOUNT_LIST, "[\"a\"]");
+            Assert.True(File.Exists(XTGlobals.getAppDataPath() + "app.db"));
+            Assert.StartsWith(home, XTGlobals.getAppDataPath());
+            Assert.Equal("[\"a\"]", new AppDB().GetProperty(AppDB.PROP_KEY_ACCOUNT_LIST));
+
+            db.SetProperty(AppDB.PROP_KEY_ACCOUNT_LIST, "[\"b\"]");
+            AppDB reopened = new AppDB();
+            Assert.Equal("[\"b\"]", reopened.GetProperty(AppDB.PROP_KEY_ACCOUNT_LIST));
+            Assert.Single(reopened.GetProperties());
+            Assert.Equal("def", reopened.GetProperty("missing", "def"));
+        }
+
+        [Fact]
+        public void SettingsFileGivesItsValuesAndMissingKeysTheDefault()
+        {
+            Assert.Equal("im.remotedesk.example", SettingUtils.GetIniSetting("Host", "other.example"));
+            Assert.Equal(443, SettingUtils.GetIniSetting("Port", 0));
+            Assert.Equal("def", SettingUtils.GetIniSetting("NoSuchKey", "def"));
+            Assert.Equal(7, SettingUtils.GetIniSetting("NoSuchKey", 7));
+            // "Key=" is empty: no number, so the default
+            Assert.Equal(5, SettingUtils.GetIniSetting("Key", 5));
+        }
+
+        [Fact]
+        public void IniReadValueLooksOnlyInItsSection()
+        {
+            string file = Path.Combine(home, "Port.config");
+            File.WriteAllText(file, "[Other]\nPort=1\n; Port=2\n[config]\n port = 8443 \n");
+            Assert.Equal("8443", new IniUtils(file).IniReadValue("Config", "Port", ""));
+            Assert.Equal("", new IniUtils(file).IniReadValue("Config", "Host", ""));
+            Assert.Equal("x", new IniUtils(Path.Combine(home, "none.config")).IniReadValue("Config", "Port", "x"));
+        }
+
+        [Fact]
+        public void PermissionGrantsAllWithoutTheCorpPropertyElseOnlyItsList()
+        {
+            XTGlobals.CorpProperties = new Dictionary<string, string>();
+            Assert.True(XTGlobals.Permission.has(Permission.USER_DELETE));
+            Assert.True(XTGlobals.Permission.has(Permission.REMOTE_REBOOT));
+
+            XTGlobals.CorpProperties["permission"] = Permission.FILE_TRANSFER + "," + Permission.REMOTE_CONTROLLER_MODE;
+            Assert.True(XTGlobals.Permission.has(Permission.FILE_TRANSFER));
+            Assert.True(XTGlobals.Permission.has(Permission.REMOTE_CONTROLLER_MODE));
+            Assert.False(XTGlobals.Permission.has(Permission.REMOTE_REBOOT));
+            Assert.False(XTGlobals.Permission.has(Permission.USER_DELETE));
+        }
+
+        [Fact]
+        public void EventLogTypeTreeFromJsonHasItemsOnEveryNode()
+        {
+            XTGlobals.CorpProperties = new Dictionary<string, string>
+            {
+                { "eventlog.typeList", "{\"IsRoot\":true,\"Title\":\"问题类别\",\"Items\":[{\"Title\":\"网络\",\"Items\":null},{\"Title\":\"打印\"}]}" }
+            };
+            EventLogTypeTree tree = XTGlobals.EventLogTypeList;
+            Assert.True(tree.IsRoot);
+            Assert.Equal(2, tree.Items.Count);
+            Assert.Equal("网络", tree.Items[0].Title);
+            Assert.Empty(tree.Items[0].Items);
+            tree.Items[1].Items.Add(new EventLogTypeTree { Title = "卡纸" });
+            Assert.Single(tree.Items[1].Items);
+        }
+
+        [Fact]
+        public void MoveToSyncMovesAFinishedRecordingUnderItsDestination()
+        {
+            string record = Path.Combine(home, "7_9_20240101_120000.mp4");
+            File.WriteAllText(record, "video");
+            string dest = string.Format("{0}{1}({2})\\{3:yyyy-MM-dd}\\{4}({5})\\screen",
+                XTGlobals.getAppDataPath("Sync"), "Li", "7", new DateTime(2024, 1, 1), "PC", "9");
+
+            FileSync.MoveToSync(record, dest);
+
+            Assert.False(File.Exists(record));
+            Assert.Equal("video", File.ReadAllText(Path.Combine(dest, "7_9_20240101_120000.mp4")));
+        }
+    }
+}
