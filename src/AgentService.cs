@@ -246,12 +246,6 @@ namespace IXSALIA
                 return;
             }
             App.Roster.updateSystemInfo(iq.getFrom(), StringUtils.jsonToObject<IXSALIA.device.SystemInfo>(iq.JsonData));
-            Device device = App.Roster.findDevice(iq.getFrom());
-            if (device != null && SysinfoIQ.DATA_PHONE.Equals(iq.DataType))
-            {
-                mobile.DeviceData.DeviceInfo info = StringUtils.jsonToObject<mobile.DeviceData.DeviceInfo>(iq.JsonData);
-                App.Instance.Dispatcher.Invoke(new Action(() => device.Deviceinfo = info));
-            }
         }
 
         private void terminateChat(string jid)

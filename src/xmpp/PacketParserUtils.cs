@@ -107,7 +107,10 @@ namespace IXSALIA.xmpp
             iq.setTo(to);
             iq.setFrom(from);
             iq.setType(type == null ? IQ.Type.GET : (IQ.Type)Enum.Parse(typeof(IQ.Type), type, true));
-            iq.setError(error);
+            if (error != null)
+            {
+                iq.setError(error);
+            }
             return iq;
         }
 
