@@ -33,5 +33,10 @@ namespace IXSALIA
             EventIQ.Send(device.JID, "[" + type.Title + "] " + txtBody.Text.Trim(), EventIQ.EventType.eventlog);
             this.Close();
         }
+
+        private void CloseBtn_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
     }
 }

@@ -36,7 +36,7 @@ namespace IXSALIA
             Device device = RecentListBox.SelectedItem as Device;
             if (device != null)
             {
-                App.Instance.xMainWindow.openSession(App.Roster.findOrCreateDevice(device.JID, device.Name));
+                App.Instance.xMainWindow.openSession(App.Roster.Devices.Contains(device) ? device : App.Roster.findOrCreateDevice(device.JID, device.Name));
             }
         }
     }

@@ -120,5 +120,10 @@ namespace IXSALIA
             }
             this.Close();
         }
+
+        private void CloseBtn_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
     }
 }

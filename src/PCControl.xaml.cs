@@ -83,6 +83,11 @@ namespace IXSALIA
                 }
                 this.remoteView.doDisconnect();
             }
+            // A tab popped out without a session goes back before the view is disposed.
+            if (this.popWind != null)
+            {
+                this.popWind.Close();
+            }
             this.remoteView.Dispose_Memory();
             FileView fileView = this.FileTab.Content as FileView;
             if (fileView != null)

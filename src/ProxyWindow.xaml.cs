@@ -46,5 +46,10 @@ namespace IXSALIA
             };
             this.Close();
         }
+
+        private void CloseBtn_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
     }
 }

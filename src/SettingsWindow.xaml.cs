@@ -42,5 +42,10 @@ namespace IXSALIA
             SettingUtils.IsAuthCodeMode = AuthCodeModeBox.IsChecked == true;
             this.Close();
         }
+
+        private void CloseBtn_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
     }
 }

@@ -80,5 +80,10 @@ namespace IXSALIA
                 txtResult.AppendText(device.Title + "：" + result + "\r\n");
             }));
         }
+
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
     }
 }

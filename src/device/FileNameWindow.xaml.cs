@@ -85,6 +85,11 @@ namespace IXSALIA.device
             }
         }
 
+        private void CloseBtn_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
         private void OkBtn_Click(object sender, RoutedEventArgs e)
         {
             string name = NameBox.Text.Trim();

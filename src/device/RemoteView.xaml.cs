@@ -1331,7 +1331,7 @@ namespace IXSALIA.device
             }
         }
 
-        private void CommandBinding_CanExecute_1(object sender, ExecutedRoutedEventArgs e)
+        private void CommandBinding_CanExecute_1(object sender, CanExecuteRoutedEventArgs e)
         {
             ScreenShot.SendScreenshot(App.User.JID, this.device.JID);
         }

@@ -6,6 +6,10 @@ namespace IXSALIA.monitor {
         public RemoteView() {
             this.InitializeComponent();
             this.device = App.Roster.findDevice(this.Uid);
+            // The tile's Uid binding is applied after this constructor; its data context is the device.
+            this.DataContextChanged += new System.Windows.DependencyPropertyChangedEventHandler(delegate(object sender, System.Windows.DependencyPropertyChangedEventArgs e) {
+                        this.device = (this.DataContext as Device);
+                    });
             this.RemoteCanvas.Focusable = true;
             IXSALIA.raldezo.VNCEventDispatcher.addListener(this);
             App.FullscreenHandler += new System.EventHandler(App_FullscreenHandler);

@@ -1,5 +1,4 @@
 using System.Text;
-using IXSALIA.util;
 
 namespace IXSALIA.xmpp
 {
@@ -48,18 +47,7 @@ namespace IXSALIA.xmpp
         {
             StringBuilder buf = new StringBuilder();
             buf.Append("<iq");
-            if (getPacketID() != null)
-            {
-                buf.Append(" id=\"").Append(StringUtils.escapeForXML(getPacketID())).Append("\"");
-            }
-            if (getTo() != null)
-            {
-                buf.Append(" to=\"").Append(StringUtils.escapeForXML(getTo())).Append("\"");
-            }
-            if (getFrom() != null)
-            {
-                buf.Append(" from=\"").Append(StringUtils.escapeForXML(getFrom())).Append("\"");
-            }
+            appendAttributes(buf);
             buf.Append(" type=\"").Append(type.ToString().ToLower()).Append("\">");
             string child = getChildElementXML();
             if (child != null)

@@ -53,18 +53,7 @@ namespace IXSALIA.xmpp
         {
             StringBuilder buf = new StringBuilder();
             buf.Append("<message");
-            if (getPacketID() != null)
-            {
-                buf.Append(" id=\"").Append(StringUtils.escapeForXML(getPacketID())).Append("\"");
-            }
-            if (getTo() != null)
-            {
-                buf.Append(" to=\"").Append(StringUtils.escapeForXML(getTo())).Append("\"");
-            }
-            if (getFrom() != null)
-            {
-                buf.Append(" from=\"").Append(StringUtils.escapeForXML(getFrom())).Append("\"");
-            }
+            appendAttributes(buf);
             if (type != Type.normal)
             {
                 buf.Append(" type=\"").Append(type).Append("\"");

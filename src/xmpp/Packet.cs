@@ -1,3 +1,4 @@
+using System.Text;
 using System.Threading;
 using IXSALIA.util;
 
@@ -76,5 +77,24 @@ namespace IXSALIA.xmpp
         }
 
         public abstract string toXML();
+
+        /// <summary>
+        /// The id, to and from attributes that are set, as IQ and Message write them.
+        /// </summary>
+        protected void appendAttributes(StringBuilder buf)
+        {
+            if (packetID != null)
+            {
+                buf.Append(" id=\"").Append(StringUtils.escapeForXML(packetID)).Append("\"");
+            }
+            if (to != null)
+            {
+                buf.Append(" to=\"").Append(StringUtils.escapeForXML(to)).Append("\"");
+            }
+            if (from != null)
+            {
+                buf.Append(" from=\"").Append(StringUtils.escapeForXML(from)).Append("\"");
+            }
+        }
     }
 }

@@ -192,7 +192,7 @@ namespace IXSALIA.xmpp
         /// </summary>
         public static XMPPError parseError(XmlReader parser)
         {
-            int code = -1;
+            int code;
             XMPPError.Type type = XMPPError.Type.CANCEL;
             string condition = null, message = null;
             int.TryParse(parser["code"], out code);

@@ -5,7 +5,7 @@ namespace IXSALIA.xmpp
 {
     /// <summary>
     /// Reads &lt;query xmlns="jabber:iq:roster"&gt;. Besides jid, name, subscription, ask and the groups,
-    /// an item may carry the attributes remark, ip, logintime, expire, f1, f2, f3 and app_type.
+    /// an item may carry the attributes ip, logintime, expire, f1, f2, f3 and app_type.
     /// </summary>
     class RosterPacketProvider : IQProvider
     {
@@ -27,7 +27,6 @@ namespace IXSALIA.xmpp
                     Enum.TryParse(parser["subscription"] ?? "none", out type);
                     item.setItemType(type);
                     item.setItemStatus(RosterPacket.ItemStatus.fromString(parser["ask"]));
-                    item.Remark = parser["remark"];
                     item.IP = parser["ip"];
                     item.Logintime = parser["logintime"];
                     item.ExpireDate = parser["expire"];

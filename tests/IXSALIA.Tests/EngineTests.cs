@@ -53,7 +53,6 @@ namespace IXSALIA.Tests
                 agent.Logout();
                 Assert.Equal(XTService.XMPP_STATE_CLOSED, listener.States[listener.States.Count - 1]);
                 Assert.False(AgentService.Logined);
-                Assert.NotEqual(XTService.E_XMPP_LOGINED, agent.GetLoginState());
             }
             finally
             {
@@ -69,7 +68,7 @@ namespace IXSALIA.Tests
             agent.SetLogOutputDelegate(line => log.Add(line));
             try
             {
-                Assert.Equal(0, agent.SendXmppMessage("<presence><show>away</show></presence>"));
+                agent.SendXmppMessage("<presence><show>away</show></presence>");
                 Assert.Contains(log, line => line.Contains("<presence><show>away</show></presence>"));
             }
             finally

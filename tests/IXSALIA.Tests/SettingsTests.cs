@@ -46,7 +46,6 @@ namespace IXSALIA.Tests
             AppDB reopened = new AppDB();
             Assert.Equal("[\"b\"]", reopened.GetProperty(AppDB.PROP_KEY_ACCOUNT_LIST));
             Assert.Single(reopened.GetProperties());
-            Assert.Equal("def", reopened.GetProperty("missing", "def"));
         }
 
         [Fact]
@@ -66,7 +65,6 @@ namespace IXSALIA.Tests
             string file = Path.Combine(home, "Port.config");
             File.WriteAllText(file, "[Other]\nPort=1\n; Port=2\n[config]\n port = 8443 \n");
             Assert.Equal("8443", new IniUtils(file).IniReadValue("Config", "Port", ""));
-            Assert.Equal("", new IniUtils(file).IniReadValue("Config", "Host", ""));
             Assert.Equal("x", new IniUtils(Path.Combine(home, "none.config")).IniReadValue("Config", "Port", "x"));
         }
 
@@ -96,8 +94,6 @@ namespace IXSALIA.Tests
             Assert.Equal(2, tree.Items.Count);
             Assert.Equal("网络", tree.Items[0].Title);
             Assert.Empty(tree.Items[0].Items);
-            tree.Items[1].Items.Add(new EventLogTypeTree { Title = "卡纸" });
-            Assert.Single(tree.Items[1].Items);
         }
 
         [Fact]

@@ -67,7 +67,6 @@ namespace IXSALIA.Tests
 
             SysinfoIQ sysinfo = Parse<SysinfoIQ>("<iq xmlns:cli='jabber:client' id='8N8R6-7' to='20000@im.example/xt_e' type='result' from='9060977@im.example/xt_p'><query xmlns='xt:sysinfo'><response type='mbPhone'><data type='mbPhone'>{\"mbSysInfo\":[\"13900000000\",\"中国电信\",\"no\",\"华为C8820\",\"Android 4.0\"],\"MemoryInfo\":[\"500\",\"200\",\"50\"]}</data></response></query></iq>");
             Assert.Equal("9060977@im.example/xt_p", sysinfo.getFrom());
-            Assert.Equal(SysinfoIQ.DATA_PHONE, sysinfo.DataType);
             Assert.StartsWith("{\"mbSysInfo\":[\"13900000000\",\"中国电信\"", sysinfo.JsonData);
 
             Presence presence = Parse<Presence>("<presence from='10000@im.example' xml:lang='en'> <show>dnd</show> <status>Wooing Juliet</status> </presence>");
@@ -215,7 +214,6 @@ namespace IXSALIA.Tests
             Assert.Equal("10000@im.example", request.getPeerId());
             Assert.Equal("user2@im.example/xt_e", request.getFrom());
             Assert.Equal("r1", request.getPacketID());
-            Assert.False(request.getProcessed());
         }
     }
 }

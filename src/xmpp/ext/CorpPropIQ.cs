@@ -76,10 +76,5 @@ namespace IXSALIA.xmpp.ext
             get;
             set;
         }
-
-        public override string getChildElementXML()
-        {
-            return "<" + ELEMENT + " xmlns=\"" + NAMESPACE + "\"/>";
-        }
     }
 }

@@ -19,10 +19,6 @@ namespace IXSALIA.xmpp.ext
 
         private string act;
 
-        public LimitIQ()
-        {
-        }
-
         public LimitIQ(string to, string act)
         {
             this.setTo(to);

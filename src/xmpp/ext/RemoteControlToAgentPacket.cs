@@ -35,11 +35,6 @@ namespace IXSALIA.xmpp.ext
         {
             this.processed = processed;
         }
-
-        public override string getChildElementXML()
-        {
-            return "<" + ELEMENT + " xmlns=\"" + NAMESPACE + "\" peer=\"" + StringUtils.escapeForXML(peerId) + "\"/>";
-        }
     }
 
     class RemoteControlToAgentPacketProvider : IQProvider

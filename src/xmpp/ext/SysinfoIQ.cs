@@ -18,8 +18,6 @@ namespace IXSALIA.xmpp.ext
         public const string TYPE_SHUTDOWN = "shutdown";
         public const string TYPE_ENABLE_TOUCH = "enabletouch";
         public const string TYPE_DISABLE_TOUCH = "disabletouch";
-        /// <summary>The data type of a phone's system information.</summary>
-        public const string DATA_PHONE = "mbPhone";
 
         private string authorize;
         private string request;
@@ -36,15 +34,6 @@ namespace IXSALIA.xmpp.ext
             this.authorize = authorize;
             this.request = type;
             this.param = param;
-        }
-
-        /// <summary>
-        /// The type of the response's data (DATA_PHONE for a phone).
-        /// </summary>
-        public string DataType
-        {
-            get;
-            set;
         }
 
         public override string getChildElementXML()
@@ -73,7 +62,6 @@ namespace IXSALIA.xmpp.ext
             SysinfoIQ iq = new SysinfoIQ();
             if (parser.ReadToDescendant("data"))
             {
-                iq.DataType = parser["type"];
                 iq.JsonData = PacketParserUtils.parseContent(parser);
             }
             return iq;
