@@ -1,7 +1,9 @@
 using System;
 using System.Windows.Controls;
 using Intel.Manageability;
+using Intel.Manageability.Exceptions;
 using Intel.Manageability.Redirection;
+using IXSALIA.linux;
 
 namespace IXSALIA.amt
 {
@@ -15,8 +17,25 @@ namespace IXSALIA.amt
         public AMTControl(SessionControl sessionControl, Device device)
         {
             InitializeComponent();
-            // All six pages share one connection to the device.
-            this.amt = AMTInstanceFactory.Create(device.IP, device.Username, device.Password);
+            // All six pages share one connection to the device, made with the AMT account asked for
+            // here; until then the tabs stay empty.
+            SSHAuthWindow authWnd = new SSHAuthWindow(device);
+            authWnd.Owner = App.Instance.xMainWindow;
+            authWnd.Callback = (username, password) =>
+            {
+                try
+                {
+                    this.amt = AMTInstanceFactory.Create(device.IP, username, password);
+                }
+                catch (ManageabilityException ex)
+                {
+                    authWnd.setTips(ex.Message);
+                    return;
+                }
+                authWnd.xClose();
+                DeviceTab_SelectionChanged(null, null);
+            };
+            authWnd.xShow();
             sessionControl.OnSessionCloseCallBack = new SessionCloseCallBack(OnSessionCloseCallBack);
         }
 
@@ -26,7 +45,7 @@ namespace IXSALIA.amt
         private void DeviceTab_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             TabItem tabItem = (TabItem)DeviceTab.SelectedItem;
-            if (tabItem == null || tabItem.Content != null)
+            if (amt == null || tabItem == null || tabItem.Content != null)
             {
                 return;
             }

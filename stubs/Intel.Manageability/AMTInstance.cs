@@ -28,11 +28,16 @@ namespace Intel.Manageability
     public static class AMTInstanceFactory
     {
         /// <summary>
-        /// Connects to the simulated device at host with the given account.
+        /// Connects to the simulated device at host with the given account; it takes any account but an
+        /// empty user name or password.
         /// </summary>
         public static IAMTInstance Create(string host, string user, string password)
         {
-            return new AMTInstance(host ?? "", user ?? "", password ?? "");
+            if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(password))
+            {
+                throw new Exceptions.ManageabilityException("The AMT user name and password must not be empty");
+            }
+            return new AMTInstance(host ?? "", user, password);
         }
     }
 

@@ -41,7 +41,6 @@ namespace Intel.Manageability.BootControl
     public class BootSource
     {
         internal BootSourceEnum Source;
-        internal int Index;
 
         public BootSource(BootSourceEnum source) : this(source, 0)
         {
@@ -50,7 +49,6 @@ namespace Intel.Manageability.BootControl
         public BootSource(BootSourceEnum source, int index)
         {
             Source = source;
-            Index = index;
         }
     }
 
@@ -58,7 +56,6 @@ namespace Intel.Manageability.BootControl
     {
         internal BootSource NextSource;
         internal BootOptionsFlags NextOptions;
-        internal FirmwareVerbosityEnum NextVerbosity;
 
         public BootCapabilities BootCapabilities { get; private set; }
 
@@ -80,7 +77,6 @@ namespace Intel.Manageability.BootControl
             }
             NextSource = source;
             NextOptions = options;
-            NextVerbosity = verbosity;
         }
     }
 }

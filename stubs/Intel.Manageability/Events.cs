@@ -1,5 +1,5 @@
 // Stand-in for Intel.Manageability.Events (Intel AMT High Level API): the simulated device's hardware event log,
-// written to by its power and redirection actions.
+// written to by its power actions (Power.cs).
 using System;
 using System.Collections.Generic;
 

@@ -108,7 +108,6 @@ namespace Intel.Manageability.HardwareAssets
         {
             public enum VA_VersionEnum
             {
-                Unknown,
                 GillTrace
             }
 

@@ -61,12 +61,14 @@ namespace Intel.Manageability.Redirection
             {
                 throw new ManageabilityException("A SOL session is already open");
             }
+            CurrentSessionState = SOLState.Established;
             Raise(SOLState.Established, null);
             Raise(SOLState.Running, Encoding.ASCII.GetBytes(screen));
         }
 
         public void StopSOL()
         {
+            CurrentSessionState = SOLState.Disconnected;
             Raise(SOLState.Disconnected, null);
         }
 
@@ -86,15 +88,15 @@ namespace Intel.Manageability.Redirection
         internal void Show(string text)
         {
             screen = text;
-            if (CurrentSessionState == SOLState.Running)
+            if (CurrentSessionState == SOLState.Established)
             {
                 Raise(SOLState.Running, Encoding.ASCII.GetBytes(text));
             }
         }
 
+        // Running events carry console output; the session stays Established while open.
         private void Raise(SOLState state, byte[] data)
         {
-            CurrentSessionState = state;
             EventHandler<SOLEventArgs> handler = OnStatusChange;
             if (handler != null)
             {

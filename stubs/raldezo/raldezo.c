@@ -8,16 +8,32 @@
  * or task return a fresh non-zero id, the others 0. XTEncode, XTDecode, XTEncrypt and XTDecrypt
  * write empty text.
  *
- * Linux: gcc -shared -fPIC -o libRaldeZo.so raldezo.c (the test build does this).
+ * After a call has returned, a short-lived thread reports what the app waits for:
+ * - remote desktop (QueryRemoteControl, RequestRemoteControl, AcceptRemoteControl, XTVConnect):
+ *   CONNECTING, the peer's accept (for a request only), the frame init (1024x768), ESTABISH, then
+ *   one blank (white) frame in raw form; XTVDisconnect and TerminateRemoteControl report DISCONNECT;
+ * - stream proxy (InitStreamProxyClient): INNER_SRV_INIT with the target port itself, so the
+ *   tunnel ends on this machine; UninitStreamProxyClient reports STREAM_DISCONNECT;
+ * - remote files (InitRemoteFileManager): AUTHORIZED with the token "anonymous" (the app's FTP
+ *   user name), then INNER_INIT with the port of an FTP server on this machine (RALDEZO_FILE_PORT,
+ *   21 when unset); UninitRemoteFileManager reports STREAM_DISCONNECT.
+ * It captures no screen, relays no bytes and runs no server. The data a report points to lives
+ * until its callback returns; the app reads it there.
+ *
+ * Linux: gcc -shared -fPIC -pthread -o libRaldeZo.so raldezo.c (the test build does this).
  * Windows: cl /LD raldezo.c /Fe:RaldeZo.dll, or gcc -shared -o RaldeZo.dll raldezo.c.
  */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <stdint.h>
 
 #ifdef _WIN32
+#include <windows.h>
 #define API __declspec(dllexport)
 #else
+#include <pthread.h>
+#include <unistd.h>
 #define API __attribute__((visibility("default")))
 #endif
 
@@ -33,6 +49,11 @@ typedef void (*task_cb)(const char *fulljid, unsigned taskid, int event, void *d
 
 enum { XMPP_STATE_START = 1, XMPP_STATE_OPENING = 2, XMPP_STATE_OPEN = 3, XMPP_STATE_CLOSED = 4 };
 enum { E_XMPP_LOGIN_NONE = 0, E_XMPP_LOGINING = 1, E_XMPP_LOGINED = 3, E_XMPP_LOGING_OUT = 4, E_XMPP_LOGOUT = 5 };
+/* XTService: EVENT_XTV_*, XTVState, eStreamProxyEvent and RemoteFileResponse */
+enum { EVENT_XTV_STATE_CHANGED = 0, EVENT_XTV_FRAME_INIT = 5, EVENT_XTV_PEER_ACCEPT = 7 };
+enum { XTV_CONNECTING = 3, XTV_ESTABISH = 6, XTV_DISCONNECT = 7 };
+enum { TASK_AUTHORIZED = 0, TASK_STREAM_DISCONNECT = 2, TASK_INNER_INIT = 100 }; /* INNER_SRV_INIT for the proxy */
+enum { FRAME_WIDTH = 1024, FRAME_HEIGHT = 768, FRAME_RAW = 0 };
 
 static log_cb on_log;
 static state_cb on_state;
@@ -60,6 +81,124 @@ static void set_state(int state)
 static void report(int xmpp_state)
 {
     if (on_state) on_state(xmpp_state, 0, 0);
+}
+
+/* What a short-lived thread reports after the call that made it has returned. */
+enum { JOB_VIEW, JOB_REQUEST, JOB_VIEW_END, JOB_PROXY, JOB_PROXY_END, JOB_FILES, JOB_FILES_END };
+
+struct job
+{
+    int kind;
+    unsigned id;
+    int port;
+    char jid[256];
+};
+
+static char token[] = "anonymous";
+
+static void vnc_event(unsigned id, int event, int msg, intptr_t param0, intptr_t param1)
+{
+    if (on_vnc_event) on_vnc_event(id, event, msg, (void *)param0, (void *)param1);
+}
+
+static void task_event(task_cb callback, struct job *job, int event, void *data)
+{
+    if (callback) callback(job->jid, job->id, event, data);
+}
+
+#ifdef _WIN32
+static void pause_ms(int ms) { Sleep(ms); }
+#else
+static void pause_ms(int ms) { usleep(ms * 1000); }
+#endif
+
+/* Rows of 3-byte pixels without padding, as PaintPanel and RemoteControlCanvas read them. */
+static void blank_frame(unsigned id)
+{
+    int size = FRAME_WIDTH * FRAME_HEIGHT * 3;
+    unsigned char *frame = malloc(size);
+    memset(frame, 0xFF, size);
+    if (on_vnc_frame) on_vnc_frame(id, frame, size, 0, 0, FRAME_WIDTH, FRAME_HEIGHT, FRAME_RAW);
+    free(frame);
+}
+
+static void run_job(struct job *job)
+{
+    int port = job->port;
+    pause_ms(200);
+    switch (job->kind)
+    {
+    case JOB_VIEW:
+    case JOB_REQUEST:
+        vnc_event(job->id, EVENT_XTV_STATE_CHANGED, XTV_CONNECTING, 1, 0);
+        if (job->kind == JOB_REQUEST)
+        {
+            pause_ms(200);
+            vnc_event(job->id, EVENT_XTV_PEER_ACCEPT, 0, 0, 0);
+        }
+        pause_ms(200);
+        vnc_event(job->id, EVENT_XTV_FRAME_INIT, 0, FRAME_WIDTH, FRAME_HEIGHT);
+        pause_ms(200);
+        vnc_event(job->id, EVENT_XTV_STATE_CHANGED, XTV_ESTABISH, 0, 0);
+        /* the app builds its canvas for the frame size on its UI thread meanwhile */
+        pause_ms(200);
+        blank_frame(job->id);
+        break;
+    case JOB_VIEW_END:
+        vnc_event(job->id, EVENT_XTV_STATE_CHANGED, XTV_DISCONNECT, 0, 0);
+        break;
+    case JOB_PROXY:
+        task_event(on_stream_proxy, job, TASK_INNER_INIT, &port);
+        break;
+    case JOB_PROXY_END:
+        task_event(on_stream_proxy, job, TASK_STREAM_DISCONNECT, NULL);
+        break;
+    case JOB_FILES:
+        task_event(on_remote_file, job, TASK_AUTHORIZED, token);
+        pause_ms(200);
+        task_event(on_remote_file, job, TASK_INNER_INIT, &port);
+        break;
+    case JOB_FILES_END:
+        task_event(on_remote_file, job, TASK_STREAM_DISCONNECT, NULL);
+        break;
+    }
+    free(job);
+}
+
+#ifdef _WIN32
+static DWORD WINAPI job_thread(LPVOID job) { run_job(job); return 0; }
+#else
+static void *job_thread(void *job) { run_job(job); return NULL; }
+#endif
+
+static unsigned report_later(int kind, unsigned id, const char *jid, int port)
+{
+    struct job *job = malloc(sizeof *job);
+    job->kind = kind;
+    job->id = id;
+    job->port = port;
+    snprintf(job->jid, sizeof job->jid, "%s", jid);
+#ifdef _WIN32
+    CloseHandle(CreateThread(NULL, 0, job_thread, job, 0, NULL));
+#else
+    pthread_t thread;
+    pthread_create(&thread, NULL, job_thread, job);
+    pthread_detach(thread);
+#endif
+    return id;
+}
+
+/* The "port" of the JSON that XTService.InitStreamProxyClient builds. */
+static int json_port(const char *json)
+{
+    const char *port = strstr(json, "\"port\":");
+    return port ? atoi(port + 7) : 0;
+}
+
+static int file_port(void)
+{
+    const char *port = getenv("RALDEZO_FILE_PORT");
+    return port ? atoi(port) : 21;
 }
 
 API void SetCallback(log_cb log, state_cb state, msg_cb msg, request_cb request)
@@ -109,22 +248,22 @@ API int SendXmppMessage(const char *xml)
     return 0;
 }
 
-API unsigned InitRemoteFileManager(const char *fulljid, const char *password) { return next_id(); }
+API unsigned InitRemoteFileManager(const char *fulljid, const char *password) { return report_later(JOB_FILES, next_id(), fulljid, file_port()); }
 API int QueryRemoteFile(const char *fulljid, const char *password, const char *command, const char *param, const char *path) { return 0; }
-API int UninitRemoteFileManager(unsigned taskid) { return 0; }
-API unsigned InitStreamProxyClient(const char *fulljid, const char *password, const char *json) { return next_id(); }
-API int UninitStreamProxyClient(unsigned taskid) { return 0; }
+API int UninitRemoteFileManager(unsigned taskid) { report_later(JOB_FILES_END, taskid, "", 0); return 0; }
+API unsigned InitStreamProxyClient(const char *fulljid, const char *password, const char *json) { return report_later(JOB_PROXY, next_id(), fulljid, json_port(json)); }
+API int UninitStreamProxyClient(unsigned taskid) { report_later(JOB_PROXY_END, taskid, "", 0); return 0; }
 API int SessionPipeOperate(unsigned sid, const char *op, const char *arg0, const char *arg1) { return 0; }
 
-API unsigned QueryRemoteControl(const char *fulljid, const char *password, int view_only, int encoding, int quality, int non_tcp) { return next_id(); }
-API unsigned RequestRemoteControl(const char *fulljid, int view_only, int encoding, int quality, int non_tcp) { return next_id(); }
+API unsigned QueryRemoteControl(const char *fulljid, const char *password, int view_only, int encoding, int quality, int non_tcp) { return report_later(JOB_VIEW, next_id(), "", 0); }
+API unsigned RequestRemoteControl(const char *fulljid, int view_only, int encoding, int quality, int non_tcp) { return report_later(JOB_REQUEST, next_id(), "", 0); }
 API void SetSessionExtendConfig(unsigned sid, int key, int value) { }
-API int TerminateRemoteControl(unsigned clientid, int type) { return 0; }
-API int AcceptRemoteControl(unsigned clientid) { return 0; }
+API int TerminateRemoteControl(unsigned clientid, int type) { report_later(JOB_VIEW_END, clientid, "", 0); return 0; }
+API int AcceptRemoteControl(unsigned clientid) { report_later(JOB_VIEW, clientid, "", 0); return 0; }
 API int RemoteControlOpt(unsigned clientid, int opt, void *param0, void *param1) { return 0; }
 
-API int XTVConnect(const char *address, const char *password, int encoding, int quality) { return (int)next_id(); }
-API int XTVDisconnect(unsigned clientid) { return 0; }
+API int XTVConnect(const char *address, const char *password, int encoding, int quality) { return (int)report_later(JOB_VIEW, next_id(), "", 0); }
+API int XTVDisconnect(unsigned clientid) { report_later(JOB_VIEW_END, clientid, "", 0); return 0; }
 API int XTVGetFrameWidth(unsigned clientid, int which) { return 0; }
 API int XTVGetFrameHeight(unsigned clientid, int which) { return 0; }
 API int XTVSetQuality(unsigned clientid, int quality) { return 0; }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using IXSALIA.raldezo;
@@ -122,6 +123,41 @@ namespace IXSALIA.Tests
                 FileTransEventDispatcher.OnReceiveRequest = old;
                 Marshal.FreeHGlobal(uid);
                 Marshal.FreeHGlobal(path);
+            }
+        }
+
+        class TaskListener : StreamProxyEventListener, RemoteFileResponseListener
+        {
+            public BlockingCollection<string> Events = new BlockingCollection<string>();
+            public void onStreamProxyEvent(string fulljid, uint taskid, XTService.eStreamProxyEvent e, IntPtr data) { Events.Add(taskid + " " + e + " " + Marshal.ReadInt32(data)); }
+            public void onRemoteFileResponse(string fulljid, uint taskid, int response, IntPtr data)
+            {
+                XTService.RemoteFileResponse r = (XTService.RemoteFileResponse)response;
+                Events.Add(taskid + " " + r + (r == XTService.RemoteFileResponse.INNER_INIT ? " " + Marshal.ReadInt32(data) : ""));
+            }
+            public string Next() { string e; Assert.True(Events.TryTake(out e, 5000)); return e; }
+        }
+
+        /// <summary>The SSH job's join (the tunnel's inner port) and the remote file job's (AUTHORIZED, then the FTP port).</summary>
+        [Fact]
+        public void ProxyAndFileTasksReportTheirInnerPort()
+        {
+            AgentService agent = Start();
+            TaskListener listener = new TaskListener();
+            StreamProxyEventDispatcher.addListener(listener);
+            RemoteFileResponseDispatcher.addListener(listener);
+            try
+            {
+                uint proxy = agent.InitStreamProxyClient("10000@xmpp.example/xt_l", "789456", "127.0.0.1", 22, true);
+                Assert.Equal(proxy + " INNER_SRV_INIT 22", listener.Next());
+                uint files = agent.InitRemoteFileManager("10000@xmpp.example/xt_c", "123456");
+                Assert.Equal(files + " AUTHORIZED", listener.Next());
+                Assert.Equal(files + " INNER_INIT " + (Environment.GetEnvironmentVariable("RALDEZO_FILE_PORT") ?? "21"), listener.Next());
+            }
+            finally
+            {
+                StreamProxyEventDispatcher.removeListener(listener);
+                RemoteFileResponseDispatcher.removeListener(listener);
             }
         }
     }
