@@ -83,14 +83,17 @@ namespace IXSALIA
             switch (SessionTab.SelectedIndex)
             {
                 case 0:
-                    RemoteControlObject remote = new RemoteControlObject(device.JID, device);
-                    if (ByRequestBtn.IsChecked == true)
+                    // The device tab's own start applies its checks (one session for non-VIP users,
+                    // LimitIQ, view-only mode, audit, recording). Linux and AMT pages have no remote tab.
+                    main.openSession(device, true, "RemoteTab");
+                    PCControl page = main.getSessionWind(device).PagePanel.Child as PCControl;
+                    if (page != null && ByRequestBtn.IsChecked == true)
                     {
-                        remote.RequestRemoteControl();
+                        page.RemoteView.RemoteControlByInvite();
                     }
-                    else
+                    else if (page != null)
                     {
-                        remote.QueryRemoteControl();
+                        page.RemoteView.RemoteControlByAuthCode();
                     }
                     break;
                 case 1:

@@ -20,6 +20,11 @@ namespace IXSALIA
 
         public PopRControlWindow popWind { get; set; }
 
+        public RemoteView RemoteView
+        {
+            get { return this.remoteView; }
+        }
+
         public PCControl(SessionControl sessionControl, Device device)
         {
             InitializeComponent();

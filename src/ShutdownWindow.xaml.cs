@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using IXSALIA.model;
 using IXSALIA.util;
 using IXSALIA.xmpp;
 using IXSALIA.xmpp.ext;
@@ -28,6 +29,11 @@ namespace IXSALIA
 
         private void btnSend_Click(object sender, RoutedEventArgs e)
         {
+            if (!XTGlobals.Permission.has(Permission.REMOTE_REBOOT))
+            {
+                MessageBox.Show("您没有该功能的操作权限，请咨询管理员。", "系统提示");
+                return;
+            }
             if (SelectedDevices.Count == 0)
             {
                 MessageBox.Show("请选择设备。");
