@@ -304,5 +304,15 @@ namespace IXSALIA
             message.setBody(acl.SurveyTopic);
             sendPacket(message);
         }
+
+        /// <summary>
+        /// Tells the server that this agent takes the customer waiting in the queue.
+        /// </summary>
+        public void sendQueueAck(QueueItem item)
+        {
+            QueueIQ iq = new QueueIQ { Act = "ack", Client = item.JID, Channel = item.Channel };
+            iq.setType(IQ.Type.SET);
+            sendPacket(iq);
+        }
     }
 }

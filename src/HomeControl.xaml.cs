@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Navigation;
 
 namespace IXSALIA
 {
     /// <summary>
-    /// HomeControl.xaml 的交互逻辑：当前用户及最近访问的设备（UserDB）。
+    /// HomeControl.xaml 的交互逻辑：当前用户、最近访问的设备（UserDB）及系统广告（Roster.ADNotify）。
     /// </summary>
     public partial class HomeControl : UserControl
     {
@@ -38,6 +40,11 @@ namespace IXSALIA
             {
                 App.Instance.xMainWindow.openSession(App.Roster.Devices.Contains(device) ? device : App.Roster.findOrCreateDevice(device.JID, device.Name));
             }
+        }
+
+        private void ADLink_RequestNavigate(object sender, RequestNavigateEventArgs e)
+        {
+            Process.Start(new ProcessStartInfo(e.Uri.ToString()) { UseShellExecute = true });
         }
     }
 }

@@ -283,7 +283,16 @@ namespace IXSALIA
 			}
 		}
 
-		public Notify ADNotify { get; set; }
+		private Notify adNotify;
+		public Notify ADNotify
+		{
+			get { return adNotify; }
+			set
+			{
+				adNotify = value;
+				OnPropertyChanged(new PropertyChangedEventArgs("ADNotify"));
+			}
+		}
 		public void processMessage(IXSALIA.xmpp.Message message, bool autoOpen = false)
 		{
 			App.Instance.Dispatcher.Invoke(new Action(
@@ -541,6 +550,8 @@ namespace IXSALIA
 		{
 			if (item == null)
 				return;
+			AgentService.Instance.sendQueueAck(item);
+			App.Queue.Remove(item);
 			Device device = findOrCreateDevice(item.JID, item.Name, item.Group);
 			App.Instance.xMainWindow.openSession(device, autoOpen);
 			if (!String.IsNullOrEmpty(item.Description))

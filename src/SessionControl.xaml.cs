@@ -1,8 +1,10 @@
 using System;
+using System.Media;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using IXSALIA.mobile.Android.Setting.windows;
+using IXSALIA.util;
 
 namespace IXSALIA
 {
@@ -32,6 +34,15 @@ namespace IXSALIA
             this.MessageCallBack = new MessageCallBack(delegate(IXSALIA.xmpp.Message message)
             {
                 ShowMessage(device.ID, device.Name, message.getBody(), Msg.Type.chat);
+                if (XTGlobals.SoundTips == 1)
+                {
+                    SystemSounds.Asterisk.Play();
+                }
+                // MainWindow clears the count when the session is selected.
+                if (!tabItem.IsSelected)
+                {
+                    device.Unread++;
+                }
             });
             if (device.IsLinux)
             {
@@ -46,7 +57,7 @@ namespace IXSALIA
                 PCControl page = new PCControl(this, device);
                 if (device.IsAndroid)
                 {
-                    page.DeviceTab.Items.Add(new TabItem { Header = "设置", Content = new AndroidSettingControl(this, device) });
+                    page.DeviceTab.Items.Add(new TabItem { Header = "设置", Content = new AndroidSettingControl(device) });
                 }
                 this.PagePanel.Child = page;
             }

@@ -13,12 +13,7 @@ using IXSALIA.util;
 namespace IXSALIA.device
 {
     /// <summary>
-    /// Files of a Windows or mobile device. Transfer path: an FTP dialogue with the inner server the engine
-    /// opens for the task on 127.0.0.1:FileView.InnerSrvPort, logged in with the token of AUTHORIZED or
-    /// REQUEST_ACCEPT (device.Token) and the per-path code getAuthcode(path). Listing, transfers, delete,
-    /// rename and mkdir all go over it; "/" lists the remote drives. Chosen because FileView keeps that port and
-    /// token and ignores DATA events, and this class's copy SSHFileManager kept getAuthcode and FTP usings; the
-    /// engine's DownloadFile/UploadFile are not used. The queue, rows and statuses are those of SSHFileManager.
+    /// FTP on the engine's inner port, signed in with the device token.
     /// </summary>
     public class RemoteFileManager : IRemoteFileManager
     {
@@ -30,7 +25,6 @@ namespace IXSALIA.device
         private Device device;
         private Queue<SystemFile> taskQueue = new Queue<SystemFile>();
         private bool taskIsRunning, isLocalRefresh, isRemoteRefresh;
-        private HashSet<string> remoteDirectories = new HashSet<string>();
 
         public uint SessionID { get; set; }
 
@@ -437,7 +431,7 @@ namespace IXSALIA.device
         }
 
         /// <summary>
-        /// Creates each missing level of a remote folder; levels already made or seen are skipped.
+        /// Creates each level of a remote folder below its drive; MKD on a level that exists fails and is ignored.
         /// </summary>
         private void createDirectories(string path)
         {
@@ -446,7 +440,7 @@ namespace IXSALIA.device
             for (int i = 1; i < parts.Length; i++)
             {
                 current += "/" + parts[i];
-                if (i == 1 || !remoteDirectories.Add(current))
+                if (i == 1)
                 {
                     continue;
                 }

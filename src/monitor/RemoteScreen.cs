@@ -81,6 +81,13 @@ namespace IXSALIA.monitor
             if (o != null)
             {
                 this.RemoveDevice(o.ID);
+                // The tile's session ends before its tile goes.
+                DependencyObject tile = mmonitor.MonitorListBox.ItemContainerGenerator.ContainerFromItem(o);
+                RemoteView view = tile == null ? null : MonitorView.FindVisualChild<RemoteView>(tile);
+                if (view != null)
+                {
+                    view.doDisconnect();
+                }
                 mmonitor.MonitorListBox.Items.Remove(o);
             }
         }

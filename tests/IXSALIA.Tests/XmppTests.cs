@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using IXSALIA.queue;
 using IXSALIA.util;
 using IXSALIA.xmpp;
 using IXSALIA.xmpp.ext;
@@ -190,6 +191,13 @@ namespace IXSALIA.Tests
 
             agent.sendPresence(Presence.Mode.away);
             Assert.Contains(sent, line => line.Contains("<presence><show>away</show>"));
+        }
+
+        [Fact]
+        public void TakingAQueuedCustomerSendsItsAck()
+        {
+            agent.sendQueueAck(new QueueItem { JID = "10000@im.example", Channel = "c7" });
+            Assert.Contains(sent, line => line.Contains(" type=\"set\"><xt xmlns=\"xt:queue\" act=\"ack\" client=\"10000@im.example\" channel=\"c7\"></xt></iq>"));
         }
 
         [Fact]
