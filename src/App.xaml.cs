@@ -62,6 +62,7 @@ namespace IXSALIA
             if (e.Args.Length > 0 && e.Args[0].Equals("kill"))
             {
                 killSelf();
+                return;
             }
 
             base.OnStartup(e);
@@ -222,6 +223,7 @@ namespace IXSALIA
         {
             base.OnExit(e);
             FileSync.Stop();
+            if (notifyIcon == null) return; // start-up stopped after killSelf(): nothing else was started
             notifyIcon.Dispose();
             AgentService.Instance.Logout();
             AgentService.Instance.Uninit();
@@ -231,7 +233,7 @@ namespace IXSALIA
         public static UserDB UserDB
         {
             get { return userDB; }
-            set { userDB = value; }
+            set { userDB = value; XTGlobals.ClearUserCaches(); }
         }
 
         public static AppDB AppDB

@@ -821,7 +821,8 @@ namespace IXSALIA
 
         private void StatusIcon_Loaded(object sender, RoutedEventArgs e)
         {
-            statusIcon = sender as System.Windows.Controls.Image;
+            if (((FrameworkElement)sender).DataContext == MenuListbox.Items[0]) // the first (Home) row's icon
+                statusIcon = sender as System.Windows.Controls.Image;
         }
 
         private bool statusMenuInited = false;

@@ -72,14 +72,17 @@ namespace IXSALIA
 			App.Instance.Dispatcher.BeginInvoke(new Action(
 				() =>
 				{
-					App.Roster.TotalDevice++;
-					if (!this.Devices.Contains(device)&&!this.Anonymous.Contains(device))
+					// TotalDevice counts a device when it joins the list; a group's Total, when the device joins the group.
+					bool counted = !this.Devices.Contains(device)&&!this.Anonymous.Contains(device);
+					if (counted)
 					{
-
+						App.Roster.TotalDevice++;
 						lock (Devices)
 						{
 							this.Devices.Add(device);
 						}
+						if (Roster.AGENT_GROUP.Equals(device.Group))
+							App.Roster.Agents.Add(device);
 					}
 					else
 					{
@@ -110,6 +113,7 @@ namespace IXSALIA
 
 							if (!current.Group.Equals(device.Group)) // 如果分组发生变化
 							{
+								counted = true;
 								current.Group = device.Group;
 
 
@@ -127,12 +131,14 @@ namespace IXSALIA
 
 							if (isAnonymousDevice)
 							{
+								counted = true;
+								App.Roster.TotalDevice++;
 								this.Devices.Add(current);
 							}
 						}
 					}
 
-					if (!String.IsNullOrEmpty(device.Group))
+					if (counted && !String.IsNullOrEmpty(device.Group))
 					{
 						bool existGroup2 = false;
 						foreach (GroupDescription group in Groups)
@@ -162,10 +168,19 @@ namespace IXSALIA
 			App.Instance.Dispatcher.BeginInvoke(new Action(
 				() =>
 				{
-					if (this.Devices.Contains(device))
+					Device current = this.findDevice(device.ID);
+					if (current != null)
 					{
 
-						this.Devices.Remove(device);
+						this.Devices.Remove(current);
+						App.Roster.TotalDevice--;
+						if (current.IsOnline)
+							App.Roster.TotalOnline--;
+						foreach (GroupDescription gr in Groups)
+						{
+							if (gr.Name.Equals(current.Group))
+								gr.Total--;
+						}
 					}
 				}));
 
@@ -454,7 +469,7 @@ namespace IXSALIA
 		{
 			IXSALIA.xmpp.RosterPacket roster = new IXSALIA.xmpp.RosterPacket();
 			roster.setType(IQ.Type.SET);
-			IXSALIA.xmpp.RosterPacket.Item item = new IXSALIA.xmpp.RosterPacket.Item(device.JID, newName);
+			IXSALIA.xmpp.RosterPacket.Item item = new IXSALIA.xmpp.RosterPacket.Item(toJID(device.ID), newName);
 			item.addGroupName(device.Group);
 			roster.addRosterItem(item);
 			AgentService.sendPacket(roster);

@@ -19,7 +19,7 @@ namespace IXSALIA
         public string ID
         {
             get { return this.id; }
-            set { this.id = value; }
+            set { this.id = value; this.jid = null; }
         }
 
         private string jid;
@@ -28,7 +28,7 @@ namespace IXSALIA
         {
             get
             {
-                // Built on the first read and cached, so a later change to ID does not alter it.
+                // Built on the first read and cached until ID changes.
                 // Example: ID "u1" gives "u1@" + XMPP_DOMAIN + "/" + XMPP_RESOURCE.
                 if (jid == null)
                 {

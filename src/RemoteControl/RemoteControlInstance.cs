@@ -228,7 +228,7 @@ namespace IXSALIA.RemoteControl
                     // The returned id is stored before the window is created, because
                     // CreateRemoteControlWindow passes vncClientID to the new window.
                     vncClientID = AgentService.Instance.QueryRemoteControl(requestUID, requestPWD, 0, XTService.E_ENC_TIGHT, XTService.E_QUALITY_MIDDLE);
-                    if (vncClientID >= 0)
+                    if (vncClientID > 0)
                     {
                         updateTips("请稍候，正在连接...");
                         CreateRemoteControlWindow();
@@ -238,7 +238,7 @@ namespace IXSALIA.RemoteControl
             else
             {
                 vncClientID = AgentService.Instance.RequestRemoteControl(requestUID, 0, XTService.E_ENC_TIGHT, XTService.E_QUALITY_MIDDLE);
-                if (vncClientID >= 0)
+                if (vncClientID > 0)
                 {
                     updateTips("请稍候，等待对方确认...");
                     CreateRemoteControlWindow();

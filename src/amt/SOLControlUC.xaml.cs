@@ -427,10 +427,10 @@ namespace IXSALIA.amt
         private void rebootBIOSBtn_Click(object sender, RoutedEventArgs e)
         {
             txtConnAmt.Text = "正在重启...";
-            // A machine reported in Hibernation is powered up; in any other state it is reset.
+            // A machine that is off (S5) is powered up; in any other state it is reset.
             // SetEnterBoot runs first in both branches so the next-boot settings apply to that
             // start.
-            if (amt.Power.CurrentPowerState == PowerState.Hibernation)
+            if (amt.Power.CurrentPowerState == PowerState.S5)
             {
                 try
                 {

@@ -139,7 +139,16 @@ namespace IXSALIA.linux
             {
                 sftp.BeginListDirectory(path, delegate(IAsyncResult result)
                 {
-                    IEnumerable<Renci.SshNet.Sftp.SftpFile> files = sftp.EndListDirectory(result);
+                    IEnumerable<Renci.SshNet.Sftp.SftpFile> files;
+                    try
+                    {
+                        files = sftp.EndListDirectory(result);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e.ToString());
+                        return;
+                    }
                     // FileItemList is observable and bound to the UI, so entries are added on the
                     // dispatcher thread.
                     App.Current.Dispatcher.Invoke(new Action(() =>
@@ -222,7 +231,16 @@ namespace IXSALIA.linux
             {
                 sftp.BeginListDirectory(remotePath, delegate(IAsyncResult result)
                 {
-                    IEnumerable<Renci.SshNet.Sftp.SftpFile> fiels = sftp.EndListDirectory(result);
+                    IEnumerable<Renci.SshNet.Sftp.SftpFile> fiels;
+                    try
+                    {
+                        fiels = sftp.EndListDirectory(result);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e.ToString());
+                        return;
+                    }
 
                     App.Current.Dispatcher.Invoke(new Action(() =>
                     {
@@ -393,11 +411,11 @@ namespace IXSALIA.linux
             string remoteName = StringUtils.toUTF8(task.RemotePath.Replace("\\", "/"));
             task.Status = STATUS_DOWNLOADING;
             task.Title = "开始下载";
-            // FileMode.Create overwrites an existing local file of the same name.
-            using (FileStream fstream = new FileStream(task.LocalPath, FileMode.Create))
+            Timer process = null;
+            try
             {
-                Timer process = null;
-                try
+                // FileMode.Create overwrites an existing local file of the same name.
+                using (FileStream fstream = new FileStream(task.LocalPath, FileMode.Create))
                 {
                     SftpDownloadAsyncResult sftpASynch = sftp.BeginDownloadFile(remoteName, fstream) as SftpDownloadAsyncResult;
 
@@ -461,34 +479,34 @@ namespace IXSALIA.linux
                     }
 
                 }
-                catch (Exception e)
+            }
+            catch (Exception e)
+            {
+                Console.Write(e);
+                // Cancelling can surface as an exception. That case is treated as a cancel,
+                // not a failure.
+                if (STATUS_CANCEL.Equals(task.Status))
                 {
-                    Console.Write(e);
-                    // Cancelling can surface as an exception. That case is treated as a cancel,
-                    // not a failure.
-                    if (STATUS_CANCEL.Equals(task.Status))
-                    {
-                        Console.WriteLine("cancel!");
-                        this.remoteFromFileTransferList(task);
+                    Console.WriteLine("cancel!");
+                    this.remoteFromFileTransferList(task);
 
-                    }
-                    else
-                    {
-                        task.Status = STATUS_DOWNLOAD_FAIL;
-                        task.Title = "下载失败";
-                    }
                 }
-                finally
+                else
                 {
-                    if(process!=null)
-                    {
-                        // Stops further ticks before the next task starts, so this task's progress
-                        // is no longer updated.
-                        process.Change(-1, -1);
-                    }
-                    // Always moves on to the next queued task, even after failure or cancel.
-                    this.RunTask();
+                    task.Status = STATUS_DOWNLOAD_FAIL;
+                    task.Title = "下载失败";
                 }
+            }
+            finally
+            {
+                if(process!=null)
+                {
+                    // Stops further ticks before the next task starts, so this task's progress
+                    // is no longer updated.
+                    process.Change(-1, -1);
+                }
+                // Always moves on to the next queued task, even after failure or cancel.
+                this.RunTask();
             }
         }
 
@@ -528,20 +546,24 @@ namespace IXSALIA.linux
             string remoteName = StringUtils.toUTF8(task.RemotePath.Replace("\\", "/"));
             task.Status = STATUS_UPLOADING;
             task.Title = "开始上传";
-            // FileMode.Open requires the local file to exist. Otherwise the constructor throws
-            // before the try block.
-            using (FileStream fstream = new FileStream(task.LocalPath, FileMode.Open))
+            Timer process=null;
+            try
             {
-                Timer process=null;
-                try
+                // FileMode.Open requires the local file to exist. Otherwise the constructor throws
+                // and the task is marked failed.
+                using (FileStream fstream = new FileStream(task.LocalPath, FileMode.Open))
                 {
-                    
-                    // Only the immediate parent folder is created when it is missing.
+                
+                    // Each missing level of the parent folder is created, from the top down.
                     string dirPath = Path.GetDirectoryName(remoteName).Replace("\\", "/");
-
-                    if (!sftp.Exists(dirPath))
+                    string[] levels = dirPath.Split('/');
+                    for (int i = 1; i <= levels.Length; i++)
                     {
-                        sftp.CreateDirectory(dirPath);
+                        string level = string.Join("/", levels, 0, i);
+                        if (level.Length > 0 && !sftp.Exists(level))
+                        {
+                            sftp.CreateDirectory(level);
+                        }
                     }
 
                     SftpUploadAsyncResult sftpASynch = sftp.BeginUploadFile(fstream, remoteName) as SftpUploadAsyncResult;
@@ -600,29 +622,29 @@ namespace IXSALIA.linux
                         task.Title = "上传完成";
                     }
                 }
-                catch (Exception e)
+            }
+            catch (Exception e)
+            {
+                Console.Write(e);
+                if (STATUS_CANCEL.Equals(task.Status))
                 {
-                    Console.Write(e);
-                    if (STATUS_CANCEL.Equals(task.Status))
-                    {
-                        Console.WriteLine("cancel!");
-                        this.remoteFromFileTransferList(task);
-                    }
-                    else
-                    {
-                        task.Status = STATUS_UPLOAD_FAIL;
-                        task.Title = "上传失败";
-                    }
-
-                }finally
-                {
-                    if (process!=null)
-                    {
-                        process.Change(-1, -1);
-                    }
-                    // Continues with the next queued task regardless of outcome.
-                    this.RunTask();
+                    Console.WriteLine("cancel!");
+                    this.remoteFromFileTransferList(task);
                 }
+                else
+                {
+                    task.Status = STATUS_UPLOAD_FAIL;
+                    task.Title = "上传失败";
+                }
+
+            }finally
+            {
+                if (process!=null)
+                {
+                    process.Change(-1, -1);
+                }
+                // Continues with the next queued task regardless of outcome.
+                this.RunTask();
             }
         }
 
@@ -639,6 +661,14 @@ namespace IXSALIA.linux
             {
                 if (remoteFile.IsDirectory)
                 {
+                    // A folder is emptied first, as the server removes only empty folders.
+                    foreach (Renci.SshNet.Sftp.SftpFile file in sftp.ListDirectory(path))
+                    {
+                        if (!".".Equals(file.Name) && !"..".Equals(file.Name))
+                        {
+                            DeleteFile(new SystemFile { FullName = file.FullName, IsDirectory = file.IsDirectory });
+                        }
+                    }
                     sftp.DeleteDirectory(path);
                 }
                 else

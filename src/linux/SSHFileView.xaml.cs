@@ -56,8 +56,8 @@ namespace IXSALIA.linux
         public int InnerSrvPort;
          SftpClient sftp;
         /// <summary>
-        /// Set true as soon as the relay reports INNER_SRV_INIT, before the SFTP login succeeds,
-        /// and cleared only by onDisconnect.
+        /// Set true once the SFTP client has connected through the relay, and cleared only by
+        /// onDisconnect.
         /// </summary>
         private bool isConnected = false;
         public String RemoteIP
@@ -856,7 +856,6 @@ namespace IXSALIA.linux
                     break;
                     
                 case XTService.eStreamProxyEvent.INNER_SRV_INIT:
-                    isConnected = true;
                     // The event data is read as a 32-bit integer holding the inner service port.
                     InnerSrvPort = Marshal.ReadInt32(data);
                     InnerConnect();
@@ -898,6 +897,7 @@ namespace IXSALIA.linux
 
                     if (sftp.IsConnected)
                     {
+                        isConnected = true;
                         updateTips("认证成功，正在连接...");
                         onConnect();
                     }
@@ -979,7 +979,7 @@ namespace IXSALIA.linux
 
         public void Disconnect()
         {
-            // Does nothing unless the relay has reported its inner service; otherwise the SFTP
+            // Does nothing unless the SFTP client has connected; otherwise the SFTP
             // session is closed and the tunnel is released, and panel state is then reset by the
             // later disconnect event.
             if (IsConnected == false)

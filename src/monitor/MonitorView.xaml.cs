@@ -91,7 +91,7 @@ namespace IXSALIA.monitor
             this.Dispatcher.Invoke(new Action(
                     () =>
                     {
-                        foreach (string s in devicesID)
+                        foreach (string s in System.Linq.Enumerable.Reverse(devicesID)) // saved newest first; each add goes to the top
                         {
                             Device d = App.Roster.findDevice(s);
                             if (d == null)

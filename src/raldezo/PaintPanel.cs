@@ -671,15 +671,14 @@ namespace IXSALIA.raldezo
 
             if (e.Delta > 0)
             {
-                times = e.Delta / 3;
+                times = e.Delta / 40;
                 mouseMask |= XTService.rfbWheelUpMask;
             }
             else
             {
-                times = e.Delta / -3;
+                times = e.Delta / -40;
                 mouseMask |= XTService.rfbWheelDownMask;
             }
-            times++;
 
             if (bSend)
             {

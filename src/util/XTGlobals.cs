@@ -670,6 +670,14 @@ namespace IXSALIA.util{
             	App.UserDB.SetProperty(PROP_KEY_SETTINGS_SOUND_TIPS, value+"");
             }
         }
+        /// <summary>
+        /// Forgets the cached AUTO_BUSY and SoundTips, so they are read again from a new user database.
+        /// </summary>
+        public static void ClearUserCaches()
+        {
+            autobudy = -1;
+            soundTips = -1;
+        }
         
         private static string monitorVersion;
         public static Boolean IsMonitorVersion

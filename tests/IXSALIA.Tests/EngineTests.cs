@@ -61,6 +61,16 @@ namespace IXSALIA.Tests
         }
 
         [Fact]
+        public void UserJidFollowsTheIdOfTheNextLogin()
+        {
+            // LoginWindow refills the one App.User at each login.
+            User user = new User { ID = "u1" };
+            Assert.StartsWith("u1@", user.JID);
+            user.ID = "u2";
+            Assert.StartsWith("u2@", user.JID);
+        }
+
+        [Fact]
         public void SentStanzaReachesTheEngineLog()
         {
             AgentService agent = Start();
