@@ -17,11 +17,6 @@ namespace IXSALIA
     {
         private static AgentService instance = new AgentService();
 
-        /// <summary>
-        /// The engine library's name, without prefix or suffix.
-        /// </summary>
-        internal static string Library = "RaldeZo";
-
         private Acl acl;
 
         private AgentService()
@@ -43,7 +38,7 @@ namespace IXSALIA
         {
             try
             {
-                return LoadLibrary(Library);
+                return LoadLibrary("RaldeZo");
             }
             catch (Exception e)
             {
@@ -173,7 +168,7 @@ namespace IXSALIA
             }
         }
 
-        #region steps that touch App and the Roster (WPF)
+        #region App and Roster updates
         private void applyAcl(Acl acl)
         {
             App.User.VIP = acl.VIP;

@@ -17,9 +17,6 @@ namespace IXSALIA
         [DllImport("user32.dll", SetLastError = true)]
         private static extern bool AddClipboardFormatListener(IntPtr hwnd);
 
-        [DllImport("user32.dll", SetLastError = true)]
-        private static extern bool RemoveClipboardFormatListener(IntPtr hwnd);
-
         public ClipboardMonitor()
         {
             this.Width = 0;
@@ -37,12 +34,6 @@ namespace IXSALIA
             HwndSource source = HwndSource.FromHwnd(new WindowInteropHelper(this).Handle);
             source.AddHook(WndProc);
             AddClipboardFormatListener(source.Handle);
-        }
-
-        protected override void OnClosed(EventArgs e)
-        {
-            RemoveClipboardFormatListener(new WindowInteropHelper(this).Handle);
-            base.OnClosed(e);
         }
 
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)

@@ -1,9 +1,9 @@
 namespace IXSALIA.device
 {
     /// <summary>
-    /// A device's system information and the rows of its process, software, service and event
-    /// lists (Device.Sysinfo, ProcessList, SoftwareList, ServiceList, EventList); no code reads
-    /// their fields yet.
+    /// Empty types for a device's system information and the rows of its process, software,
+    /// service and event lists: the types of Device.Sysinfo, ProcessList, SoftwareList,
+    /// ServiceList and EventList.
     /// </summary>
     public class SystemInfo
     {

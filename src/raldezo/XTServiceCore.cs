@@ -194,13 +194,6 @@ namespace IXSALIA.raldezo
             {
                 return;
             }
-            foreach (FieldInfo field in typeof(XTServiceCore).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
-            {
-                if (field.Name.StartsWith("func"))
-                {
-                    field.SetValue(this, null);
-                }
-            }
             NativeLibrary.Free(library);
             library = IntPtr.Zero;
         }

@@ -28,9 +28,14 @@ namespace IXSALIA.util
         /// </summary>
         public static string getAuthRedirectURL(Dictionary<string, string> parameters)
         {
+            return getAuthRedirectURL(parameters, App.User);
+        }
+
+        public static string getAuthRedirectURL(Dictionary<string, string> parameters, User user)
+        {
             Dictionary<string, string> auth = new Dictionary<string, string>(parameters);
-            auth["uid"] = App.User.ID;
-            auth["pwd"] = StringUtils.hash(App.User.Password);
+            auth["uid"] = user.ID;
+            auth["pwd"] = StringUtils.hash(user.Password);
             return getRedirectURL(auth);
         }
     }

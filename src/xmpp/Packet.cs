@@ -15,7 +15,6 @@ namespace IXSALIA.xmpp
         private string packetID;
         private string to;
         private string from;
-        private string xmlns;
         private XMPPError error;
 
         /// <summary>
@@ -58,12 +57,7 @@ namespace IXSALIA.xmpp
 
         public string getXmlns()
         {
-            return xmlns;
-        }
-
-        public void setXmlns(string xmlns)
-        {
-            this.xmlns = xmlns;
+            return null;
         }
 
         public XMPPError getError()

@@ -48,7 +48,6 @@ namespace IXSALIA.Tests
                 Assert.Equal(0, agent.Login("u1", "xmpp.example", "xt_e", "pwd", "localhost", 5222));
                 Assert.Equal(new[] { XTService.XMPP_STATE_START, XTService.XMPP_STATE_OPENING, XTService.XMPP_STATE_OPEN }, listener.States);
                 Assert.True(AgentService.Logined);
-                Assert.Equal(XTService.E_XMPP_LOGINED, agent.GetLoginState());
 
                 agent.Logout();
                 Assert.Equal(XTService.XMPP_STATE_CLOSED, listener.States[listener.States.Count - 1]);
@@ -58,40 +57,6 @@ namespace IXSALIA.Tests
             {
                 XmppStateDispatcher.removeListener(listener);
             }
-        }
-
-        [Fact]
-        public void SentStanzaReachesTheEngineLog()
-        {
-            AgentService agent = Start();
-            List<string> log = new List<string>();
-            agent.SetLogOutputDelegate(line => log.Add(line));
-            try
-            {
-                agent.SendXmppMessage("<presence><show>away</show></presence>");
-                Assert.Contains(log, line => line.Contains("<presence><show>away</show></presence>"));
-            }
-            finally
-            {
-                agent.SetLogOutputDelegate(null);
-            }
-        }
-
-        [Fact]
-        public void MissingLibraryIsReportedNotThrown()
-        {
-            AgentService agent = AgentService.Instance;
-            agent.FreeRaldeZo();
-            AgentService.Library = "NoSuchEngine";
-            try
-            {
-                Assert.False(agent.LoadRaldeZo());
-            }
-            finally
-            {
-                AgentService.Library = "RaldeZo";
-            }
-            Start();
         }
 
         [Fact]

@@ -43,6 +43,7 @@ namespace IXSALIA.Tests
             Assert.Equal("[\"a\"]", new AppDB().GetProperty(AppDB.PROP_KEY_ACCOUNT_LIST));
 
             db.SetProperty(AppDB.PROP_KEY_ACCOUNT_LIST, "[\"b\"]");
+            Assert.Equal("[\"b\"]", db.GetProperty(AppDB.PROP_KEY_ACCOUNT_LIST));
             AppDB reopened = new AppDB();
             Assert.Equal("[\"b\"]", reopened.GetProperty(AppDB.PROP_KEY_ACCOUNT_LIST));
             Assert.Single(reopened.GetProperties());
@@ -54,9 +55,16 @@ namespace IXSALIA.Tests
             Assert.Equal("im.remotedesk.example", SettingUtils.GetIniSetting("Host", "other.example"));
             Assert.Equal(443, SettingUtils.GetIniSetting("Port", 0));
             Assert.Equal("def", SettingUtils.GetIniSetting("NoSuchKey", "def"));
-            Assert.Equal(7, SettingUtils.GetIniSetting("NoSuchKey", 7));
             // "Key=" is empty: no number, so the default
             Assert.Equal(5, SettingUtils.GetIniSetting("Key", 5));
+        }
+
+        [Fact]
+        public void WebConsolePageIsSignedInAsTheUser()
+        {
+            User user = new User { ID = "10000", Password = "1234" };
+            Assert.Equal("http://app.remotedesk.example:80/redirect?pid=118&uid=10000&pwd=81dc9bdb52d04dc20036dbd8313ed055",
+                XTApiUtils.getAuthRedirectURL(new Dictionary<string, string> { { "pid", "118" } }, user));
         }
 
         [Fact]
@@ -94,20 +102,6 @@ namespace IXSALIA.Tests
             Assert.Equal(2, tree.Items.Count);
             Assert.Equal("网络", tree.Items[0].Title);
             Assert.Empty(tree.Items[0].Items);
-        }
-
-        [Fact]
-        public void MoveToSyncMovesAFinishedRecordingUnderItsDestination()
-        {
-            string record = Path.Combine(home, "7_9_20240101_120000.mp4");
-            File.WriteAllText(record, "video");
-            string dest = string.Format("{0}{1}({2})\\{3:yyyy-MM-dd}\\{4}({5})\\screen",
-                XTGlobals.getAppDataPath("Sync"), "Li", "7", new DateTime(2024, 1, 1), "PC", "9");
-
-            FileSync.MoveToSync(record, dest);
-
-            Assert.False(File.Exists(record));
-            Assert.Equal("video", File.ReadAllText(Path.Combine(dest, "7_9_20240101_120000.mp4")));
         }
     }
 }

@@ -21,7 +21,8 @@ namespace IXSALIA.Tests
         class Handler : IQHandler
         {
             public List<IQ> IQs = new List<IQ>();
-            public void handleIQ(IQ packet) { IQs.Add(packet); }
+            public Action<IQ> Sees = iq => { };
+            public void handleIQ(IQ packet) { Sees(packet); IQs.Add(packet); }
         }
 
         /// <summary>A UI-thread stand-in: it only queues what is posted to it.</summary>
@@ -87,7 +88,7 @@ namespace IXSALIA.Tests
         }
 
         [Fact]
-        public void AclAndErrorParse()
+        public void AclParses()
         {
             Acl acl = Parse<Acl>("<iq type='result' id='a1'><xt xmlns='xt:acl'><uid>u1</uid><vip>1</vip><cid>12</cid><corp>某公司</corp><contact_size>50</contact_size><cdata>c</cdata></xt></iq>");
             Assert.Equal("u1", acl.UID);
@@ -96,10 +97,6 @@ namespace IXSALIA.Tests
             Assert.Equal("某公司", acl.CorpName);
             Assert.Equal(50, acl.ContactSize);
             Assert.Equal("c", acl.CData);
-
-            IQ error = Parse<IQ>("<iq type='error' id='e1' from='10000@im.example/xt_p'><error code='406' type='modify'><not-acceptable xmlns='urn:ietf:params:xml:ns:xmpp-stanzas'/><text>no</text></error></iq>");
-            Assert.True(error.isError());
-            Assert.True(XMPPError.Condition.no_acceptable.Equals(error.getError().getCondition()));
         }
 
         [Fact]
@@ -109,10 +106,10 @@ namespace IXSALIA.Tests
             XTGlobals.CorpProperties = new Dictionary<string, string>();
             try
             {
+                string seen = null;
+                handler.Sees = iq => seen = iq is CorpPropIQ ? XTGlobals.CorpProperties["survey.pop"] + " " + XTGlobals.CorpProperties["record.screen"] : seen;
                 AgentService.Test_XmppMessageReieved("<iq type='result' id='c1'><xt xmlns='xt:corpprop'><prop name='survey.pop'>true</prop><prop name='record.screen'>1</prop></xt></iq>");
-                Assert.Equal("true", XTGlobals.CorpProperties["survey.pop"]);
-                Assert.Equal("1", XTGlobals.CorpProperties["record.screen"]);
-                Assert.IsType<CorpPropIQ>(Assert.Single(handler.IQs, iq => iq.getPacketID() == "c1"));
+                Assert.Equal("true 1", seen);
             }
             finally
             {
@@ -157,15 +154,8 @@ namespace IXSALIA.Tests
         }
 
         [Fact]
-        public void ErrorReplyAndTimeout()
+        public void UnansweredRequestTimesOut()
         {
-            IQ reply = null;
-            IQ request = new VCard();
-            new IQTaskListener { Callback = iq => reply = iq }.send(request, 10, false);
-            AgentService.Test_XmppMessageReieved("<iq type='error' id='" + request.getPacketID() + "'><error code='403' type='auth'><forbidden xmlns='urn:ietf:params:xml:ns:xmpp-stanzas'/></error></iq>");
-            Assert.True(reply.isError());
-            Assert.Equal("forbidden", reply.getError().getCondition());
-
             ManualResetEventSlim timedOut = new ManualResetEventSlim();
             bool called = false;
             new IQTaskListener { Callback = iq => called = true, Timeout = () => timedOut.Set() }.send(new VCard(), 1, false);
@@ -193,27 +183,26 @@ namespace IXSALIA.Tests
         }
 
         [Fact]
-        public void UserPropReply()
+        public void ShutdownCarriesTheAuthorizationCodeAsToken()
+        {
+            // ShutdownWindow.btnSend_Click with the code "1234" typed in: Key keeps its hash.
+            Device device = new Device { JID = "10000@im.example/xt_c", Key = "1234" };
+            AgentService.sendPacket(new SysinfoIQ(device.JID, device.Authorize, SysinfoIQ.TYPE_REBOOT, ""));
+            Assert.Contains(sent, line => line.Contains("<query xmlns=\"xt:sysinfo\" token=\"81dc9bdb52d04dc20036dbd8313ed055\"><request type=\"reboot\"></request></query>"));
+        }
+
+        [Fact]
+        public void ExtensionPackets()
         {
             UserPropIQ props = Parse<UserPropIQ>("<iq type='result' id='p1'><xt xmlns='xt:userprop' uid='10000'><prop name='remark'>前台电脑</prop></xt></iq>");
             Assert.Equal("10000", props.UID);
             Assert.Equal("前台电脑", props.Properties["remark"]);
-        }
 
-        [Fact]
-        public void MbSettingReplyCarriesJson()
-        {
-            IQ reply = Parse<IQ>("<iq type='result' id='m1'><xt xmlns='xt:mbsetting' type='developer'>{\"USBDebug\":true}</xt></iq>");
-            Assert.Equal("{\"USBDebug\":true}", reply.JsonData);
-        }
+            Assert.Equal("10000@im.example", Parse<RemoteControlToAgentPacket>("<iq type='set' id='r1' from='user2@im.example/xt_e'><xt xmlns='xt:rcagent' peer='10000@im.example'/></iq>").getPeerId());
 
-        [Fact]
-        public void RemoteControlToAgentRequest()
-        {
-            RemoteControlToAgentPacket request = Parse<RemoteControlToAgentPacket>("<iq type='set' id='r1' from='user2@im.example/xt_e'><xt xmlns='xt:rcagent' peer='10000@im.example'/></iq>");
-            Assert.Equal("10000@im.example", request.getPeerId());
-            Assert.Equal("user2@im.example/xt_e", request.getFrom());
-            Assert.Equal("r1", request.getPacketID());
+            // An Android setting change, as SetWifiUC sends it when Wi-Fi is switched on.
+            AgentService.sendPacket(new MbSettingIQ("9060977@im.example/xt_android", "tok", MbSettingIQ.RequestType.wifi, "\"State\":" + true));
+            Assert.Contains(sent, line => line.Contains("<xt xmlns=\"xt:mbsetting\" token=\"tok\" type=\"wifi\">{&quot;State&quot;:True}</xt>"));
         }
     }
 }

@@ -1,8 +1,8 @@
 namespace IXSALIA.mobile.DeviceData
 {
     /// <summary>
-    /// The phone's configuration, one part per setting request type, as the MobileConfigIQ reply
-    /// sends it.
+    /// The phone's configuration as the MobileConfigIQ reply sends it: its bluetooth, date,
+    /// developer, display and location settings.
     /// </summary>
     public class DeviceInfo
     {

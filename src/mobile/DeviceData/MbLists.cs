@@ -1,8 +1,8 @@
 namespace IXSALIA.mobile.DeviceData
 {
     /// <summary>
-    /// Rows of a phone's process, installed software, log and service lists (Device.mbProcessList,
-    /// mbSoftwareList, mbLogList, mbServiceList); no code reads their fields yet.
+    /// Empty types for the rows of a phone's process, installed software, log and service lists:
+    /// the element types of Device.mbProcessList, mbSoftwareList, mbLogList and mbServiceList.
     /// </summary>
     public class mbProcess
     {
