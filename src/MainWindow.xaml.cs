@@ -67,40 +67,41 @@ namespace IXSALIA
 
         static List<MainMenu> menuList;
         /// <summary>
-        /// The list is built anew at each call (each login), so it shows the current user's name
-        /// and edition flags.
+        /// The list is built at each call (each login), so the user name and edition flags are the current ones.
         /// </summary>
         public static List<MainMenu> getList()
         {
+            {
    
-            menuList = new List<MainMenu>();
-            if (!XTGlobals.IsMonitorVersion)
-            {
-                // Non-monitor editions list Home first, labelled with the user's name, so
-                // App.User must be set before the first call.
-                menuList.Add(new MainMenu { Key = "Home", Name = App.User.Name, Icon = "Images/home.png", Status = 0 });
+                menuList = new List<MainMenu>();
+                if (!XTGlobals.IsMonitorVersion)
+                {
+                    // Non-monitor editions list Home first, labelled with the user's name, so
+                    // App.User must be set before the first call.
+                    menuList.Add(new MainMenu { Key = "Home", Name = App.User.Name, Icon = "Images/home.png", Status = 0 });
+                }
+                if (XTGlobals.IsMonitorVersion)
+                {
+                    // This sets the field, not Status, so no PropertyChanged is raised. Nothing
+                    // can be subscribed yet.
+                    menuList.Add(new MainMenu { Key = "Monitor", Name = App.Locale("RealTimeMonitor"), Icon = "Images/ic_monitor.png", status = 0 });
+                    menuList.Add(new MainMenu { Key = "VideoSetting", Name = App.Locale("VideoSetting"), Icon = "Images/ic_tool.png", status = 0 });
+                }
+               
+             
+                // Device depends only on the customer flag, so a monitor edition gets it too.
+                if (!IXSALIA.util.XTGlobals.IsCustomerVersion)
+                {
+                    menuList.Add(new MainMenu { Key = "Device", Name = App.Locale("MDevice"), Icon = "Images/ic_monitor.png", Status = 0 });
+               
+                }
+                if (!IXSALIA.util.XTGlobals.IsMonitorVersion)
+                {
+                    menuList.Add(new MainMenu { Key = "Queue", Name = App.Locale("MQueue"), Icon = "Images/ic_chat.png", Status = 0 });
+                }
+                
+             
             }
-            if (XTGlobals.IsMonitorVersion)
-            {
-                // This sets the field, not Status, so no PropertyChanged is raised. Nothing
-                // can be subscribed yet.
-                menuList.Add(new MainMenu { Key = "Monitor", Name = App.Locale("RealTimeMonitor"), Icon = "Images/ic_monitor.png", status = 0 });
-                menuList.Add(new MainMenu { Key = "VideoSetting", Name = App.Locale("VideoSetting"), Icon = "Images/ic_tool.png", status = 0 });
-            }
-           
-         
-            // Device depends only on the customer flag, so a monitor edition gets it too.
-            if (!IXSALIA.util.XTGlobals.IsCustomerVersion)
-            {
-                menuList.Add(new MainMenu { Key = "Device", Name = App.Locale("MDevice"), Icon = "Images/ic_monitor.png", Status = 0 });
-           
-            }
-            if (!IXSALIA.util.XTGlobals.IsMonitorVersion)
-            {
-                menuList.Add(new MainMenu { Key = "Queue", Name = App.Locale("MQueue"), Icon = "Images/ic_chat.png", Status = 0 });
-            }
-            
-         
             return menuList;
         }
     }

@@ -63,7 +63,6 @@ namespace IXSALIA.Tests
         [Fact]
         public void UserJidFollowsTheIdOfTheNextLogin()
         {
-            // LoginWindow refills the one App.User at each login.
             User user = new User { ID = "u1" };
             Assert.StartsWith("u1@", user.JID);
             user.ID = "u2";
@@ -113,7 +112,7 @@ namespace IXSALIA.Tests
             public string Next() { string e; Assert.True(Events.TryTake(out e, 5000)); return e; }
         }
 
-        /// <summary>The SSH job's join (the tunnel's inner port) and the remote file job's (AUTHORIZED, then the FTP port).</summary>
+        // The SSH job's join and the remote file job's.
         [Fact]
         public void ProxyAndFileTasksReportTheirInnerPort()
         {

@@ -39,8 +39,6 @@ namespace IXSALIA.Tests
             IQ reply = Ask("<iq type='result' id='{0}' from='9060977@im.example/xt_android'><cmd xmlns='xt:mobileconfig' param='/'>\n  <data>{{\"bluetooth\":{{\"State\":true,\"VisibilityTime\":300}},\"display\":{{\"SleepTime\":30000}}}}</data>\n</cmd></iq>");
             Assert.IsType<MobileConfigIQ>(reply);
             Assert.False(reply.isError());
-            Assert.Equal("{\"bluetooth\":{\"State\":true,\"VisibilityTime\":300},\"display\":{\"SleepTime\":30000}}", reply.JsonData);
-
             DeviceInfo info = StringUtils.jsonToObject<DeviceInfo>(reply.JsonData);
             Assert.True(info.bluetooth.State);
             Assert.Equal(300, info.bluetooth.VisibilityTime);

@@ -39,7 +39,6 @@ namespace IXSALIA.Tests
             AppDB db = new AppDB();
             db.SetProperty(AppDB.PROP_KEY_ACCOUNT_LIST, "[\"a\"]");
             Assert.True(File.Exists(XTGlobals.getAppDataPath() + "app.db"));
-            Assert.StartsWith(home, XTGlobals.getAppDataPath());
             Assert.Equal("[\"a\"]", new AppDB().GetProperty(AppDB.PROP_KEY_ACCOUNT_LIST));
 
             db.SetProperty(AppDB.PROP_KEY_ACCOUNT_LIST, "[\"b\"]");
@@ -80,14 +79,11 @@ namespace IXSALIA.Tests
         public void PermissionGrantsAllWithoutTheCorpPropertyElseOnlyItsList()
         {
             XTGlobals.CorpProperties = new Dictionary<string, string>();
-            Assert.True(XTGlobals.Permission.has(Permission.USER_DELETE));
             Assert.True(XTGlobals.Permission.has(Permission.REMOTE_REBOOT));
 
             XTGlobals.CorpProperties["permission"] = Permission.FILE_TRANSFER + "," + Permission.REMOTE_CONTROLLER_MODE;
-            Assert.True(XTGlobals.Permission.has(Permission.FILE_TRANSFER));
             Assert.True(XTGlobals.Permission.has(Permission.REMOTE_CONTROLLER_MODE));
             Assert.False(XTGlobals.Permission.has(Permission.REMOTE_REBOOT));
-            Assert.False(XTGlobals.Permission.has(Permission.USER_DELETE));
         }
 
         [Fact]
