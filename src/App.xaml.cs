@@ -62,7 +62,7 @@ namespace IXSALIA
             if (e.Args.Length > 0 && e.Args[0].Equals("kill"))
             {
                 killSelf();
-                return;
+                Environment.Exit(0);
             }
 
             base.OnStartup(e);
@@ -223,7 +223,6 @@ namespace IXSALIA
         {
             base.OnExit(e);
             FileSync.Stop();
-            if (notifyIcon == null) return; // start-up stopped after killSelf(): nothing else was started
             notifyIcon.Dispose();
             AgentService.Instance.Logout();
             AgentService.Instance.Uninit();
@@ -291,7 +290,11 @@ namespace IXSALIA
 
         public static bool IsUserLoginByVIP(string uid)
         {
-            return true;
+            // The remembered account's route; an account not in the list starts on the VIP route.
+            string json = AppDB.GetProperty(AppDB.PROP_KEY_ACCOUNT_LIST);
+            List<User> appUsers = (json != null) ? StringUtils.jsonToObject<List<User>>(json) : null;
+            User appUser = (appUsers != null) ? appUsers.Find(u => uid.Equals(u.ID)) : null;
+            return appUser == null || appUser.LoginByVIP;
         }
 
         public static Roster Roster

@@ -176,6 +176,7 @@ namespace IXSALIA {
                     DisableCloseButton ();
                 } else if (state == XTService.XMPP_STATE_OPEN) {
                     App.Roster = new Roster();
+                    App.Queue.Clear();
                     XTGlobals.CorpProperties = new Dictionary<string, string>();
                     App.User.ID = this.uid;
                     App.User.Name = this.uid;

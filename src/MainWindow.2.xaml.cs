@@ -789,19 +789,21 @@ namespace IXSALIA
 
         private void StatusMenu_Loaded(object sender, RoutedEventArgs e)
         {
-            if (autoBusySelectedItem != null)
-            {
-                return;
-            }
+            bool inited = autoBusySelectedItem != null; // the Click handlers are attached at the first open
 
             foreach (MenuItem item in ((MenuItem)sender).Items)
             {
+                item.IsChecked = false;
                 if (item.Tag.Equals(XTGlobals.AUTO_BUSY.ToString()))
                 {
                     item.IsChecked = true;
                     autoBusySelectedItem = item;
                 }
 
+                if (inited)
+                {
+                    continue;
+                }
                 item.Click += delegate(Object co, RoutedEventArgs ce)
                 {
                     if (autoBusySelectedItem != null)
@@ -828,11 +830,6 @@ namespace IXSALIA
         private bool statusMenuInited = false;
         private void StatusMenu_Loaded_1(object sender, RoutedEventArgs e)
         {
-            if (statusMenuInited)
-            {
-                return;
-            }
-
             foreach (var item in ((ContextMenu)sender).Items)
             {
                 if (item is MenuItem)
@@ -841,6 +838,10 @@ namespace IXSALIA
                     if ("SoundTips".Equals(menu.Tag))
                     {
                         menu.IsChecked = XTGlobals.SoundTips == 1;
+                        if (statusMenuInited)
+                        {
+                            continue;
+                        }
                         menu.Click += delegate(Object co, RoutedEventArgs ce)
                         {
                             XTGlobals.SoundTips = menu.IsChecked ? 0 : 1;

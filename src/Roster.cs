@@ -44,6 +44,7 @@ namespace IXSALIA
 			set
 			{
 				totalDevice = value;
+				Groups.First().Total = value;
 				OnPropertyChanged(new PropertyChangedEventArgs("TotalDevice"));
 			}
 		}
@@ -54,6 +55,7 @@ namespace IXSALIA
 			set
 			{
 				totalOnline = value;
+				Groups.First().OnlineCount = value;
 				OnPropertyChanged(new PropertyChangedEventArgs("TotalOnline"));
 			}
 		}
@@ -114,12 +116,13 @@ namespace IXSALIA
 							if (!current.Group.Equals(device.Group)) // 如果分组发生变化
 							{
 								counted = true;
+								leaveGroup(current);
 								current.Group = device.Group;
 
 
 								foreach (GroupDescription gr in App.Roster.Groups)
 								{
-									if (gr.Name.Equals(device.Group))
+									if (gr.Name.Equals(device.Group) && current.IsOnline)
 									{
 										gr.OnlineCount++;
 									}
@@ -155,6 +158,7 @@ namespace IXSALIA
 							GroupDescription group = new GroupDescription();
 							group.Name = device.Group;
 							group.Total += 1;
+							group.OnlineCount = Devices.Count(d => d.IsOnline && device.Group.Equals(d.Group));
 							Groups.Add(group);
 						}
 					}
@@ -176,14 +180,23 @@ namespace IXSALIA
 						App.Roster.TotalDevice--;
 						if (current.IsOnline)
 							App.Roster.TotalOnline--;
-						foreach (GroupDescription gr in Groups)
-						{
-							if (gr.Name.Equals(current.Group))
-								gr.Total--;
-						}
+						leaveGroup(current);
 					}
 				}));
 
+		}
+
+		private void leaveGroup(Device current)
+		{
+			foreach (GroupDescription gr in Groups)
+			{
+				if (gr.Name.Equals(current.Group))
+				{
+					gr.Total--;
+					if (current.IsOnline)
+						gr.OnlineCount--;
+				}
+			}
 		}
 
 		public void updatePresence(Presence presence)

@@ -13,7 +13,7 @@ namespace IXSALIA.amt
     public partial class PowerManagerUC : UserControl
     {
         /// <summary>
-        /// Runs once at construction to read the power state and set which buttons are enabled.
+        /// Reads the power state and sets which buttons are enabled: at construction, and after a failed operation.
         /// </summary>
         private BackgroundWorker bw = new BackgroundWorker();
         IAMTInstance amt = null;
@@ -196,16 +196,19 @@ namespace IXSALIA.amt
                 }
                 else
                 {
-                    // This is a plain Exception, not a ManageabilityException, so the catch below
-                    // does not handle it and it leaves this method.
                     throw new Exception(powerOption.ToString() + ": Requested operation is not allowed" +
                         " in AMT system's current state.");
                 }
             }
-            catch (Intel.Manageability.Exceptions.ManageabilityException e)
+            catch (Exception e)
             {
                 Console.WriteLine("Perform power operation failed");
                 Console.WriteLine("\n" + e.Message);
+                // The machine may have changed state elsewhere (SOL, another console): show it again.
+                if (!bw.IsBusy)
+                {
+                    bw.RunWorkerAsync();
+                }
             }
         }
         /// <summary>

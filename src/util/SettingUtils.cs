@@ -72,11 +72,12 @@ namespace IXSALIA.util
         }
 
         /// <summary>
-        /// Keys and the mouse wheel on the remote screen are sent to the remote side from the start.
+        /// Keys and the mouse wheel on the remote screen are sent to the remote side from the start;
+        /// on unless the user has turned it off.
         /// </summary>
         public static bool ForceRemoteInput
         {
-            get { return "1".Equals(App.AppDB.GetProperty(PROP_KEY_FORCE_REMOTE_INPUT)); }
+            get { return !"0".Equals(App.AppDB.GetProperty(PROP_KEY_FORCE_REMOTE_INPUT)); }
             set { App.AppDB.SetProperty(PROP_KEY_FORCE_REMOTE_INPUT, value ? "1" : "0"); }
         }
     }

@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using Intel.Manageability.Exceptions;
 
 namespace Intel.Manageability.Redirection
@@ -63,7 +64,14 @@ namespace Intel.Manageability.Redirection
             }
             CurrentSessionState = SOLState.Established;
             Raise(SOLState.Established, null);
-            Raise(SOLState.Running, Encoding.ASCII.GetBytes(screen));
+            // A device sends its console output a little after the session opens.
+            Task.Delay(200).ContinueWith(t =>
+            {
+                if (CurrentSessionState == SOLState.Established)
+                {
+                    Raise(SOLState.Running, Encoding.ASCII.GetBytes(screen));
+                }
+            });
         }
 
         public void StopSOL()

@@ -18,7 +18,8 @@
  *   user name), then INNER_INIT with the port of an FTP server on this machine (RALDEZO_FILE_PORT,
  *   21 when unset); UninitRemoteFileManager reports STREAM_DISCONNECT.
  * It captures no screen, relays no bytes and runs no server. The data a report points to lives
- * until its callback returns; the app reads it there.
+ * until its callback returns; the app reads it there. Uninit stops the reports and waits for the
+ * threads still running, so that the library can be freed after it.
  *
  * Linux: gcc -shared -fPIC -pthread -o libRaldeZo.so raldezo.c (the test build does this).
  * Windows: cl /LD raldezo.c /Fe:RaldeZo.dll, or gcc -shared -o RaldeZo.dll raldezo.c.
@@ -69,6 +70,7 @@ static task_cb on_stream_proxy;
 static int login_state = E_XMPP_LOGIN_NONE;
 static int last_state = E_XMPP_LOGIN_NONE;
 static unsigned last_id = 0;
+static volatile int closing; /* set by Uninit: nothing more is reported */
 
 static unsigned next_id(void) { return ++last_id; }
 
@@ -98,18 +100,23 @@ static char token[] = "anonymous";
 
 static void vnc_event(unsigned id, int event, int msg, intptr_t param0, intptr_t param1)
 {
-    if (on_vnc_event) on_vnc_event(id, event, msg, (void *)param0, (void *)param1);
+    if (on_vnc_event && !closing) on_vnc_event(id, event, msg, (void *)param0, (void *)param1);
 }
 
 static void task_event(task_cb callback, struct job *job, int event, void *data)
 {
-    if (callback) callback(job->jid, job->id, event, data);
+    if (callback && !closing) callback(job->jid, job->id, event, data);
 }
 
+/* report threads not yet ended */
 #ifdef _WIN32
 static void pause_ms(int ms) { Sleep(ms); }
+static volatile LONG running;
+static void count_running(LONG n) { InterlockedExchangeAdd(&running, n); }
 #else
 static void pause_ms(int ms) { usleep(ms * 1000); }
+static volatile int running;
+static void count_running(int n) { __sync_fetch_and_add(&running, n); }
 #endif
 
 /* Rows of 3-byte pixels without padding, as PaintPanel and RemoteControlCanvas read them. */
@@ -118,7 +125,7 @@ static void blank_frame(unsigned id)
     int size = FRAME_WIDTH * FRAME_HEIGHT * 3;
     unsigned char *frame = malloc(size);
     memset(frame, 0xFF, size);
-    if (on_vnc_frame) on_vnc_frame(id, frame, size, 0, 0, FRAME_WIDTH, FRAME_HEIGHT, FRAME_RAW);
+    if (on_vnc_frame && !closing) on_vnc_frame(id, frame, size, 0, 0, FRAME_WIDTH, FRAME_HEIGHT, FRAME_RAW);
     free(frame);
 }
 
@@ -163,6 +170,7 @@ static void run_job(struct job *job)
         break;
     }
     free(job);
+    count_running(-1);
 }
 
 #ifdef _WIN32
@@ -178,6 +186,7 @@ static unsigned report_later(int kind, unsigned id, const char *jid, int port)
     job->id = id;
     job->port = port;
     snprintf(job->jid, sizeof job->jid, "%s", jid);
+    count_running(1);
 #ifdef _WIN32
     CloseHandle(CreateThread(NULL, 0, job_thread, job, 0, NULL));
 #else
@@ -210,7 +219,14 @@ API void SetFileCallback(file_cb state, file_progress_cb progress) { on_file = s
 API void SetRemoteFileCallback(task_cb remote_file, task_cb stream_proxy) { on_remote_file = remote_file; on_stream_proxy = stream_proxy; }
 
 API int Init(int log_level) { return 0; }
-API void Uninit(void) { }
+API void Uninit(void)
+{
+    /* A thread held in a callback that waits for the app's UI thread (busy here) is not waited for long. */
+    int waited;
+    closing = 1;
+    for (waited = 0; running > 0 && waited < 2000; waited += 10) pause_ms(10);
+    pause_ms(10); /* the last thread leaves job_thread */
+}
 API void SetProxyConfig(void *config) { }
 API int SetPortInfo(const char *info) { return 0; }
 API int SetVIP(int vip) { return 0; }

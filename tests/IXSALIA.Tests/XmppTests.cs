@@ -186,6 +186,13 @@ namespace IXSALIA.Tests
         }
 
         [Fact]
+        public void RenamingADeviceSendsARosterSetForItsBareJid()
+        {
+            new Roster().rename(new Device { JID = "10000@im.example/xt_c", Group = "A组" }, "前台");
+            Assert.Contains(sent, line => line.Contains(" type=\"set\"><query xmlns=\"jabber:iq:roster\" ><item jid=\"10000@" + XTGlobals.XMPP_DOMAIN + "\" name=\"前台\"><group>A组</group></item>"));
+        }
+
+        [Fact]
         public void ShutdownCarriesTheAuthorizationCodeAsToken()
         {
             // As ShutdownWindow.btnSend_Click sends it, with the code "1234".
