@@ -68,23 +68,33 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
         private void rb5Min_Checked_1(object sender, RoutedEventArgs e)
         {
             // The fragment comes from the Uid in XAML, e.g. "\"VisibilityTime\":5"; the local
-            // model is updated before sending, whatever the reply.
+            // model's bluetooth part, when the phone sent one, is updated before sending, whatever
+            // the reply.
             param = "\"VisibilityTime\":" + rb5Min.Uid;
-            device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb5Min.Uid.ToString());
+            if (device.Deviceinfo.bluetooth != null)
+            {
+                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb5Min.Uid.ToString());
+            }
             doQuery();
         }
 
         private void rb1Hour_Checked_1(object sender, RoutedEventArgs e)
         {
             param = "\"VisibilityTime\":" + rb1Hour.Uid;
-            device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb1Hour.Uid.ToString());
+            if (device.Deviceinfo.bluetooth != null)
+            {
+                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb1Hour.Uid.ToString());
+            }
             doQuery();
         }
 
         private void rbNeverout_Checked_1(object sender, RoutedEventArgs e)
         {
             param = "\"VisibilityTime\":" + rbNeverout.Uid;
-            device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rbNeverout.Uid.ToString());
+            if (device.Deviceinfo.bluetooth != null)
+            {
+                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rbNeverout.Uid.ToString());
+            }
             doQuery();
         }
 
@@ -102,7 +112,10 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
         private void rb2Min_Click_1(object sender, RoutedEventArgs e)
         {
             param = "\"VisibilityTime\":" + rb2Min.Uid;
-            device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb2Min.Uid.ToString());
+            if (device.Deviceinfo.bluetooth != null)
+            {
+                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb2Min.Uid.ToString());
+            }
             doQuery();
         }
     }
