@@ -34,10 +34,14 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
                 {
                     XMPPError error = iqResult.getError();
                     // A no_acceptable error starts a new mobile authorization for this device;
-                    // other errors are dropped.
+                    // other errors are shown, as the phone did not apply the change.
                     if (XMPPError.Condition.no_acceptable.Equals(error.getCondition()))
                     {
                         App.Roster.MobileAuth(device);
+                    }
+                    else
+                    {
+                        this.Dispatcher.BeginInvoke((Action)(() => MessageBox.Show("手机未能应用该设置：" + error.getCondition(), "系统提示")));
                     }
                     return;
                 }

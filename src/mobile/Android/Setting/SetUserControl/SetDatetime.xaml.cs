@@ -33,11 +33,15 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
                 if (iqResult.isError())
                 {
                     XMPPError error = iqResult.getError();
-                    // no_acceptable triggers a new mobile authorization; other errors end
-                    // silently.
+                    // no_acceptable triggers a new mobile authorization; other errors are
+                    // shown, as the phone did not apply the change.
                     if (XMPPError.Condition.no_acceptable.Equals(error.getCondition()))
                     {
                         App.Roster.MobileAuth(device);
+                    }
+                    else
+                    {
+                        this.Dispatcher.BeginInvoke((Action)(() => MessageBox.Show("手机未能应用该设置：" + error.getCondition(), "系统提示")));
                     }
                     return;
                 }
