@@ -363,6 +363,7 @@ namespace IXSALIA.raldezo
             new vncKeyMapping_t(XK_Print, 0x1C),
             new vncKeyMapping_t(XK_Execute, 0x1D),
             new vncKeyMapping_t(XK_Insert, 0x1F),
+            new vncKeyMapping_t(XK_Delete, 0x20),
             new vncKeyMapping_t(XK_Help, 0x21),
             new vncKeyMapping_t(XK_Break, 0x01),
             new vncKeyMapping_t(XK_Num_Lock, 0x72),

@@ -438,12 +438,12 @@ namespace IXSALIA.raldezo
                   myLock.AcquireWriterLock(1000);
                   byte* ptmp = (byte*)buf;
 
-                  UnmanagedMemoryStream us = new UnmanagedMemoryStream(ptmp, size);
-                  Bitmap bottomLayer = new Bitmap(us);
+                  using UnmanagedMemoryStream us = new UnmanagedMemoryStream(ptmp, size);
+                  using Bitmap bottomLayer = new Bitmap(us);
 
                   if (frameBuffer != null)
                   {
-                     Graphics gr = Graphics.FromImage(frameBuffer);
+                     using Graphics gr = Graphics.FromImage(frameBuffer);
 
                      gr.DrawImage(bottomLayer, rect);
                      gr.Flush();
@@ -454,6 +454,7 @@ namespace IXSALIA.raldezo
                }
                catch (Exception ex)
                {
+                  if (myLock.IsWriterLockHeld) myLock.ReleaseWriterLock();
                   System.Console.WriteLine(ex.ToString());
                }
             }
@@ -483,6 +484,7 @@ namespace IXSALIA.raldezo
          }
          catch (Exception ex)
          {
+            if (myLock.IsWriterLockHeld) myLock.ReleaseWriterLock();
             System.Console.WriteLine(ex.ToString());
          }
       }
@@ -734,6 +736,7 @@ namespace IXSALIA.raldezo
          {
             components.Dispose();
          }
+         if (disposing) updateTimer.Stop(); // the running timer roots the panel through its Tick handler
          base.Dispose(disposing);
       }
 

@@ -38,8 +38,10 @@ namespace IXSALIA.raldezo
             frameWidth = width;
             frameHeight = height;
 
-            // Each call builds a new PaintPanel. Zoom mode and control state set before this call
-            // were only cached, and are pushed into the panel here.
+            // Each call builds a new PaintPanel; disposing the previous one also removes it from
+            // Controls. Zoom mode and control state set before this call were only cached, and are
+            // pushed into the panel here.
+            if (paintPanel != null) paintPanel.Dispose();
             paintPanel = new PaintPanel(this, xtvclientid);
             paintPanel.AutoSize = true;
             paintPanel.AutoScroll = true;
