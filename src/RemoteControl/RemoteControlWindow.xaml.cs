@@ -189,7 +189,7 @@ namespace IXSALIA.RemoteControl
             var wih = new WindowInteropHelper(this);
             IntPtr hWnd = wih.Handle;
 
-            if (this.vncClientID > 0 || ((this.CanvasPaint.ScreenWidth > 0) && (this.CanvasPaint.ScreenHeight > 0)))
+            if (this.vncClientID > 0 && ((this.CanvasPaint.ScreenWidth > 0) && (this.CanvasPaint.ScreenHeight > 0)))
             {
                 Win32.RECT rc;
                 rc.left = 0;

@@ -130,12 +130,14 @@ namespace IXSALIA.device
         }
 
         /// <summary>
-        /// Removes the VNC listener, disposes the frame host and clears the canvas. The view cannot
+        /// Removes the VNC listener and the app-activation handler, disposes the frame host and
+        /// clears the canvas. The view cannot
         /// show a session afterwards. moveTab_Closing calls this when no tab is left to return to.
         /// </summary>
         public void Dispose_Memory()
         {
             VNCEventDispatcher.removeListener(this);
+            App.AppActivatedHandler -= new EventHandler(this.App_AppActivatedHandler);
             this.remoteTabItem = null;
             this.authWind = null;
             this.loadingWind = null;
@@ -744,6 +746,7 @@ namespace IXSALIA.device
             iq.setType(IXSALIA.xmpp.IQ.Type.GET);
             if (act.Equals(LimitIQ.ACT_START))
             {
+                uint clientid = this.vncClientID;
                 new IQTaskListener
                 {
                     Callback = delegate (IQ iqResult)
@@ -765,6 +768,12 @@ namespace IXSALIA.device
                                 myTimer.Interval = TimeSpan.FromMilliseconds(1000.0);
                                 myTimer.Tick += delegate(object a, EventArgs b)
                                 {
+                                    // A countdown left from an earlier session stops here.
+                                    if (this.vncClientID != clientid)
+                                    {
+                                        myTimer.Stop();
+                                        return;
+                                    }
                                     // ts starts at Interval seconds and loses one second per tick.
                                     // The check fires once it drops below zero. With Interval =
                                     // 300 that is the 301st tick, about 301 s; with Interval = 0
@@ -1331,7 +1340,7 @@ namespace IXSALIA.device
             }
         }
 
-        private void CommandBinding_CanExecute_1(object sender, CanExecuteRoutedEventArgs e)
+        private void CommandBinding_Executed_1(object sender, ExecutedRoutedEventArgs e)
         {
             ScreenShot.SendScreenshot(App.User.JID, this.device.JID);
         }

@@ -292,7 +292,7 @@ namespace IXSALIA.monitor
 
             if (e.Key == Key.Escape)
             {
-                App.Fullscreen = !App.Fullscreen;
+                App.Fullscreen = false;
 
                 foreach (Device d in MonitorListBox.Items)
                 {

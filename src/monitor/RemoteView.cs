@@ -290,7 +290,8 @@ namespace IXSALIA.monitor {
             }
             IXSALIA.xmpp.ext.EventIQ.Send(this.device.JID, "远程控制对方的计算机", IXSALIA.xmpp.ext.EventIQ.EventType.controller);
             this.sendLimitIQ(IXSALIA.xmpp.ext.LimitIQ.ACT_START);
-            this.RemoteCanvas.IsControl = !(this.RemoteCanvas.IsControl);
+            this.RemoteCanvas.IsControl = true;
+            this.changeMenuGetCtrlAuthText();
             this.bottomTool.Visibility = System.Windows.Visibility.Visible;
             if ((this.authWind != null)) {
                 this.authWind.xClose();
@@ -304,6 +305,7 @@ namespace IXSALIA.monitor {
             IXSALIA.xmpp.ext.LimitIQ reqLimit = new IXSALIA.xmpp.ext.LimitIQ(this.device.JID, act);
             reqLimit.setType(IXSALIA.xmpp.IQ.Type.GET);
             if (act.Equals(IXSALIA.xmpp.ext.LimitIQ.ACT_START)) {
+                uint clientid = this.vncClientID;
                 IXSALIA.xmpp.IQTaskListener listener = new IXSALIA.xmpp.IQTaskListener();
                 listener.Callback = new IXSALIA.xmpp.IQCallBack(delegate(IXSALIA.xmpp.IQ iqResult) {
                             if (iqResult.isError()) {
@@ -316,6 +318,10 @@ namespace IXSALIA.monitor {
                                             System.Windows.Threading.DispatcherTimer myTimer = new System.Windows.Threading.DispatcherTimer();
                                             myTimer.Interval = System.TimeSpan.FromMilliseconds((double)(1000));
                                             myTimer.Tick += new System.EventHandler(delegate(object a, System.EventArgs b) {
+                                                        if (this.vncClientID != clientid) {
+                                                            myTimer.Stop();
+                                                            return;
+                                                        }
                                                         ts = ts.Subtract(new System.TimeSpan(0, 0, 1));
                                                         if ((ts.TotalSeconds < 0)) {
                                                             myTimer.Stop();
@@ -393,7 +399,7 @@ namespace IXSALIA.monitor {
             this.changeMenuGetCtrlAuthText();
         }
         private void changeMenuGetCtrlAuthText() {
-            this.mmenuGetCtrlAuth.Header =(this.RemoteCanvas.IsControl ? "获取控制权" : "释放控制");
+            this.mmenuGetCtrlAuth.Header =(this.RemoteCanvas.IsControl ? "释放控制" : "获取控制权");
         }
         private void changeRemoteControAuth() {
             this.RemoteCanvas.IsControl = !(this.RemoteCanvas.IsControl);
