@@ -291,12 +291,12 @@ namespace IXSALIA.amt
                             { // Background
                                 _currentBColor = (byte)(attrib - 40);
                             }
-                            else if (attrib >= 90 && attrib <= 99)
+                            else if (attrib >= 90 && attrib <= 97)
                             { // Bright Foreground
                                 // 90 gives 8, and 97 gives 15.
                                 _currentFColor = (byte)(attrib - 82);
                             }
-                            else if (attrib >= 100 && attrib <= 109)
+                            else if (attrib >= 100 && attrib <= 107)
                             { // Bright Background
                                 // 100 gives 8, and 107 gives 15.
                                 _currentBColor = (byte)(attrib - 92);
@@ -698,6 +698,7 @@ namespace IXSALIA.amt
                 {
                     Font fnt = new Font("Courier New", 12, System.Drawing.FontStyle.Bold);
                     Bitmap img = null;
+                    Graphics gfx = null;
 
                     try
                     {
@@ -710,7 +711,7 @@ namespace IXSALIA.amt
                         // A 12 × 22 cell gives a 960 × 550 image. On OS major version 6 cells are
                         // 15 wide, giving 1200 × 550.
                         img = new Bitmap(fontWidth * 80, fontHeight * 25);
-                        Graphics gfx = Graphics.FromImage(img);
+                        gfx = Graphics.FromImage(img);
                         for (int xx = 0; xx < 80; ++xx)
                         {
                             for (int yy = 0; yy < 25; ++yy)
@@ -737,6 +738,8 @@ namespace IXSALIA.amt
                     }
                     finally
                     {
+                        if (gfx != null)
+                            gfx.Dispose();
                         fnt.Dispose();
                         if (img != null)
                             img.Dispose();
