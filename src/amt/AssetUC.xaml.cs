@@ -24,6 +24,7 @@ namespace IXSALIA.amt
             bgWork.WorkerReportsProgress = true;
             bgWork.WorkerSupportsCancellation = true;
             bgWork.DoWork += new System.ComponentModel.DoWorkEventHandler(bw_DoWork);
+            bgWork.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(bw_RunWorkerCompleted);
             if (!this.bgWork.IsBusy)
             {
                 this.bgWork.RunWorkerAsync();
@@ -37,6 +38,17 @@ namespace IXSALIA.amt
         private void bw_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             initTree();
+        }
+
+        /// <summary>
+        /// Runs on the UI thread once the worker ends. A read that failed on the device is shown here.
+        /// </summary>
+        private void bw_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message);
+            }
         }
 
         /// <summary>
@@ -254,12 +266,12 @@ namespace IXSALIA.amt
         private void btnReflash_Click(object sender, RoutedEventArgs e)
         {
             // The tree is cleared first so the reload does not add a second copy of each section.
-            if (this.treeInventory.Items.Count > 0)
+            // While the previous load is still running the click does nothing, and that load
+            // finishes the tree.
+            if (this.treeInventory.Items.Count > 0 && !this.bgWork.IsBusy)
             {
                 this.treeInventory.Items.Clear();
             }
-            // If the previous load is still running, no new one starts, and any sections it has
-            // not yet posted are still added to the cleared tree.
             if (!this.bgWork.IsBusy)
             {
                 this.bgWork.RunWorkerAsync();

@@ -27,6 +27,7 @@ namespace IXSALIA.amt
             bw.WorkerReportsProgress = true;
             bw.WorkerSupportsCancellation = true;
             bw.DoWork += new DoWorkEventHandler(bw_DoWork);
+            bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bw_RunWorkerCompleted);
             if (!bw.IsBusy)
             {
                 bw.RunWorkerAsync();
@@ -37,6 +38,18 @@ namespace IXSALIA.amt
         {
             this.InitLog();
         }
+
+        /// <summary>
+        /// Runs on the UI thread once the worker ends. A read that failed on the device is shown here.
+        /// </summary>
+        private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message);
+            }
+        }
+
         private void InitLog()
         {
             // Runs on the worker thread. Only plain data is built here, and no control is touched
@@ -88,15 +101,18 @@ namespace IXSALIA.amt
             System.Windows.Forms.SaveFileDialog sf = new System.Windows.Forms.SaveFileDialog() { Filter = "Excel Workbook (*.xlsx)|*.xlsx*", FileName = "EventLog.csv" };
             if (sf.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                var fs = new System.IO.StreamWriter(sf.FileName);
-                fs.WriteLine("TimeStamp , EntityType , Entity , Severity , EventOffset , EntityInstance , SensorType , DeviceAddress");
-                // Writes out what the grid holds now, not a fresh read from the device.
-                foreach (EventItemWrapper item in (List<EventItemWrapper>)lstEvents.ItemsSource)
+                using (var fs = new System.IO.StreamWriter(sf.FileName))
                 {
-                    fs.WriteLine(item.TimeStamp + "," + item.EntityType + "," + item.Entity + "," + item.Severity + "," + item.EventOffset + "," + item.Record.EntityInstance.ToString() + "," + item.SensorType + "," + item.DeviceAddress);
+                    fs.WriteLine("TimeStamp , EntityType , Entity , Severity , EventOffset , EntityInstance , SensorType , DeviceAddress");
+                    // Writes out what the grid holds now, not a fresh read from the device; before
+                    // the first load has filled the grid only the header line is written.
+                    foreach (EventItemWrapper item in (List<EventItemWrapper>)lstEvents.ItemsSource ?? new List<EventItemWrapper>())
+                    {
+                        fs.WriteLine(item.TimeStamp + "," + item.EntityType + "," + item.Entity + "," + item.Severity + "," + item.EventOffset + "," + item.Record.EntityInstance.ToString() + "," + item.SensorType + "," + item.DeviceAddress);
+                    }
+                    fs.Flush();
+                    fs.Close();
                 }
-                fs.Flush();
-                fs.Close();
             }
         }
 

@@ -24,6 +24,7 @@ namespace IXSALIA.amt
             bw.WorkerReportsProgress = true;
             bw.WorkerSupportsCancellation = true;
             bw.DoWork += new DoWorkEventHandler(bw_DoWork);
+            bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bw_RunWorkerCompleted);
             if (!bw.IsBusy)
             {
                 bw.RunWorkerAsync();
@@ -71,14 +72,28 @@ namespace IXSALIA.amt
             }
         }
 
+        /// <summary>
+        /// Runs on the UI thread once the worker ends. A state that could not be read is shown here.
+        /// </summary>
+        void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                Console.WriteLine(e.Error.Message);
+                txtCurrntState.Text = "读取电源状态失败";
+            }
+        }
+
         private void btnPowerOn_Click(object sender, RoutedEventArgs e)
         {
             // When BIOS is chosen, the next-boot settings are sent before the power command so
-            // they take effect on the boot it causes.
+            // they take effect on the boot it causes; if they are refused, no power command is sent.
             if (optBIOS.IsChecked == true)
             {
-                SetEnterBoot();
-                PerformPowerOperation(PowerOption.PowerUp);
+                if (SetEnterBoot())
+                {
+                    PerformPowerOperation(PowerOption.PowerUp);
+                }
             }
             else
             {
@@ -90,8 +105,10 @@ namespace IXSALIA.amt
         {
             if (optBIOS.IsChecked == true)
             {
-                SetEnterBoot();
-                PerformPowerOperation(PowerOption.PowerDown);
+                if (SetEnterBoot())
+                {
+                    PerformPowerOperation(PowerOption.PowerDown);
+                }
             }
             else
             {
@@ -103,8 +120,10 @@ namespace IXSALIA.amt
         {
             if (optBIOS.IsChecked == true)
             {
-                SetEnterBoot();
-                PerformPowerOperation(PowerOption.Reset);
+                if (SetEnterBoot())
+                {
+                    PerformPowerOperation(PowerOption.Reset);
+                }
             }
             else
             {
@@ -258,9 +277,10 @@ namespace IXSALIA.amt
         }
         /// <summary>
         /// Builds a one-time boot request from the device's capabilities. Each option is set only
-        /// when the capability reports support for it.
+        /// when the capability reports support for it. Returns false, with the failure shown, when
+        /// the device refuses the request.
         /// </summary>
-        public void SetEnterBoot()
+        public bool SetEnterBoot()
         {
             Intel.Manageability.BootControl.BootCapabilities boot = amt.BootControl.BootCapabilities;
             Intel.Manageability.BootControl.BootSource source;
@@ -290,16 +310,18 @@ namespace IXSALIA.amt
             {
                 verbosity = Intel.Manageability.BootControl.FirmwareVerbosityEnum.Verbosity_Verbose;
             }
-            // A failure is only logged, so the caller's power operation still runs afterward.
             try
             {
                 amt.BootControl.SetNextBoot(source, options, verbosity);
                 Console.WriteLine("Set next boot succeed");
+                return true;
             }
             catch (Intel.Manageability.Exceptions.ManageabilityException e)
             {
                 Console.WriteLine("Set next boot failed");
                 Console.WriteLine(e.Message);
+                txtCurrntState.Text = "设置BIOS启动失败";
+                return false;
             }
             
         }

@@ -39,14 +39,15 @@ namespace IXSALIA.amt
         /// <summary>
         /// Enables the SOL interface, subscribes to status changes, then starts the session. The
         /// handler is attached before StartSOL so state changes raised while the session starts are
-        /// received. Each call adds one subscription and DisconnectSOL removes one, so connects and
-        /// disconnects have to pair up or every status event is handled more than once.
+        /// received. Any earlier subscription is removed first, so a connect after a failed start or
+        /// a failed disconnect still leaves exactly one and each status event is handled once.
         /// </summary>
         private void ConnectionSOL()
         {
             try
             {
                 ((IRedirectionAdmin)amt.RedirectionSOL).SetInterfaceState(true);
+                amt.RedirectionSOL.OnStatusChange -= new EventHandler<SOLEventArgs>(RedirectionSOL_OnStatusChange);
                 amt.RedirectionSOL.OnStatusChange += new EventHandler<SOLEventArgs>(RedirectionSOL_OnStatusChange);
                 amt.RedirectionSOL.StartSOL();
                 // This text only means StartSOL returned without throwing; the buttons switch when
@@ -102,9 +103,8 @@ namespace IXSALIA.amt
                 firmwareVerbosity = FirmwareVerbosityEnum.FirmwareVerbosityTypeVerbose;
             }
 
-            // Only ManageabilityException is caught and logged, and the caller then goes on to the
-            // power action although the next-boot settings were not applied. Any other exception
-            // type reaches the caller.
+            // A failure is logged and passed on, so the caller reports it and skips the power
+            // action that would not open the firmware setup.
             try
             {
                 amt.BootControl.SetNextBoot(bootSrc, bootOpts, firmwareVerbosity);
@@ -114,6 +114,7 @@ namespace IXSALIA.amt
             {
                 System.Console.WriteLine("Set next boot failed");
                 System.Console.WriteLine(ex.Message);
+                throw;
             }
         }
 
@@ -395,10 +396,11 @@ namespace IXSALIA.amt
         {
             try
             {
-                // Only Established counts as connected here; every other state, Running included,
-                // shows the Connect button. If reading the state throws, both buttons keep their
-                // XAML defaults and stay visible.
-                if (amt.RedirectionSOL.CurrentSessionState == SOLState.Established)
+                // Established and Running count as connected here; every other state shows the
+                // Connect button. If reading the state throws, both buttons keep their XAML
+                // defaults and stay visible.
+                if (amt.RedirectionSOL.CurrentSessionState == SOLState.Established
+                    || amt.RedirectionSOL.CurrentSessionState == SOLState.Running)
                 {
                     //SOL连接状态
                     btnConnect.IsEnabled = false;

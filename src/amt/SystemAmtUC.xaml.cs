@@ -28,6 +28,7 @@ namespace IXSALIA.amt
 			bgWork.WorkerReportsProgress = true;
 			bgWork.WorkerSupportsCancellation = true;
 			bgWork.DoWork += new DoWorkEventHandler(bw_DoWork);
+			bgWork.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bw_RunWorkerCompleted);
 
 			// RunWorkerAsync throws InvalidOperationException if the worker is already running, so
 			// every start is guarded by IsBusy.
@@ -40,6 +41,16 @@ namespace IXSALIA.amt
 		private void bw_DoWork(object sender, DoWorkEventArgs e)
 		{
 			this.InitTree();
+		}
+
+		// Runs on the UI thread once the worker ends. A query that failed on the device stops the
+		// sections after it, and its message is shown here.
+		private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			if (e.Error != null)
+			{
+				System.Windows.MessageBox.Show(e.Error.Message);
+			}
 		}
 
 		private void InitTree()
@@ -236,7 +247,7 @@ namespace IXSALIA.amt
 							itemBios.Items.Add(CreateTreeItem("Can_Setup_VTx", VproTable.Bios.Can_Setup_VTx.ToString()));
 							itemBios.Items.Add(CreateTreeItem("Can_Setup_TXT", VproTable.Bios.Can_Setup_TXT.ToString()));
 							itemBios.Items.Add(CreateTreeItem("Can_Setup_TPM", VproTable.Bios.Can_Setup_TPM.ToString()));
-							itemBios.Items.Add(CreateTreeItem("Can_Setup_ME", VproTable.Bios.VA_Extensions.ToString()));
+							itemBios.Items.Add(CreateTreeItem("Can_Setup_ME", VproTable.Bios.Can_Setup_ME.ToString()));
 							itemBios.Items.Add(CreateTreeItem("SPI_Flash_Reserves_Platform_Data_Region", VproTable.Bios.SPI_Flash_Reserves_Platform_Data_Region.ToString()));
 							// For GillTrace, the raw version number is listed as well as the enum
 							// name. Every other value shows only the enum name.
@@ -375,8 +386,9 @@ namespace IXSALIA.amt
 		private void btnReflash_Click(object sender, RoutedEventArgs e)
 		{
 			// The old nodes are cleared before the worker starts again, because InitTree only ever
-			// appends new top-level nodes.
-			if (treeInventory.Items.Count > 0)
+			// appends new top-level nodes. While a load is still running the click does nothing,
+			// and that load finishes the tree.
+			if (treeInventory.Items.Count > 0 && !bgWork.IsBusy)
 			{
 				treeInventory.Items.Clear();
 			}

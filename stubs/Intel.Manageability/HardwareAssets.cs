@@ -111,7 +111,7 @@ namespace Intel.Manageability.HardwareAssets
                 GillTrace
             }
 
-            public bool Can_Setup_VTd, Can_Setup_VTx, Can_Setup_TXT, Can_Setup_TPM, VA_Extensions, SPI_Flash_Reserves_Platform_Data_Region;
+            public bool Can_Setup_VTd, Can_Setup_VTx, Can_Setup_TXT, Can_Setup_TPM, Can_Setup_ME, VA_Extensions, SPI_Flash_Reserves_Platform_Data_Region;
             public VA_VersionEnum VA_Version;
             public int Raw_VA_Version;
         }
@@ -161,7 +161,7 @@ namespace Intel.Manageability.HardwareAssets
                     KVM_supported = true, Local_Wakeup_Timer_supported = true, FWVersion = new VproVerificationTable.FirmwareVersion { MajorVersion = 8, MinorVersion = 1, Build = 1250 } },
                 Tpm = new VproVerificationTable.TpmCapabilities { TPM_on_board = true, TPM_enabled = true, TCG_Spec_Major_Version = 1, TCG_Spec_Minor_Version = 2 },
                 NetDevs = new VproVerificationTable.NetDevCapabilities { PCI_Device_Device_Number = 25, PCI_Device_ID_Number = 0x1502, WiredNIC = true },
-                Bios = new VproVerificationTable.BiosCapabilities { Can_Setup_VTd = true, Can_Setup_VTx = true, Can_Setup_TXT = true, Can_Setup_TPM = true,
+                Bios = new VproVerificationTable.BiosCapabilities { Can_Setup_VTd = true, Can_Setup_VTx = true, Can_Setup_TXT = true, Can_Setup_TPM = true, Can_Setup_ME = true,
                     VA_Version = VproVerificationTable.BiosCapabilities.VA_VersionEnum.GillTrace, Raw_VA_Version = 3 }
             };
         }
