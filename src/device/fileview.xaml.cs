@@ -197,6 +197,9 @@ namespace IXSALIA.device
                 // Get the dragged ListViewItem 
                 ListView listView = sender as ListView;
                 ListViewItem listViewItem = FindAnchestor<ListViewItem>((DependencyObject)e.OriginalSource);
+                // Pressed on the scrollbar or header rather than a row: there is nothing to drag.
+                if (listViewItem == null)
+                    return;
                 if (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance ||
                     Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance)
                 {
@@ -242,8 +245,10 @@ namespace IXSALIA.device
             if (e.Data.GetDataPresent("myFormat"))
             {
                 SystemFile file = e.Data.GetData("myFormat") as SystemFile;
-                ListView listView = sender as ListView;
-                listView.Items.Add(file);
+                // The remote grid shows the remote listing (ItemsSource), so the dropped local entry
+                // is selected and uploaded into the current remote folder as the upload button does.
+                LocalDataGrid.SelectedItem = file;
+                UploadBtn_Click(sender, e);
             }
         }
         private void RemoteDataGrid_ContextMenuOpening(object sender, System.Windows.Controls.ContextMenuEventArgs e)
@@ -729,8 +734,8 @@ namespace IXSALIA.device
         {
             if (authWnd != null && authWnd.IsVisible)
                 authWnd.xClose();
-            // The task is started only when a code is present; the loading window's tips are
-            // updated but it is not shown here.
+            // The task is started only when a code is present; setTips also shows the loading
+            // window when it is hidden, so progress, errors and cancel go through it.
             if (!String.IsNullOrEmpty(device.Authorize))
             {
                 uFileManagerTaskID = AgentService.Instance.InitRemoteFileManager(device.JID, device.Authorize);

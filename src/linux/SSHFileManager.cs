@@ -223,12 +223,14 @@ namespace IXSALIA.linux
             {
                 return;
             }
-            if (!Directory.Exists(localPath))
-            {
-                Directory.CreateDirectory(localPath);
-            }
             try
             {
+                // Inside the try: this also runs in a subfolder's listing callback, where an
+                // uncaught error (a read-only folder, a name Windows refuses) would end the process.
+                if (!Directory.Exists(localPath))
+                {
+                    Directory.CreateDirectory(localPath);
+                }
                 sftp.BeginListDirectory(remotePath, delegate(IAsyncResult result)
                 {
                     IEnumerable<Renci.SshNet.Sftp.SftpFile> fiels;
@@ -259,7 +261,16 @@ namespace IXSALIA.linux
                                 else if (file.IsRegularFile)
                                 {
                                     String fileImageStr = "";
-                                    ImageSource imgicon = FileSystemManager.GetFileImageSource(file.FullName, ref fileImageStr);
+                                    ImageSource imgicon = null;
+                                    // As in LoadList, a failed icon lookup leaves Icon null, so the
+                                    // rest of the folder is still queued.
+                                    try
+                                    {
+                                        imgicon = FileSystemManager.GetFileImageSource(file.FullName, ref fileImageStr);
+                                    }
+                                    catch (Exception)
+                                    {
+                                    }
                                     SystemFile systemFile = new SystemFile()
                                     {
                                         Icon = imgicon,
@@ -293,51 +304,53 @@ namespace IXSALIA.linux
         private Boolean isLocalRefresh, isRemoteRefresh;
 
         /// <summary>
-        /// Runs on the one worker thread. Each finished transfer calls this again from its finally
-        /// block, so tasks run one at a time in queue order. When the queue is empty the flag is
+        /// Runs on the one worker thread and takes tasks in a loop, so they run one at a time in
+        /// queue order without the stack growing per task. When the queue is empty the flag is
         /// cleared and each needed refresh runs once.
         /// </summary>
         public void RunTask()
         {
             this.taskIsRunning = true;
-            if (taskQueue.Count == 0)
+            while (true)
             {
-                this.taskIsRunning = false;
+                if (taskQueue.Count == 0)
                 {
-                    // The refresh flags collect across all tasks in the batch, so a batch of
-                    // uploads refreshes the remote view only once.
-                    if (isRemoteRefresh)
+                    this.taskIsRunning = false;
                     {
-                        isRemoteRefresh = false;
-                        this.RemoteRefresh();
+                        // The refresh flags collect across all tasks in the batch, so a batch of
+                        // uploads refreshes the remote view only once.
+                        if (isRemoteRefresh)
+                        {
+                            isRemoteRefresh = false;
+                            this.RemoteRefresh();
+                        }
+                        if (isLocalRefresh)
+                        {
+                            isLocalRefresh = false;
+                            this.LocalRefresh();
+                        }
                     }
-                    if (isLocalRefresh)
-                    {
-                        isLocalRefresh = false;
-                        this.LocalRefresh();
-                    }
+                    // The batch ends here; a task queued after the flag was cleared starts its own
+                    // worker.
+                    return;
                 }
-            }
-            else
-            {
-                SystemFile task = taskQueue.Dequeue() as SystemFile;
-                if (task != null)
+                else
                 {
-                    if (STATUS_UPLOAD.Equals(task.Status))
+                    SystemFile task = taskQueue.Dequeue() as SystemFile;
+                    if (task != null)
                     {
-                        isRemoteRefresh = true;
-                        this.upload(task);
-                    }
-                    else if (STATUS_DOWNLOAD.Equals(task.Status))
-                    {
-                        isLocalRefresh = true;
-                        this.download(task);
-                    }
-                    else
-                    {
+                        if (STATUS_UPLOAD.Equals(task.Status))
+                        {
+                            isRemoteRefresh = true;
+                            this.upload(task);
+                        }
+                        else if (STATUS_DOWNLOAD.Equals(task.Status))
+                        {
+                            isLocalRefresh = true;
+                            this.download(task);
+                        }
                         // Tasks whose status changed while they waited (for example to cancel) are
-                        // skipped and the next one is taken.
-                        RunTask();
+                        // skipped and the loop takes the next one.
                     }
                 }
             }
@@ -505,8 +518,8 @@ namespace IXSALIA.linux
                     // is no longer updated.
                     process.Change(-1, -1);
                 }
-                // Always moves on to the next queued task, even after failure or cancel.
-                this.RunTask();
+                // RunTask's loop then moves on to the next queued task, even after failure or
+                // cancel.
             }
         }
 
@@ -643,8 +656,7 @@ namespace IXSALIA.linux
                 {
                     process.Change(-1, -1);
                 }
-                // Continues with the next queued task regardless of outcome.
-                this.RunTask();
+                // RunTask's loop then continues with the next queued task regardless of outcome.
             }
         }
 

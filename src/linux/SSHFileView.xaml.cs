@@ -234,6 +234,11 @@ namespace IXSALIA.linux
                     // the original source is usually a text block or image inside it.
                     ListViewItem listViewItem =
                         FindAnchestor<ListViewItem>((DependencyObject)e.OriginalSource);
+                    // Pressed on the scrollbar or header rather than a row: there is nothing to drag.
+                    if (listViewItem == null)
+                    {
+                        return;
+                    }
 
                     SystemFile fo = (SystemFile)listView.ItemContainerGenerator.
                             ItemFromContainer(listViewItem);
@@ -282,8 +287,10 @@ namespace IXSALIA.linux
             if (e.Data.GetDataPresent("myFormat"))
             {
                 SystemFile fo = e.Data.GetData("myFormat") as SystemFile;
-                ListView listView = sender as ListView;
-                listView.Items.Add(fo);
+                // The remote grid shows the remote listing (ItemsSource), so the dropped local entry
+                // is selected and uploaded into the current remote folder as the upload button does.
+                LocalDataGrid.SelectedItem = fo;
+                UploadBtn_Click(sender, e);
             }
 
         }
