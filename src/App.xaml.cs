@@ -111,17 +111,17 @@ namespace IXSALIA
         }
 
         /// <summary>
-        /// Kill other instances
+        /// Kill other instances and the sync and SSH helpers
         /// </summary>
         private void killSelf()
         {
             System.Diagnostics.Process currentProcess = System.Diagnostics.Process.GetCurrentProcess();
-            System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcessesByName("IXSALIA");
+            System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcesses();
             foreach (System.Diagnostics.Process process in processes)
             {
                 if (("IXSALIA".Equals(process.ProcessName) && currentProcess.Id != process.Id) ||
-                    "XTFileSync.exe".Equals(process.ProcessName) ||
-                    "XTSSHClient.exe".Equals(process.ProcessName))
+                    "XTFileSync".Equals(process.ProcessName) ||
+                    "XTSSHClient".Equals(process.ProcessName))
                 {
                     try
                     {
@@ -202,11 +202,11 @@ namespace IXSALIA
             string url = null;
             if (!XTGlobals.Standalone)
             {
-                url = "http://update.example/xt_update.xml";
+                url = "https://update.example/xt_update.xml";
             }
             else
             {
-                url = String.Format("http://{0}:{1}/xt_update.xml", XTGlobals.ApiURL, XTGlobals.ApiPort);
+                url = String.Format("https://{0}:{1}/xt_update.xml", XTGlobals.ApiURL, XTGlobals.ApiPort);
             }
             AutoUpdater.Start(url);
         }

@@ -109,8 +109,8 @@ namespace IXSALIA
             {
                 name = value;
                 OnPropertyChanged(new PropertyChangedEventArgs("Name"));
-                // The title is rebuilt with a count of 0, so any "(n)" unread suffix is dropped.
-                resetTitle(0);
+                // The title is rebuilt with the current unread count.
+                resetTitle(unread);
             }
         }
 
@@ -686,7 +686,7 @@ namespace IXSALIA
             // null or empty. A new key is added only with a non-empty value. No change
             // notification is raised.
             if (this.Properties.ContainsKey(key)){
-                if (this.Properties[key].Equals(value)) return;
+                if (String.Equals(this.Properties[key], value)) return;
                 this.Properties[key] = value; 
             }
             else {

@@ -18,11 +18,15 @@ namespace IXSALIA
                 string str = "Unknown";
                 try
                 {
-                    var brands = from item in new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get().OfType<ManagementObject>()
-                                 let oSItem = item.GetPropertyValue("Caption")
-                                 select oSItem;
-                    object first = brands.FirstOrDefault();
-                    str = first != null ? first.ToString() : "Unknown"; 
+                    using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+                    using (var results = searcher.Get())
+                    {
+                        var brands = from item in results.OfType<ManagementObject>()
+                                     let oSItem = item.GetPropertyValue("Caption")
+                                     select oSItem;
+                        object first = brands.FirstOrDefault();
+                        str = first != null ? first.ToString() : "Unknown"; 
+                    }
                 }
                 catch (Exception e)
                 {

@@ -1036,7 +1036,7 @@ namespace IXSALIA
             win.Show();
         }
 
-        private void CommandBinding_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
+        private void CommandBinding_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
             ShowRecvSendMsg();
         }
@@ -1151,7 +1151,10 @@ namespace IXSALIA
         {
             var hwnd = new WindowInteropHelper(this).Handle;
             HwndSource hs = HwndSource.FromHwnd(hwnd);
-            if(NativeMethods.ImmGetOpenStatus(NativeMethods.ImmGetContext(hwnd)))
+            IntPtr himc = NativeMethods.ImmGetContext(hwnd);
+            bool open = NativeMethods.ImmGetOpenStatus(himc);
+            NativeMethods.ImmReleaseContext(hwnd, himc);
+            if(open)
             { 
                 Console.WriteLine("Send text..." + e.Text);
                 if (App.OnCharacterInputtedCallBack != null)
@@ -1178,7 +1181,7 @@ namespace IXSALIA
             string id = packet.getPacketID();
             var fromDevice = App.Roster.findDevice(from);
             var toDevice = App.Roster.findDevice(peer);
-            string body = fromDevice.Name + "正在请求远程控制" + toDevice.Name + "的计算机，请选择同意或拒绝。";
+            string body = (fromDevice != null ? fromDevice.Name : from) + "正在请求远程控制" + (toDevice != null ? toDevice.Name : peer) + "的计算机，请选择同意或拒绝。";
 
             var notifyWin = new NotifyWindow(new Notify()
             {

@@ -31,7 +31,7 @@ namespace IXSALIA {
 
             init();
             if (!string.IsNullOrEmpty(notify.ID)) {
-                WindowsList.Add(notify.ID, this);
+                WindowsList[notify.ID] = this;
             }
             this.Closed += NotifyWindow_Closed;
         }
@@ -120,7 +120,8 @@ namespace IXSALIA {
 
         private void NotifyWindow_Closed(object sender, System.EventArgs e) {
             // remove dictonary
-            if (notify != null && WindowsList.ContainsKey(notify.ID)) {
+            NotifyWindow listed;
+            if (notify != null && WindowsList.TryGetValue(notify.ID, out listed) && listed == this) {
                 WindowsList.Remove(notify.ID);
             }
             if (notify.CloseCallback != null) {

@@ -137,6 +137,7 @@ namespace IXSALIA
 								counted = true;
 								App.Roster.TotalDevice++;
 								this.Devices.Add(current);
+								this.Anonymous.Remove(current);
 							}
 						}
 					}
@@ -336,7 +337,7 @@ namespace IXSALIA
 							return;
 						}
 						Device device;
-						if (text.Contains("|chat|"))
+						if (text.Contains("xtscmd://|chat|") && text.Split('|').Length > 4)
 						{
 							string[] token = text.Split('|');
 							string jid = token[2];

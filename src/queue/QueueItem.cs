@@ -105,6 +105,7 @@ namespace IXSALIA.queue {
                 Description = newItem.Description;
             }
             Channel = newItem.Channel;
+            Status = newItem.Status;
             return this;
         }
 

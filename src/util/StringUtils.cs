@@ -69,13 +69,14 @@ namespace IXSALIA.util
                 {
                     rng.GetBytes(buffer);
                     // Masking off the sign bit keeps number non-negative, so the remainders below
-                    // stay within '0'-'9' and 'A'-'Z'.
+                    // stay within '0'-'9' and 'A'-'Z'. The lowest bit picks digit or letter; the
+                    // remainders come from the bits above it.
                     number = BitConverter.ToInt32(buffer, 0) & int.MaxValue;
 
                     if (number % 2 == 0)
-                        code = (char)('0' + (ushort)(number % 10));
+                        code = (char)('0' + (ushort)(number / 2 % 10));
                     else
-                        code = (char)('A' + (ushort)(number % 26));
+                        code = (char)('A' + (ushort)(number / 2 % 26));
 
                     checkCode += code.ToString();
                 }

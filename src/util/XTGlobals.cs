@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Web;
 using System.Windows.Media.Imaging;
 using System.ComponentModel;
 using IXSALIA.model;
@@ -113,7 +114,7 @@ namespace IXSALIA.util{
                     }
                     if (apiURL.EndsWith("/"))
                     {
-                        apiURL = apiURL.Replace("/", "");
+                        apiURL = apiURL.TrimEnd('/');
                     }
                 }
                 return apiURL; 
@@ -333,7 +334,7 @@ namespace IXSALIA.util{
         	buf.Append("{");
         	if(node.IsRoot)
         		buf.Append("\"IsRoot\":true,");
-        	buf.Append("\"Title\":\"").Append(StringUtils.escapeForXML(node.Title))
+        	buf.Append("\"Title\":\"").Append(HttpUtility.JavaScriptStringEncode(node.Title))
         	.Append("\",");
         	if(node.Items.Count>0){
         		buf.Append("\"Items\":[");
@@ -463,9 +464,9 @@ namespace IXSALIA.util{
                     CorpProperties.TryGetValue("ftp.port", out val);
                     buf.Append(",\"ftp.port\":").Append("\"").Append(val).Append("\"");
                     CorpProperties.TryGetValue("ftp.username", out val);
-                    buf.Append(",\"ftp.username\":").Append("\"").Append(val).Append("\"");
+                    buf.Append(",\"ftp.username\":").Append("\"").Append(HttpUtility.JavaScriptStringEncode(val)).Append("\"");
                     CorpProperties.TryGetValue("ftp.password", out val);
-                    buf.Append(",\"ftp.password\":").Append("\"").Append(val).Append("\"");
+                    buf.Append(",\"ftp.password\":").Append("\"").Append(HttpUtility.JavaScriptStringEncode(val)).Append("\"");
                     buf.Append(",\"ftp.local\":\"")
                         .Append(XTGlobals.getAppDataPath("Sync").Replace("\\","\\\\")).Append("\"");
                 }
@@ -503,7 +504,7 @@ namespace IXSALIA.util{
                 // Builds the URL in a separate string so the Replace calls below start from the
                 // configured value.
                 url = new string(ExtLink.ToCharArray());
-                if (!url.StartsWith("http://"))
+                if (!url.StartsWith("http://") && !url.StartsWith("https://"))
                 {
                     url = "http://"+url;
                 }

@@ -99,5 +99,26 @@ namespace IXSALIA.Tests
             Assert.Equal("网络", tree.Items[0].Title);
             Assert.Empty(tree.Items[0].Items);
         }
+
+        [Fact]
+        public void CorpValuesWithQuotesBackslashesAndHttpsComeOutAsGiven()
+        {
+            EngineTests.Start();
+            XTGlobals.CorpProperties = new Dictionary<string, string>
+            {
+                { "record.file", "true" }, { "ftp.username", "corp\\sync" }, { "ftp.password", "p\"w&1" },
+                { "user.ext.url", "https://crm.example/u/{uid}" }
+            };
+            EventLogTypeTree tree = new EventLogTypeTree { IsRoot = true, Title = "问题类别" };
+            tree.Items.Add(new EventLogTypeTree { Title = "A\\B & C" });
+            XTGlobals.EventLogTypeList = tree;
+            Assert.Equal("A\\B & C", XTGlobals.EventLogTypeList.Items[0].Title);
+
+            System.Text.Json.JsonElement ftp = System.Text.Json.JsonDocument.Parse(XTGlobals.FtpInfo).RootElement;
+            Assert.Equal("corp\\sync", ftp.GetProperty("ftp.username").GetString());
+            Assert.Equal("p\"w&1", ftp.GetProperty("ftp.password").GetString());
+
+            Assert.Equal("https://crm.example/u/10000", XTGlobals.GetExtLink(new Device { JID = "10000@im.example" }));
+        }
     }
 }

@@ -186,6 +186,26 @@ namespace IXSALIA.Tests
         }
 
         [Fact]
+        public void QueueItemAndDevicePropertiesTakeTheNewerValues()
+        {
+            QueueItem item = new QueueItem { JID = "10000@im.example", Name = "", Group = "", Time = "1", Description = "", Status = "wait" };
+            item.copy(new QueueItem { JID = "10000@im.example", Name = "", Group = "", Time = "2", Description = "", Status = "busy" });
+            Assert.Equal("busy", item.Status);
+
+            Device device = new Device { JID = "10000@im.example/xt_c" };
+            device.updateProperty("model", "X1");
+            device.updateProperty("model", null);
+            device.updateProperty("model", "X2");
+            Assert.Equal("X2", device.Properties["model"]);
+        }
+
+        [Fact]
+        public void RandomCodesUseEveryDigitAndLetter()
+        {
+            Assert.Equal(36, new HashSet<char>(StringUtils.random(3000)).Count);
+        }
+
+        [Fact]
         public void RenamingADeviceSendsARosterSetForItsBareJid()
         {
             new Roster().rename(new Device { JID = "10000@im.example/xt_c", Group = "A组" }, "前台");
