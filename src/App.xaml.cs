@@ -206,7 +206,7 @@ namespace IXSALIA
             }
             else
             {
-                url = String.Format("https://{0}:{1}/xt_update.xml", XTGlobals.ApiURL, XTGlobals.ApiPort);
+                url = String.Format("http://{0}:{1}/xt_update.xml", XTGlobals.ApiURL, XTGlobals.ApiPort);
             }
             AutoUpdater.Start(url);
         }

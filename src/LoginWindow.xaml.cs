@@ -230,7 +230,7 @@ namespace IXSALIA {
             }
         }
 
-        private void CommandBinding_CanExecute(object sender, CanExecuteRoutedEventArgs e) {
+        private void CommandBinding_Executed(object sender, ExecutedRoutedEventArgs e) {
             App.ShowLog ();
         }
 

@@ -330,7 +330,7 @@ namespace IXSALIA
 					if (message.getType() == IXSALIA.xmpp.Message.Type.chat || message.getType() == IXSALIA.xmpp.Message.Type.screenshot)
 					{
 						string text = message.getBody();
-						if (text.Contains("|sdconfirm|"))
+						if (text.Contains("将xtscmd://|sdconfirm|") && text.Split('|').Length > 3)
 						{
 
 							this.processRelay(message);

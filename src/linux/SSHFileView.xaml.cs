@@ -354,7 +354,7 @@ namespace IXSALIA.linux
                 return;
             }
             // A single confirmation covers the whole selection; afterwards each item is deleted in
-            // turn, and the first failure skips both the remaining items and the refresh.
+            // turn (DeleteFile logs its own failures, so the rest and the refresh still run).
             if (MessageBox.Show("您是否确定要删除此文件吗？", "删除提示", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
             {
                 try
