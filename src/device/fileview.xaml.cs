@@ -477,7 +477,7 @@ namespace IXSALIA.device
             LoadLocalList(localCurrentPath);
         }
         /// <summary>
-        /// Any IO error, such as access being denied, is swallowed. If it happens after Clear, the
+        /// Any IO error, such as access being denied, is shown. If it happens after Clear, the
         /// grid is left partly filled, and localCurrentPath already points at the new folder.
         /// </summary>
         public void LoadLocalList(string path = @"\")
@@ -529,7 +529,7 @@ namespace IXSALIA.device
                     });
                 }
             }
-            catch { }
+            catch (Exception ex) { MessageBox.Show(ex.Message, "系统提示"); }
         }
         /// <summary>
         /// Uploads read from real paths only, and the remote side must be loaded so that

@@ -628,8 +628,9 @@ namespace IXSALIA.linux
                     
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "系统提示");
             }
 
         }
