@@ -99,7 +99,7 @@ namespace IXSALIA.xmpp
                 return value.GetHashCode();
             }
 
-            public static Condition interna_server_error = new Condition("internal-server-error");
+            public static Condition internal_server_error = new Condition("internal-server-error");
             public static Condition forbidden = new Condition("forbidden");
             public static Condition bad_request = new Condition("bad-request");
             public static Condition conflict = new Condition("conflict");
@@ -107,7 +107,7 @@ namespace IXSALIA.xmpp
             public static Condition gone = new Condition("gone");
             public static Condition item_not_found = new Condition("item-not-found");
             public static Condition jid_malformed = new Condition("jid-malformed");
-            public static Condition no_acceptable = new Condition("not-acceptable");
+            public static Condition not_acceptable = new Condition("not-acceptable");
             public static Condition not_allowed = new Condition("not-allowed");
             public static Condition not_authorized = new Condition("not-authorized");
             public static Condition payment_required = new Condition("payment-required");
@@ -143,7 +143,7 @@ namespace IXSALIA.xmpp
             {
                 Hashtable table = new Hashtable()
                 {
-                    {Condition.interna_server_error, new ErrorSpecification(Condition.interna_server_error, Type.WAIT,500)},
+                    {Condition.internal_server_error, new ErrorSpecification(Condition.internal_server_error, Type.WAIT,500)},
                     {Condition.forbidden, new ErrorSpecification(Condition.forbidden, Type.AUTH,403)},
                     {Condition.bad_request, new ErrorSpecification(Condition.bad_request, Type.MODIFY,400)},
                     {Condition.item_not_found, new ErrorSpecification(Condition.item_not_found, Type.CANCEL,404)},
@@ -151,7 +151,7 @@ namespace IXSALIA.xmpp
                     {Condition.feature_not_implemented, new ErrorSpecification(Condition.feature_not_implemented, Type.CANCEL,501)},
                     {Condition.gone, new ErrorSpecification(Condition.gone, Type.MODIFY,302)},
                     {Condition.jid_malformed, new ErrorSpecification(Condition.jid_malformed, Type.MODIFY,400)},
-                    {Condition.no_acceptable, new ErrorSpecification(Condition.no_acceptable, Type.MODIFY,406)},
+                    {Condition.not_acceptable, new ErrorSpecification(Condition.not_acceptable, Type.MODIFY,406)},
                     {Condition.not_allowed, new ErrorSpecification(Condition.not_allowed, Type.CANCEL,405)},
                     {Condition.not_authorized, new ErrorSpecification(Condition.not_authorized,Type.AUTH,401)},
                     {Condition.payment_required, new ErrorSpecification(Condition.payment_required, Type.AUTH,402)},

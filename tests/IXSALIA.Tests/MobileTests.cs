@@ -50,7 +50,7 @@ namespace IXSALIA.Tests
         {
             IQ reply = Ask("<iq type='error' id='{0}'><cmd xmlns='xt:mobileconfig'/><error code='406' type='modify'><not-acceptable xmlns='urn:ietf:params:xml:ns:xmpp-stanzas'/></error></iq>");
             Assert.True(reply.isError());
-            Assert.True(XMPPError.Condition.no_acceptable.Equals(reply.getError().getCondition()));
+            Assert.True(XMPPError.Condition.not_acceptable.Equals(reply.getError().getCondition()));
 
             // The phone's own refusal, inside cmd, survives the iq's parsing.
             reply = Ask("<iq type='error' id='{0}'><cmd xmlns='xt:mobileconfig' param='/'><error reason='refused'/></cmd></iq>");

@@ -33,9 +33,9 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
                 if (iqResult.isError())
                 {
                     XMPPError error = iqResult.getError();
-                    // no_acceptable triggers a new mobile authorization; other errors are
+                    // not_acceptable triggers a new mobile authorization; other errors are
                     // shown, as the phone did not apply the change.
-                    if (XMPPError.Condition.no_acceptable.Equals(error.getCondition()))
+                    if (XMPPError.Condition.not_acceptable.Equals(error.getCondition()))
                     {
                         App.Roster.MobileAuth(device);
                     }

@@ -33,7 +33,7 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
                 if (iqResult.isError())
                 {
                     XMPPError error = iqResult.getError();
-                    if (XMPPError.Condition.no_acceptable.Equals(error.getCondition()))
+                    if (XMPPError.Condition.not_acceptable.Equals(error.getCondition()))
                     {
                         App.Roster.MobileAuth(device);
                     }

@@ -46,9 +46,9 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
                 if (iqResult.isError())
                 {
                     XMPPError error = iqResult.getError();
-                    // The no_acceptable condition triggers a fresh mobile authorization for this
+                    // The not_acceptable condition triggers a fresh mobile authorization for this
                     // device.
-                    if (XMPPError.Condition.no_acceptable.Equals(error.getCondition()))
+                    if (XMPPError.Condition.not_acceptable.Equals(error.getCondition()))
                     {
                         App.Roster.MobileAuth(device);
                     }

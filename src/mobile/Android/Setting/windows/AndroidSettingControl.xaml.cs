@@ -34,7 +34,7 @@ namespace IXSALIA.mobile.Android.Setting.windows
                 // The phone's own refusal comes as an error inside a result.
                 if (iqResult.isError() || error != null)
                 {
-                    if (error != null && (XMPPError.Condition.no_acceptable.Equals(error.getCondition()) || XMPPError.Condition.not_authorized.Equals(error.getCondition())))
+                    if (error != null && (XMPPError.Condition.not_acceptable.Equals(error.getCondition()) || XMPPError.Condition.not_authorized.Equals(error.getCondition())))
                     {
                         App.Roster.MobileAuth(device);
                     }
