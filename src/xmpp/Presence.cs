@@ -190,7 +190,7 @@ namespace IXSALIA.xmpp
             {
                 xstream.Append("<app_ver>").Append(StringUtils.escapeForXML(this.AppVersion)).Append("</app_ver>");
             }
-            IXSALIA.xmpp.XMPPError error = getError();
+            XMPPError error = getError();
             if (error != null)
             {
                 xstream.Append(error.toXML());

@@ -7,7 +7,7 @@ namespace IXSALIA.xmpp.ext
 
     class UserIQProvider : IQProvider
     {
-        #region IQ_Provider 成员
+        #region IQProvider 成员
 
         public IQ parseIQ(System.Xml.XmlReader parser)
         {
@@ -268,7 +268,7 @@ namespace IXSALIA.xmpp.ext
                         iq.Channel = parser["channel"];
                     }
                 }
-            };
+            }
             return iq;
         }
     }
