@@ -64,7 +64,7 @@ namespace IXSALIA
             XmppStateDispatcher.dispatchEvent(state, code);
         }
 
-        public static void Test_XmppMessageReieved(string xml)
+        public static void Test_XmppMessageReceived(string xml)
         {
             Instance.OnXmppMessageReieved(xml);
         }

@@ -934,32 +934,32 @@ namespace IXSALIA
         private void test_rcRosterItem(object sender, RoutedEventArgs e)
         {
 
-            AgentService.Test_XmppMessageReieved("<iq type='result' to='agent@im.example' id='2'> <query xmlns='jabber:iq:roster'> <item jid='10000@im.example' name='t100' subscription='both'> <group>A组</group> </item> <item jid='10001@im.example' name='test001' subscription='both'> <group>B组</group></item><item jid='10003@im.example' subscription='both'><group>A组</group></item></query></iq>");
+            AgentService.Test_XmppMessageReceived("<iq type='result' to='agent@im.example' id='2'> <query xmlns='jabber:iq:roster'> <item jid='10000@im.example' name='t100' subscription='both'> <group>A组</group> </item> <item jid='10001@im.example' name='test001' subscription='both'> <group>B组</group></item><item jid='10003@im.example' subscription='both'><group>A组</group></item></query></iq>");
         }
         private void test_mbSysInfo(object sender, RoutedEventArgs e)
         {
 
-            AgentService.Test_XmppMessageReieved("<iq xmlns:cli='jabber:client' id='8N8R6-7' to='20000@im.example/xt_e' type='result' from='9060977@im.example/xt_p'><query xmlns='xt:sysinfo'><response type='mbPhone'><data type='mbPhone'>{\"mbSysInfo\":[\"13900000000\",\"中国电信\",\"no\",\"华为C8820\",\"Android 4.0\"],\"MemoryInfo\":[\"500\",\"200\",\"50\"]}</data></response></query></iq>");
+            AgentService.Test_XmppMessageReceived("<iq xmlns:cli='jabber:client' id='8N8R6-7' to='20000@im.example/xt_e' type='result' from='9060977@im.example/xt_p'><query xmlns='xt:sysinfo'><response type='mbPhone'><data type='mbPhone'>{\"mbSysInfo\":[\"13900000000\",\"中国电信\",\"no\",\"华为C8820\",\"Android 4.0\"],\"MemoryInfo\":[\"500\",\"200\",\"50\"]}</data></response></query></iq>");
         }
         private void test_rcPresence(object sender, RoutedEventArgs e)
         {
 
-            AgentService.Test_XmppMessageReieved("<presence from='10000@im.example' xml:lang='en'> <show>dnd</show> <status>Wooing Juliet</status> </presence>");
+            AgentService.Test_XmppMessageReceived("<presence from='10000@im.example' xml:lang='en'> <show>dnd</show> <status>Wooing Juliet</status> </presence>");
         }
         private void test_rcMessage(object sender, RoutedEventArgs e)
         {
 
-            AgentService.Test_XmppMessageReieved("<message from='10000@im.example' id='pa73b4n7' to='agent@im.example' type='chat'><subject>subject:ACT II, SCENE II</subject><body>help, I forgot my lines!</body></message>");
+            AgentService.Test_XmppMessageReceived("<message from='10000@im.example' id='pa73b4n7' to='agent@im.example' type='chat'><subject>subject:ACT II, SCENE II</subject><body>help, I forgot my lines!</body></message>");
         }
         private void test_rcMessageNormal(object sender, RoutedEventArgs e)
         {
 
-            AgentService.Test_XmppMessageReieved("<message from='im.example' id='pa73b4n7' to='agent@im.example' type='normal'><subject>subject:ACT II, SCENE II</subject><body>help, I forgot my lines!</body></message>");
+            AgentService.Test_XmppMessageReceived("<message from='im.example' id='pa73b4n7' to='agent@im.example' type='normal'><subject>subject:ACT II, SCENE II</subject><body>help, I forgot my lines!</body></message>");
         }
         private void test_rcMessageHeadline(object sender, RoutedEventArgs e)
         {
 
-            AgentService.Test_XmppMessageReieved("<message from='im.example' id='pa73b4n7' to='agent@im.example' type='headline'><subject>http://www.vendor.example</subject><body>help, I forgot my lines!</body></message>");
+            AgentService.Test_XmppMessageReceived("<message from='im.example' id='pa73b4n7' to='agent@im.example' type='headline'><subject>http://www.vendor.example</subject><body>help, I forgot my lines!</body></message>");
         }
 
         private void NewsSession_Click(object sender, RoutedEventArgs e)

@@ -4,7 +4,7 @@
  * src/raldezo/XTServiceCore.cs binds (each funcX field binds the export X) and keeps the
  * callbacks. It connects to no server: Login reports the XMPP states START, OPENING and OPEN,
  * Logout reports CLOSED, SendXmppMessage hands the stanza to the log callback and no reply comes
- * (replies are fed in through AgentService.Test_XmppMessageReieved). Calls that create a session
+ * (replies are fed in through AgentService.Test_XmppMessageReceived). Calls that create a session
  * or task return a fresh non-zero id, the others 0. XTEncode, XTDecode, XTEncrypt and XTDecrypt
  * write empty text.
  *

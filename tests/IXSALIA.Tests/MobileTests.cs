@@ -24,7 +24,7 @@ namespace IXSALIA.Tests
             {
                 new IQTaskListener { Callback = iq => result = iq }.send(request, 10, false);
                 Assert.Contains(sent, line => line.Contains("<cmd xmlns=\"xt:mobileconfig\" token=\"tok\" path=\"/\" >"));
-                AgentService.Test_XmppMessageReieved(string.Format(reply, request.getPacketID()));
+                AgentService.Test_XmppMessageReceived(string.Format(reply, request.getPacketID()));
             }
             finally
             {

@@ -104,7 +104,7 @@ namespace IXSALIA.Tests
             {
                 string seen = null;
                 handler.Sees = iq => seen = iq is CorpPropIQ ? XTGlobals.CorpProperties["survey.pop"] + " " + XTGlobals.CorpProperties["record.screen"] : seen;
-                AgentService.Test_XmppMessageReieved("<iq type='result' id='c1'><xt xmlns='xt:corpprop'><prop name='survey.pop'>true</prop><prop name='record.screen'>1</prop></xt></iq>");
+                AgentService.Test_XmppMessageReceived("<iq type='result' id='c1'><xt xmlns='xt:corpprop'><prop name='survey.pop'>true</prop><prop name='record.screen'>1</prop></xt></iq>");
                 Assert.Equal("true 1", seen);
             }
             finally
@@ -123,7 +123,7 @@ namespace IXSALIA.Tests
             IQDispatcher.addHandler(onUi);
             SynchronizationContext.SetSynchronizationContext(old);
 
-            AgentService.Test_XmppMessageReieved("<iq type='set' id='h1'/>");
+            AgentService.Test_XmppMessageReceived("<iq type='set' id='h1'/>");
             Assert.Empty(onUi.IQs);
             ui.Posted.ForEach(run => run());
             Assert.Equal("h1", Assert.Single(onUi.IQs).getPacketID());
@@ -137,7 +137,7 @@ namespace IXSALIA.Tests
             new IQTaskListener { Callback = iq => reply = iq }.send(request, 10, false);
             Assert.Contains(sent, line => line.Contains("id=\"" + request.getPacketID() + "\""));
 
-            AgentService.Test_XmppMessageReieved("<iq type='result' id='" + request.getPacketID() + "' from='10000@im.example/xt_c'><xt xmlns='xt:limit' act='start' left='0' interval='60' msg='试用已到期'/></iq>");
+            AgentService.Test_XmppMessageReceived("<iq type='result' id='" + request.getPacketID() + "' from='10000@im.example/xt_c'><xt xmlns='xt:limit' act='start' left='0' interval='60' msg='试用已到期'/></iq>");
             LimitIQ limit = Assert.IsType<LimitIQ>(reply);
             Assert.Equal(0, limit.Left);
             Assert.Equal(60, limit.Interval);
@@ -145,7 +145,7 @@ namespace IXSALIA.Tests
             Assert.DoesNotContain(handler.IQs, iq => iq.getPacketID() == request.getPacketID());
 
             // A second reply with that id is no longer awaited.
-            AgentService.Test_XmppMessageReieved("<iq type='result' id='" + request.getPacketID() + "'/>");
+            AgentService.Test_XmppMessageReceived("<iq type='result' id='" + request.getPacketID() + "'/>");
             Assert.Contains(handler.IQs, iq => iq.getPacketID() == request.getPacketID());
         }
 
