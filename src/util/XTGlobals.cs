@@ -635,7 +635,7 @@ namespace IXSALIA.util{
         }
         
         private static String PROP_KEY_SETTINGS_SOUND_TIPS = "settings.sound.tips";
-        private static int autobudy = -1;
+        private static int autoBusy = -1;
         /// <summary>
         /// Read once from the user database, then cached. Int32.Parse throws on a non-numeric
         /// stored value. The setter updates both the cache and the database.
@@ -643,13 +643,13 @@ namespace IXSALIA.util{
         public static int AUTO_BUSY{
             get
             {
-                if(autobudy==-1){
-                    autobudy = Int32.Parse(App.UserDB.GetProperty(UserDB.PROP_KEY_AUTO_BUSY, "0"));
+                if(autoBusy==-1){
+                    autoBusy = Int32.Parse(App.UserDB.GetProperty(UserDB.PROP_KEY_AUTO_BUSY, "0"));
                 }
-                return autobudy;
+                return autoBusy;
             }
             set{
-                autobudy = value;
+                autoBusy = value;
                 App.UserDB.SetProperty(UserDB.PROP_KEY_AUTO_BUSY, value.ToString());
             }
         }
@@ -676,7 +676,7 @@ namespace IXSALIA.util{
         /// </summary>
         public static void ClearUserCaches()
         {
-            autobudy = -1;
+            autoBusy = -1;
             soundTips = -1;
         }
         
