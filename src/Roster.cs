@@ -144,17 +144,17 @@ namespace IXSALIA
 
 					if (counted && !String.IsNullOrEmpty(device.Group))
 					{
-						bool existGroup2 = false;
+						bool existGroup = false;
 						foreach (GroupDescription group in Groups)
 						{
 							if (group.Name == device.Group)
 							{
 								group.Total += 1;
-								existGroup2 = true;
+								existGroup = true;
 								break;
 							}
 						}
-						if (existGroup2 == false)
+						if (existGroup == false)
 						{
 							GroupDescription group = new GroupDescription();
 							group.Name = device.Group;
@@ -500,7 +500,6 @@ namespace IXSALIA
 
 		public void add(String id)
 		{
-			String jid = toJID(id);
 			UserIQ roster = new UserIQ();
 			roster.setType(IQ.Type.SET);
 
@@ -644,8 +643,7 @@ namespace IXSALIA
 
 		public String getKey(Device device)
 		{
-			String key = device.Key;
-			return key;
+			return device.Key;
 		}
 
 		public void MobileAuth(Device device)
