@@ -160,9 +160,9 @@ namespace IXSALIA.util
             try
             {
                 DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(T));
-                MemoryStream msTest = new MemoryStream(Encoding.UTF8.GetBytes(jsonString));
-                T res = (T)ser.ReadObject(msTest);
-                msTest.Close(); return res;
+                MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(jsonString));
+                T res = (T)ser.ReadObject(stream);
+                stream.Close(); return res;
             }
             catch (System.Exception e)
             {
@@ -191,12 +191,11 @@ namespace IXSALIA.util
             {
                 return "0B";
             }
-            string[] args = { "B", "KB", "MB", "GB", "TB", "PB" };
+            string[] units = { "B", "KB", "MB", "GB", "TB", "PB" };
             // idx is the power of 1024 below size, so 1536 gives idx 1 and "1.5KB"; 1048576 gives
             // idx 2 and "1MB".
             int idx = (int)Math.Floor(Math.Log(size, 1024));
-            var ret = Math.Round(size / Math.Pow(1024, idx), 2) + args[idx];
-            return ret;
+            return Math.Round(size / Math.Pow(1024, idx), 2) + units[idx];
         }
 
         public static string formatSizeUlong(ulong size)
@@ -205,19 +204,18 @@ namespace IXSALIA.util
             {
                 return "0B";
             }
-            string[] args = { "B", "KB", "MB", "GB", "TB", "PB" };
+            string[] units = { "B", "KB", "MB", "GB", "TB", "PB" };
             // Same scaling as formatSize, but for unsigned sizes.
             int idx = (int)Math.Floor(Math.Log(size, 1024));
-            var ret = Math.Round(size / Math.Pow(1024, idx), 2) + args[idx];
-            return ret;
+            return Math.Round(size / Math.Pow(1024, idx), 2) + units[idx];
         }
 
-        public static string getFilename(string path, string slit = "/")
+        public static string getFilename(string path, string separator = "/")
         {
             if (!string.IsNullOrEmpty(path))
             {
                 // With no separator, LastIndexOf gives -1 and the whole path is returned.
-                return path.Substring(path.LastIndexOf(slit) + 1);
+                return path.Substring(path.LastIndexOf(separator) + 1);
             }
             return null;
         }
