@@ -25,8 +25,7 @@ namespace IXSALIA
                 return null;
 
             ManagementPath path = new ManagementPath(@"\\" + device.IP + @"\Root\CIMV2");
-            ManagementScope scope = new ManagementScope(path);
-            return scope;
+            return new ManagementScope(path);
         }
 
         /// <summary>
@@ -38,10 +37,10 @@ namespace IXSALIA
 
             try
             {
-                ObjectQuery isQuery = new ObjectQuery("Select * from Win32_OperatingSystem");
+                ObjectQuery query = new ObjectQuery("Select * from Win32_OperatingSystem");
                 // A null scope from GetScope is passed through unchanged.
-                ManagementObjectSearcher isSearcher = new ManagementObjectSearcher(GetScope(), isQuery);
-                foreach (ManagementObject os in isSearcher.Get())
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(GetScope(), query);
+                foreach (ManagementObject os in searcher.Get())
                 {
                     // Add throws on a repeated key, so more than one result row ends up in the
                     // catch.
