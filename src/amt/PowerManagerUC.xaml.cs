@@ -41,11 +41,11 @@ namespace IXSALIA.amt
                 {
                     if (Amtstate == "S0")
                     {
-                        txtCurrntState.Text = "开机状态";
+                        txtCurrentState.Text = "开机状态";
                     }
                     else if (Amtstate == "Off")
                     {
-                        txtCurrntState.Text = "关机机状态";
+                        txtCurrentState.Text = "关机机状态";
                     }
                     btnPowerOn.IsEnabled = false;
                     btnPowerOff.IsEnabled = true;
@@ -59,11 +59,11 @@ namespace IXSALIA.amt
                 {
                     if (Amtstate == "On")
                     {
-                        txtCurrntState.Text = "开机状态";
+                        txtCurrentState.Text = "开机状态";
                     }
                     else if (Amtstate == "S5")
                     {
-                        txtCurrntState.Text = "关机状态";
+                        txtCurrentState.Text = "关机状态";
                     }
                     btnPowerOn.IsEnabled = true;
                     btnPowerOff.IsEnabled = false;
@@ -80,7 +80,7 @@ namespace IXSALIA.amt
             if (e.Error != null)
             {
                 Console.WriteLine(e.Error.Message);
-                txtCurrntState.Text = "读取电源状态失败";
+                txtCurrentState.Text = "读取电源状态失败";
             }
         }
 
@@ -152,11 +152,11 @@ namespace IXSALIA.amt
                             // nothing.
                             if (amt.Power.CurrentPowerState == Intel.Manageability.Power.PowerState.S5)
                             {
-                                txtCurrntState.Text = "正在开机...";
+                                txtCurrentState.Text = "正在开机...";
                                 try
                                 {
                                     amt.Power.Powerup();
-                                    txtCurrntState.Text = "开机成功";
+                                    txtCurrentState.Text = "开机成功";
                                     btnPowerOn.IsEnabled = false;
                                     btnPowerOff.IsEnabled = true;
                                     btnReset.IsEnabled = true;
@@ -164,7 +164,7 @@ namespace IXSALIA.amt
                                 catch (Exception e)
                                 {
                                     Console.WriteLine(e.Message);
-                                    txtCurrntState.Text = "开机失败，请重新开机";
+                                    txtCurrentState.Text = "开机失败，请重新开机";
                                 }
                             }
                             break;
@@ -172,11 +172,11 @@ namespace IXSALIA.amt
                             // Power down and reset act in every state except S5.
                             if (amt.Power.CurrentPowerState != Intel.Manageability.Power.PowerState.S5)
                             {
-                                txtCurrntState.Text = "正在关机...";
+                                txtCurrentState.Text = "正在关机...";
                                 try
                                 {
                                     amt.Power.PowerDown();
-                                    txtCurrntState.Text = "关机机成功";
+                                    txtCurrentState.Text = "关机机成功";
                                     btnPowerOn.IsEnabled = true;
                                     btnPowerOff.IsEnabled = false;
                                     btnReset.IsEnabled = false;
@@ -184,7 +184,7 @@ namespace IXSALIA.amt
                                 catch (Exception e)
                                 {
                                     Console.WriteLine(e.Message);
-                                    txtCurrntState.Text = "关机失败,请重新关机";
+                                    txtCurrentState.Text = "关机失败,请重新关机";
                                 }
                             }
                             break;
@@ -194,11 +194,11 @@ namespace IXSALIA.amt
                         case PowerOption.Reset:
                             if (amt.Power.CurrentPowerState != Intel.Manageability.Power.PowerState.S5)
                             {
-                                txtCurrntState.Text = "正在重启...";
+                                txtCurrentState.Text = "正在重启...";
                                 try
                                 {
                                     amt.Power.Reset();
-                                    txtCurrntState.Text = "重启成功";
+                                    txtCurrentState.Text = "重启成功";
                                     btnPowerOn.IsEnabled = false;
                                     btnPowerOff.IsEnabled = true;
                                     btnReset.IsEnabled = true;
@@ -206,7 +206,7 @@ namespace IXSALIA.amt
                                 catch (Exception e)
                                 {
                                     Console.WriteLine(e.Message);
-                                    txtCurrntState.Text = "重启失败，请重新重启";
+                                    txtCurrentState.Text = "重启失败，请重新重启";
                                 }
                             }
                             break;
@@ -320,7 +320,7 @@ namespace IXSALIA.amt
             {
                 Console.WriteLine("Set next boot failed");
                 Console.WriteLine(e.Message);
-                txtCurrntState.Text = "设置BIOS启动失败";
+                txtCurrentState.Text = "设置BIOS启动失败";
                 return false;
             }
             
