@@ -57,14 +57,14 @@ namespace IXSALIA.amt
         /// </summary>
         private void initTree()
         {
-            LoadComputeInfo(amt.HardwareAsset.ComputerSystem);
-            LoadProcesser(amt.HardwareAsset.CPUs);
+            LoadComputerInfo(amt.HardwareAsset.ComputerSystem);
+            LoadProcessor(amt.HardwareAsset.CPUs);
             LoadMemory(amt.HardwareAsset.MemoryModules);
             AddBios(this.amt.HardwareAsset.BIOSesInfo);
             AddMediaDevices(amt.HardwareAsset.MediaDevices);
         }
 
-        private void LoadMemory(Intel.Manageability.HardwareAssets.MemoryModule[] mens)
+        private void LoadMemory(Intel.Manageability.HardwareAssets.MemoryModule[] modules)
         {
             // WPF elements must be created on the UI thread, so building the nodes is posted
             // through the Dispatcher.
@@ -74,7 +74,7 @@ namespace IXSALIA.amt
                 title.Header = "内存信息";
                 // Running total of all modules, added to the section title after the loop.
                 UInt64 totalSize = 0;
-                foreach (Intel.Manageability.HardwareAssets.MemoryModule item in mens)
+                foreach (Intel.Manageability.HardwareAssets.MemoryModule item in modules)
                 {
                     totalSize += item.Capacity;
                     TreeViewItem node = CreateTreeItem(item.FormFactor.ToString() + " " + item.BankLabel + " [" + IXSALIA.util.StringUtils.formatSizeUlong(item.Capacity) + "]", "");
@@ -95,7 +95,7 @@ namespace IXSALIA.amt
             }), new object[0]);
         }
 
-        private void LoadProcesser(Intel.Manageability.HardwareAssets.Processor[] procs)
+        private void LoadProcessor(Intel.Manageability.HardwareAssets.Processor[] procs)
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -113,7 +113,7 @@ namespace IXSALIA.amt
             }), new object[0]);
         }
 
-        private void LoadComputeInfo(Intel.Manageability.HardwareAssets.ComputerSystem system)
+        private void LoadComputerInfo(Intel.Manageability.HardwareAssets.ComputerSystem system)
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -202,7 +202,7 @@ namespace IXSALIA.amt
                     title.Items.Add(node);
                     node.Items.Add(CreateTreeItem("Model Number", d.ModelNumber));
                     // Size is reported in KB, convert to bytes.
-                    node.Items.Add(CreateTreeItem("Max Size", IXSALIA.util.StringUtils.formatSizeUlong((ulong)(d.MaxMediaSize * 1024))));
+                    node.Items.Add(CreateTreeItem("Max Size", IXSALIA.util.StringUtils.formatSizeUlong(d.MaxMediaSize * 1024)));
                     node.Items.Add(CreateTreeItem("Serial Number", d.SerialNumber));
                 }
                 AddTreeNode(title);
@@ -253,9 +253,9 @@ namespace IXSALIA.amt
                 }
                 else
                 {
-                    foreach (TextBlock bb in ((StackPanel)childItem.Header).Children) 
+                    foreach (TextBlock textBlockItem in ((StackPanel)childItem.Header).Children) 
                     {
-                        file.Write(bb.Text + ", ");
+                        file.Write(textBlockItem.Text + ", ");
                     }
                     file.WriteLine();
                 }
