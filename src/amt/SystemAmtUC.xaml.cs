@@ -222,12 +222,12 @@ namespace IXSALIA.amt
 							itemMeFW.Items.Add(CreateTreeItem("Hotfix", VproTable.Me.FWVersion.Hotfix.ToString()));
 
 							//TPM
-							TreeViewItem itemTmp = CreateTreeItem("TPM功能", "");
-							topNode.Items.Add(itemTmp);
-							itemTmp.Items.Add(CreateTreeItem("TPM_on_board", VproTable.Tpm.TPM_on_board.ToString()));
-							itemTmp.Items.Add(CreateTreeItem("TPM_enabled", VproTable.Tpm.TPM_enabled.ToString()));
-							itemTmp.Items.Add(CreateTreeItem("TCG_Spec_Major_Version", VproTable.Tpm.TCG_Spec_Major_Version.ToString()));
-							itemTmp.Items.Add(CreateTreeItem("TCG_Spec_Minor_Version", VproTable.Tpm.TCG_Spec_Minor_Version.ToString()));
+							TreeViewItem itemTPM = CreateTreeItem("TPM功能", "");
+							topNode.Items.Add(itemTPM);
+							itemTPM.Items.Add(CreateTreeItem("TPM_on_board", VproTable.Tpm.TPM_on_board.ToString()));
+							itemTPM.Items.Add(CreateTreeItem("TPM_enabled", VproTable.Tpm.TPM_enabled.ToString()));
+							itemTPM.Items.Add(CreateTreeItem("TCG_Spec_Major_Version", VproTable.Tpm.TCG_Spec_Major_Version.ToString()));
+							itemTPM.Items.Add(CreateTreeItem("TCG_Spec_Minor_Version", VproTable.Tpm.TCG_Spec_Minor_Version.ToString()));
 
 							//网络设备
 							TreeViewItem itemNetdev = CreateTreeItem("网络设备", "");
@@ -282,30 +282,30 @@ namespace IXSALIA.amt
 			// The header is a horizontal StackPanel holding exactly two TextBlocks, title then
 			// value. AddItemsToFile casts the header to that shape, so every non-top-level node
 			// must be created here.
-			TreeViewItem stack = new TreeViewItem();
-			StackPanel Stk = new StackPanel();
-			Stk.Orientation = System.Windows.Controls.Orientation.Horizontal;
-			TextBlock tb1 = new TextBlock();
-			TextBlock tb2 = new TextBlock();
+			TreeViewItem item = new TreeViewItem();
+			StackPanel panel = new StackPanel();
+			panel.Orientation = System.Windows.Controls.Orientation.Horizontal;
+			TextBlock bTitle = new TextBlock();
+			TextBlock bValue = new TextBlock();
 
 			//Set some alignment
-			tb1.TextAlignment = System.Windows.TextAlignment.Left;
-			tb2.Padding = new System.Windows.Thickness(2, 2, 2, 2);
+			bTitle.TextAlignment = System.Windows.TextAlignment.Left;
+			bValue.Padding = new System.Windows.Thickness(2, 2, 2, 2);
 
-			tb1.Text = title.Trim();
+			bTitle.Text = title.Trim();
 			if (value.Trim().Length > 0)
 			{
-				tb1.Text += ": ";
+				bTitle.Text += ": ";
 			}
-			tb2.Text = value.Trim();
+			bValue.Text = value.Trim();
 
-			tb2.Padding = new System.Windows.Thickness(5, 2, 2, 2);
+			bValue.Padding = new System.Windows.Thickness(5, 2, 2, 2);
 
-			Stk.Children.Add(tb1);
-			Stk.Children.Add(tb2);
+			panel.Children.Add(bTitle);
+			panel.Children.Add(bValue);
 
-			stack.Header = Stk;
-			return stack;
+			item.Header = panel;
+			return item;
 		}
 
 		// Add a TreeViewItem to a TreeView
