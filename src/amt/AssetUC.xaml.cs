@@ -213,7 +213,7 @@ namespace IXSALIA.amt
         /// Writes whatever the tree holds at the time of the click. Sections the worker has not yet
         /// posted are left out.
         /// </summary>
-        private void SaveEventsToFile(object sender, RoutedEventArgs e)
+        private void SaveInventoryToFile(object sender, RoutedEventArgs e)
         {
 
             System.Windows.Forms.SaveFileDialog savedialog = new System.Windows.Forms.SaveFileDialog();

@@ -319,7 +319,7 @@ namespace IXSALIA.amt
 		}
 
 		// Save the tree's contents to a CSV file
-		private void SaveEventsToFile(object sender, RoutedEventArgs e)
+		private void SaveInventoryToFile(object sender, RoutedEventArgs e)
 		{
 			// The writer is flushed and closed only on the normal path. An exception while walking
 			// the tree leaves the file open.
