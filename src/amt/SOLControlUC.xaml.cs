@@ -85,7 +85,7 @@ namespace IXSALIA.amt
                 bootSrc = new BootSource(BootSourceEnum.BootTypeBios);
             }
 
-            BootOptionsFlags bootOpts = (BootOptionsFlags)0;
+            BootOptionsFlags bootOpts = 0;
             if (BootCaps.SOL)
             {
                 bootOpts = bootOpts | BootOptionsFlags.RedirectToSol;

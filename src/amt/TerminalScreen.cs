@@ -510,13 +510,13 @@ namespace IXSALIA.amt
                     else
                     {
                         // Process escape code.
-                        int[] ecandp = new int[_escNumberPtr + 1];
+                        int[] args = new int[_escNumberPtr + 1];
                         // Only the parameters actually seen are copied, so args.Length is the
                         // number of ';' plus one.
-                        Array.Copy(escNumber, ecandp, _escNumberPtr + 1);
+                        Array.Copy(escNumber, args, _escNumberPtr + 1);
                         // Any other byte ends the sequence and is taken as the command letter.
                         // Letters not in EscCode match no case and are dropped.
-                        ProcessEscapeCode((EscCode)b, ecandp);
+                        ProcessEscapeCode((EscCode)b, args);
                         _termstate = 0;
                         break;
                     }
@@ -593,7 +593,7 @@ namespace IXSALIA.amt
                 }
                 else if ((c & 0x80) != 0x00)
                 {
-                    c = (char)AsciiToUnicode[(int)c & 0x7F];
+                    c = AsciiToUnicode[(int)c & 0x7F];
                 }
 
                 // 0x18 and 0x19 are shown as arrow glyphs rather than treated as control codes.
