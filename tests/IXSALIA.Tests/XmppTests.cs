@@ -55,7 +55,7 @@ namespace IXSALIA.Tests
         [Fact]
         public void SampleStanzasParse()
         {
-            // The test stanzas of MainWindow.2.xaml.cs.
+            // The test stanzas of MainWindow.LoginAndSessions.cs.
             RosterPacket roster = Parse<RosterPacket>("<iq type='result' to='agent@im.example' id='2'> <query xmlns='jabber:iq:roster'> <item jid='10000@im.example' name='t100' subscription='both'> <group>A组</group> </item> <item jid='10001@im.example' name='test001' subscription='both'> <group>B组</group></item><item jid='10003@im.example' subscription='both'><group>A组</group></item></query></iq>");
             Assert.Equal(IQ.Type.RESULT, roster.getType());
             Assert.Equal(3, roster.getRosterItemCount());
