@@ -52,7 +52,7 @@ namespace IXSALIA
             XmppStateDispatcher.addListener(this);
             VNCEventDispatcher.addListener(this);
             //文件传输。
-            FileTransEventDispatcher.OnReceiveRequest = new FileTransEventDispatcher.ReceiveDelegate(OnFileReceiveRequset);
+            FileTransEventDispatcher.OnReceiveRequest = new FileTransEventDispatcher.ReceiveDelegate(OnFileReceiveRequest);
             //网络状态变化
             NetworkChange.NetworkAvailabilityChanged += new NetworkAvailabilityChangedEventHandler(NetworkChange_NetworkAvailabilityChanged);
 
@@ -118,7 +118,7 @@ namespace IXSALIA
         }
 
         //临时接口：用于从VIP免费版过渡到正式VIP版时联通的方法
-        public void ___doLogout()
+        public void doLogout()
         {
             var login = LoginWindow.Instance;
             if (login.IsVisible)
@@ -301,7 +301,7 @@ namespace IXSALIA
             MenuListbox.ItemsSource = IXSALIA.MainMenu.getList();
             MenuListbox.SelectedIndex = 0;
             //处理界面上显示。
-            iniUI();
+            initUI();
             if (XTGlobals.IsRecordFile || XTGlobals.IsRecordScreen)
             {
                 FileSync.Start();
@@ -312,7 +312,7 @@ namespace IXSALIA
         /// <summary>
         /// 根据权限信息，对界面进行改动
         /// </summary>
-        private void iniUI()
+        private void initUI()
         {
             if (XTGlobals.IsCustomerVersion || XTGlobals.Standalone)
             {
@@ -382,7 +382,7 @@ namespace IXSALIA
             }
         }
 
-        private void OnFileReceiveRequset(uint transid, IntPtr uid, int type, IntPtr param0, IntPtr param1)
+        private void OnFileReceiveRequest(uint transid, IntPtr uid, int type, IntPtr param0, IntPtr param1)
         {
             this.Dispatcher.Invoke((Action)(() =>
             {
@@ -929,7 +929,7 @@ namespace IXSALIA
             win.Show();
         }
 
-        #region MENU Clik Event
+        #region MENU Click Event
 
         private void test_rcRosterItem(object sender, RoutedEventArgs e)
         {
@@ -1195,12 +1195,12 @@ namespace IXSALIA
                     },
                 CancelCallback = () =>
                     {
-                        DenyUserUserRemoteControlRequest(packet);
+                        DenyUserRemoteControlRequest(packet);
                     },
                 CloseCallback = () =>
                 {
                     if (!packet.getProcessed())
-                        DenyUserUserRemoteControlRequest(packet);
+                        DenyUserRemoteControlRequest(packet);
                 }
             });
             notifyWin.Show();
@@ -1212,7 +1212,7 @@ namespace IXSALIA
             AgentService.sendPacket(new RemoteControlToAgentConfirmPacket(packet.getPacketID(), "confirm", packet.getFrom()));
         }
 
-        public void DenyUserUserRemoteControlRequest(RemoteControlToAgentPacket packet)
+        public void DenyUserRemoteControlRequest(RemoteControlToAgentPacket packet)
         {
             packet.setProcessed(true);
             AgentService.sendPacket(new RemoteControlToAgentConfirmPacket(packet.getPacketID(), "deny", packet.getFrom()));
