@@ -224,7 +224,7 @@ namespace IXSALIA {
             Process.Start(new ProcessStartInfo("http://www.vendor.example/forgot") { UseShellExecute = true });
         }
 
-        private void PasswordBox_KeyDown_1(object sender, KeyEventArgs e) {
+        private void PasswordBox_KeyDown(object sender, KeyEventArgs e) {
             if (e.Key == Key.Return) {
                 doLogin();
             }

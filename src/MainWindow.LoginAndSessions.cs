@@ -650,7 +650,7 @@ namespace IXSALIA
                     }
                     break;
                 case "Monitor": //监控屏
-                    this.MonitorBtn_Click_1(null, null);
+                    this.MonitorBtn_Click(null, null);
                     break;
 
                 case "VideoSetting"://视频监控
@@ -787,7 +787,7 @@ namespace IXSALIA
 
         private MenuItem autoBusySelectedItem;
 
-        private void StatusMenu_Loaded(object sender, RoutedEventArgs e)
+        private void AutoBusyMenu_Loaded(object sender, RoutedEventArgs e)
         {
             bool inited = autoBusySelectedItem != null; // the Click handlers are attached at the first open
 
@@ -828,7 +828,7 @@ namespace IXSALIA
         }
 
         private bool statusMenuInited = false;
-        private void StatusMenu_Loaded_1(object sender, RoutedEventArgs e)
+        private void StatusMenu_Loaded(object sender, RoutedEventArgs e)
         {
             foreach (var item in ((ContextMenu)sender).Items)
             {
@@ -962,7 +962,7 @@ namespace IXSALIA
             AgentService.Test_XmppMessageReieved("<message from='im.example' id='pa73b4n7' to='agent@im.example' type='headline'><subject>http://www.vendor.example</subject><body>help, I forgot my lines!</body></message>");
         }
 
-        private void NewsSession_Click(object sender, RoutedEventArgs e)
+        private void NewSession_Click(object sender, RoutedEventArgs e)
         {
             NewSessionWindow session = new NewSessionWindow();
             session.Owner = this;
@@ -988,7 +988,7 @@ namespace IXSALIA
             win.Show();
         }
 
-        private void MonitorBtn_Click_1(object sender, RoutedEventArgs e)
+        private void MonitorBtn_Click(object sender, RoutedEventArgs e)
         {
             string tabName = "monitor_view";
             var tabItem = getTabItem(tabName);
@@ -1130,7 +1130,7 @@ namespace IXSALIA
 
         }
 
-        private void MenuItem_Quick_Using_Click_1(object sender, RoutedEventArgs e)
+        private void MenuItem_Quick_Using_Click(object sender, RoutedEventArgs e)
         {
             ShowUserGuide(false);
         }
