@@ -213,8 +213,7 @@ namespace IXSALIA
             }
             else if (packet is RemoteControlToAgentPacket)
             {
-                RemoteControlToAgentPacket requestpacket = (RemoteControlToAgentPacket)packet;
-                remoteControlRequestAgentConfirm(requestpacket);
+                remoteControlRequestAgentConfirm((RemoteControlToAgentPacket)packet);
             }
         }
         #endregion
@@ -470,8 +469,8 @@ namespace IXSALIA
             TabItem tabItem = null;
             foreach (var item in PageTab.Items)
             {
-                var tmp = (item as TabItem);
-                if (tmp.Name == name) { tabItem = (TabItem)item; break; }
+                var tab = (item as TabItem);
+                if (tab.Name == name) { tabItem = tab; break; }
             }
             return tabItem;
         }
@@ -638,13 +637,11 @@ namespace IXSALIA
                     }
                     break;
                 case "Queue"://队列监控
-                    string name3;
-                    name3 = "MenuTab_" + m.Key;
-                    tabItem = this.getTabItem(name3);
+                    tabItem = this.getTabItem(name);
                     if (tabItem == null)
                     {
                         tabItem = new TabItem();
-                        tabItem.Name = name3;
+                        tabItem.Name = name;
                         tabItem.Content = new QueueListControl();
                         PageTab.Items.Add(tabItem);
                     }
@@ -740,9 +737,9 @@ namespace IXSALIA
 
         private void Status_MenuItem_Click(object sender, RoutedEventArgs e)
         {
-            MenuItem t = (MenuItem)sender;
+            MenuItem item = (MenuItem)sender;
 
-            switch (t.Name)
+            switch (item.Name)
             {
                 case "menu_Online":
                     currentStatus = Presence.Mode.available;
