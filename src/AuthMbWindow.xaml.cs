@@ -163,12 +163,12 @@ namespace IXSALIA
                     }
                 }));
             };
-            IQ chatiq2 = new ChatIQ();
-            (chatiq2 as ChatIQ).Name = App.User.Name;
-            (chatiq2 as ChatIQ).Agent = App.User.JID;
-            (chatiq2 as ChatIQ).Act = "request";
-            chatiq2.setTo(jid);
-            iql.send(chatiq2, 15, false);
+            ChatIQ request = new ChatIQ();
+            request.Name = App.User.Name;
+            request.Agent = App.User.JID;
+            request.Act = "request";
+            request.setTo(jid);
+            iql.send(request, 15, false);
         }
         /// <summary>
         /// In code mode the entered access code is sent as a hash in Token. A not_authorized error
@@ -228,16 +228,16 @@ namespace IXSALIA
                     }
                 }));
             };
-            IQ chatiq2 = new ChatIQ();
-            (chatiq2 as ChatIQ).Name = App.User.Name;
-            (chatiq2 as ChatIQ).Agent = App.User.JID;
-            (chatiq2 as ChatIQ).Act = "request";
+            ChatIQ request = new ChatIQ();
+            request.Name = App.User.Name;
+            request.Agent = App.User.JID;
+            request.Act = "request";
             // The code is read from SecurePassword and hashed, so only the hash goes into the
             // packet.
             string token = StringUtils.hash(System.Runtime.InteropServices.Marshal.PtrToStringBSTR(System.Runtime.InteropServices.Marshal.SecureStringToBSTR(AuthCodeBox.SecurePassword)));
-            (chatiq2 as ChatIQ).Token = token;
-            chatiq2.setTo(jid);
-            iql.send(chatiq2, 15, false);
+            request.Token = token;
+            request.setTo(jid);
+            iql.send(request, 15, false);
         }
         private void CloseBtn_Click(object sender, RoutedEventArgs e)
         {
