@@ -21,10 +21,10 @@ namespace IXSALIA
                     using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
                     using (var results = searcher.Get())
                     {
-                        var brands = from item in results.OfType<ManagementObject>()
+                        var captions = from item in results.OfType<ManagementObject>()
                                      let oSItem = item.GetPropertyValue("Caption")
                                      select oSItem;
-                        object first = brands.FirstOrDefault();
+                        object first = captions.FirstOrDefault();
                         str = first != null ? first.ToString() : "Unknown"; 
                     }
                 }
@@ -107,12 +107,12 @@ namespace IXSALIA
                 int cnt = 1;
                 while (stack.Count > 0)
                 {
-                    Exception owner = stack.Pop();
+                    Exception exception = stack.Pop();
                     buffMsg.Append(cnt).Append("-Exception: ");
-                    buffMsg.Append(owner.Message);
+                    buffMsg.Append(exception.Message);
                     buffMsg.Append("\r\n");
                     buffTrace.Append(cnt).Append("-Trace: ").Append("\r\n");
-                    buffTrace.Append(owner.StackTrace);
+                    buffTrace.Append(exception.StackTrace);
                     buffTrace.Append("\r\n");
                     buffTrace.Append("-------------------------------------------------------");
                     buffTrace.Append("\r\n");
