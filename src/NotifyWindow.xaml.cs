@@ -20,13 +20,12 @@ namespace IXSALIA {
         public NotifyWindow (Notify notify) {
             InitializeComponent();
             this.notify = notify;
-            DateTime datetime = DateTime.Now;
 
             NotifyManager.Instance.AddNotice(new Notice {
                 Title = notify.Title,
                 Link = (String.IsNullOrEmpty(notify.Link)) ? null : notify.Link,
                 Type = notify.Type,
-                Datetime = datetime.ToString()
+                Datetime = DateTime.Now.ToString()
             });
 
             init();
@@ -119,7 +118,7 @@ namespace IXSALIA {
         }
 
         private void NotifyWindow_Closed(object sender, System.EventArgs e) {
-            // remove dictonary
+            // remove dictionary
             NotifyWindow listed;
             if (notify != null && WindowsList.TryGetValue(notify.ID, out listed) && listed == this) {
                 WindowsList.Remove(notify.ID);

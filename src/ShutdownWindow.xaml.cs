@@ -43,9 +43,8 @@ namespace IXSALIA
             string action = btnReboot.IsChecked == true ? "重启" : "关机";
             string authCode = AuthCodeBox.Password;
             txtResult.Clear();
-            foreach (Device d in SelectedDevices)
+            foreach (Device device in SelectedDevices)
             {
-                Device device = d;
                 if (!String.IsNullOrEmpty(authCode))
                 {
                     device.Password = authCode;

@@ -27,8 +27,7 @@ namespace IXSALIA
 
             // The SSH tab is filled at construction, so the SSHView property never returns null
             // unless the tab itself is missing.
-            SSHView newView = new SSHView(this, device);
-            this.SSHTab.Content = newView;
+            this.SSHTab.Content = new SSHView(this, device);
             // Closing the session is vetoed when this callback returns false.
             sessionControl.OnSessionCloseCallBack = new SessionCloseCallBack(OnSessionCloseCallBack);
             sessionControl.OnActivatePathCallBack = new ActivatePageCallBack(ActivatePage);
@@ -81,16 +80,14 @@ namespace IXSALIA
             {
                  if (page.Content == null)
                     {
-                        SSHView newView = new SSHView(this, this.device);
-                        page.Content = newView;
+                        page.Content = new SSHView(this, this.device);
                     }
             }
             else if (page.Name == "FileTab")
             {
                 if (page.Content == null)
                 {
-                    SSHFileView newView = new SSHFileView(this, this.device);
-                    page.Content = newView;
+                    page.Content = new SSHFileView(this, this.device);
                 }
             }
 
