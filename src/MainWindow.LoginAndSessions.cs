@@ -52,7 +52,7 @@ namespace IXSALIA
             XmppStateDispatcher.addListener(this);
             VNCEventDispatcher.addListener(this);
             //文件传输。
-            FileTransEventDispatcher.OnReceiveRequest = new FileTransEventDispatcher.ReceiveDelegate(OnFileReceiveRequset);
+            FileTransEventDispatcher.OnReceiveRequest = new FileTransEventDispatcher.ReceiveDelegate(OnFileReceiveRequest);
             //网络状态变化
             NetworkChange.NetworkAvailabilityChanged += new NetworkAvailabilityChangedEventHandler(NetworkChange_NetworkAvailabilityChanged);
 
@@ -118,7 +118,7 @@ namespace IXSALIA
         }
 
         //临时接口：用于从VIP免费版过渡到正式VIP版时联通的方法
-        public void ___doLogout()
+        public void doLogout()
         {
             var login = LoginWindow.Instance;
             if (login.IsVisible)
@@ -213,8 +213,7 @@ namespace IXSALIA
             }
             else if (packet is RemoteControlToAgentPacket)
             {
-                RemoteControlToAgentPacket requestpacket = (RemoteControlToAgentPacket)packet;
-                remoteControlRequestAgentConfirm(requestpacket);
+                remoteControlRequestAgentConfirm((RemoteControlToAgentPacket)packet);
             }
         }
         #endregion
@@ -301,7 +300,7 @@ namespace IXSALIA
             MenuListbox.ItemsSource = IXSALIA.MainMenu.getList();
             MenuListbox.SelectedIndex = 0;
             //处理界面上显示。
-            iniUI();
+            initUI();
             if (XTGlobals.IsRecordFile || XTGlobals.IsRecordScreen)
             {
                 FileSync.Start();
@@ -312,7 +311,7 @@ namespace IXSALIA
         /// <summary>
         /// 根据权限信息，对界面进行改动
         /// </summary>
-        private void iniUI()
+        private void initUI()
         {
             if (XTGlobals.IsCustomerVersion || XTGlobals.Standalone)
             {
@@ -382,7 +381,7 @@ namespace IXSALIA
             }
         }
 
-        private void OnFileReceiveRequset(uint transid, IntPtr uid, int type, IntPtr param0, IntPtr param1)
+        private void OnFileReceiveRequest(uint transid, IntPtr uid, int type, IntPtr param0, IntPtr param1)
         {
             this.Dispatcher.Invoke((Action)(() =>
             {
@@ -470,8 +469,8 @@ namespace IXSALIA
             TabItem tabItem = null;
             foreach (var item in PageTab.Items)
             {
-                var tmp = (item as TabItem);
-                if (tmp.Name == name) { tabItem = (TabItem)item; break; }
+                var tab = (item as TabItem);
+                if (tab.Name == name) { tabItem = tab; break; }
             }
             return tabItem;
         }
@@ -638,19 +637,17 @@ namespace IXSALIA
                     }
                     break;
                 case "Queue"://队列监控
-                    string name3;
-                    name3 = "MenuTab_" + m.Key;
-                    tabItem = this.getTabItem(name3);
+                    tabItem = this.getTabItem(name);
                     if (tabItem == null)
                     {
                         tabItem = new TabItem();
-                        tabItem.Name = name3;
+                        tabItem.Name = name;
                         tabItem.Content = new QueueListControl();
                         PageTab.Items.Add(tabItem);
                     }
                     break;
                 case "Monitor": //监控屏
-                    this.MonitorBtn_Click_1(null, null);
+                    this.MonitorBtn_Click(null, null);
                     break;
 
                 case "VideoSetting"://视频监控
@@ -740,9 +737,9 @@ namespace IXSALIA
 
         private void Status_MenuItem_Click(object sender, RoutedEventArgs e)
         {
-            MenuItem t = (MenuItem)sender;
+            MenuItem item = (MenuItem)sender;
 
-            switch (t.Name)
+            switch (item.Name)
             {
                 case "menu_Online":
                     currentStatus = Presence.Mode.available;
@@ -787,7 +784,7 @@ namespace IXSALIA
 
         private MenuItem autoBusySelectedItem;
 
-        private void StatusMenu_Loaded(object sender, RoutedEventArgs e)
+        private void AutoBusyMenu_Loaded(object sender, RoutedEventArgs e)
         {
             bool inited = autoBusySelectedItem != null; // the Click handlers are attached at the first open
 
@@ -828,7 +825,7 @@ namespace IXSALIA
         }
 
         private bool statusMenuInited = false;
-        private void StatusMenu_Loaded_1(object sender, RoutedEventArgs e)
+        private void StatusMenu_Loaded(object sender, RoutedEventArgs e)
         {
             foreach (var item in ((ContextMenu)sender).Items)
             {
@@ -929,7 +926,7 @@ namespace IXSALIA
             win.Show();
         }
 
-        #region MENU Clik Event
+        #region MENU Click Event
 
         private void test_rcRosterItem(object sender, RoutedEventArgs e)
         {
@@ -962,7 +959,7 @@ namespace IXSALIA
             AgentService.Test_XmppMessageReceived("<message from='im.example' id='pa73b4n7' to='agent@im.example' type='headline'><subject>http://www.vendor.example</subject><body>help, I forgot my lines!</body></message>");
         }
 
-        private void NewsSession_Click(object sender, RoutedEventArgs e)
+        private void NewSession_Click(object sender, RoutedEventArgs e)
         {
             NewSessionWindow session = new NewSessionWindow();
             session.Owner = this;
@@ -988,7 +985,7 @@ namespace IXSALIA
             win.Show();
         }
 
-        private void MonitorBtn_Click_1(object sender, RoutedEventArgs e)
+        private void MonitorBtn_Click(object sender, RoutedEventArgs e)
         {
             string tabName = "monitor_view";
             var tabItem = getTabItem(tabName);
@@ -1130,7 +1127,7 @@ namespace IXSALIA
 
         }
 
-        private void MenuItem_Quick_Using_Click_1(object sender, RoutedEventArgs e)
+        private void MenuItem_Quick_Using_Click(object sender, RoutedEventArgs e)
         {
             ShowUserGuide(false);
         }
@@ -1195,12 +1192,12 @@ namespace IXSALIA
                     },
                 CancelCallback = () =>
                     {
-                        DenyUserUserRemoteControlRequest(packet);
+                        DenyUserRemoteControlRequest(packet);
                     },
                 CloseCallback = () =>
                 {
                     if (!packet.getProcessed())
-                        DenyUserUserRemoteControlRequest(packet);
+                        DenyUserRemoteControlRequest(packet);
                 }
             });
             notifyWin.Show();
@@ -1212,7 +1209,7 @@ namespace IXSALIA
             AgentService.sendPacket(new RemoteControlToAgentConfirmPacket(packet.getPacketID(), "confirm", packet.getFrom()));
         }
 
-        public void DenyUserUserRemoteControlRequest(RemoteControlToAgentPacket packet)
+        public void DenyUserRemoteControlRequest(RemoteControlToAgentPacket packet)
         {
             packet.setProcessed(true);
             AgentService.sendPacket(new RemoteControlToAgentConfirmPacket(packet.getPacketID(), "deny", packet.getFrom()));
