@@ -31,7 +31,7 @@ namespace IXSALIA.device
         public Collection<SystemFile> FileTransferList { get; set; }
 
         public ICollection<SystemFile> FileItemList = new ObservableCollection<SystemFile>();
-        public ICollection<SystemFile> ConboRemoteFiles = new ObservableCollection<SystemFile>();
+        public ICollection<SystemFile> ComboRemoteFiles = new ObservableCollection<SystemFile>();
 
         public string RootPath = "/";
 
@@ -151,7 +151,7 @@ namespace IXSALIA.device
                     {
                         if (IsWindowsRoot)
                         {
-                            ConboRemoteFiles.Clear();
+                            ComboRemoteFiles.Clear();
                         }
                         foreach (SystemFile file in files)
                         {
@@ -161,7 +161,7 @@ namespace IXSALIA.device
                             FileItemList.Add(file);
                             if (IsWindowsRoot)
                             {
-                                ConboRemoteFiles.Add(file);
+                                ComboRemoteFiles.Add(file);
                             }
                         }
                     }));
@@ -253,7 +253,7 @@ namespace IXSALIA.device
         /// <summary>
         /// Queues one download per file of the remote folder and its subfolders.
         /// </summary>
-        public void DownLoadDirecotries(string remotePath, string localPath)
+        public void DownloadDirectories(string remotePath, string localPath)
         {
             ThreadPool.QueueUserWorkItem(state =>
             {
@@ -264,7 +264,7 @@ namespace IXSALIA.device
                     {
                         if (file.IsDirectory)
                         {
-                            DownLoadDirecotries(file.FullName, localPath + "\\" + file.Name);
+                            DownloadDirectories(file.FullName, localPath + "\\" + file.Name);
                             continue;
                         }
                         file.RemotePath = file.FullName;

@@ -353,12 +353,12 @@ namespace IXSALIA.device
                     {
                         if (MessageBox.Show("文件已存在，是否覆盖", "下载信息", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                         {
-                            remoteFileManager.DownLoadDirecotries(localFileInfo.RemotePath, localFileInfo.LocalPath);
+                            remoteFileManager.DownloadDirectories(localFileInfo.RemotePath, localFileInfo.LocalPath);
                         }
                     }
                     else
                     {
-                        remoteFileManager.DownLoadDirecotries(localFileInfo.RemotePath, localFileInfo.LocalPath);
+                        remoteFileManager.DownloadDirectories(localFileInfo.RemotePath, localFileInfo.LocalPath);
                     }
 
                 }
@@ -856,7 +856,7 @@ namespace IXSALIA.device
                 remoteFileManager = new RemoteFileManager(this, device, uFileManagerTaskID);
                 FileTransferView.Init(device, remoteFileManager);
                 RemoteDataGrid.ItemsSource = remoteFileManager.FileItemList;
-                ComboRemoteDisk.ItemsSource = remoteFileManager.ConboRemoteFiles;
+                ComboRemoteDisk.ItemsSource = remoteFileManager.ComboRemoteFiles;
                 // null asks the manager for its top-level listing.
                 remoteFileManager.LoadList(null);
             }

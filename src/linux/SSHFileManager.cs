@@ -69,7 +69,7 @@ namespace IXSALIA.linux
         }
 
         public ICollection<SystemFile> FileItemList = new ObservableCollection<SystemFile>();
-        public List<SystemFile> ConboRemoteFiles = new List<SystemFile>();
+        public List<SystemFile> ComboRemoteFiles = new List<SystemFile>();
         /// <summary>
         /// Synchronized because the UI thread enqueues while the worker thread dequeues.
         /// </summary>
@@ -216,7 +216,7 @@ namespace IXSALIA.linux
         /// </summary>
         /// <param name="remotePath"></param>
         /// <param name="localPath"></param>
-        public void DownLoadDirecotries(String remotePath, String localPath)
+        public void DownloadDirectories(String remotePath, String localPath)
         {
 
             if (string.IsNullOrEmpty(remotePath))
@@ -255,7 +255,7 @@ namespace IXSALIA.linux
                                 {
                                     // Each subfolder starts its own asynchronous listing, so files
                                     // from different folders can be queued in any order.
-                                    DownLoadDirecotries(file.FullName, localPath + "\\" + file.Name);
+                                    DownloadDirectories(file.FullName, localPath + "\\" + file.Name);
 
                                 }
                                 else if (file.IsRegularFile)

@@ -416,12 +416,12 @@ namespace IXSALIA.linux
                     {
                         if (MessageBox.Show("文件已存在，是否覆盖", "下载信息", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                         {
-                            fileManager.DownLoadDirecotries(file.RemotePath, file.LocalPath);
+                            fileManager.DownloadDirectories(file.RemotePath, file.LocalPath);
                         }
                     }
                     else
                     {
-                        fileManager.DownLoadDirecotries(file.RemotePath, file.LocalPath);
+                        fileManager.DownloadDirectories(file.RemotePath, file.LocalPath);
                     }
                 }
             }
@@ -938,7 +938,7 @@ namespace IXSALIA.linux
                 this.FileTransferView.Init(this.device, fileManager);
                 RemoteDataGrid.ItemsSource = this.fileManager.FileItemList;
 
-                ComboRemoteDisk.ItemsSource = this.fileManager.ConboRemoteFiles;
+                ComboRemoteDisk.ItemsSource = this.fileManager.ComboRemoteFiles;
 
                 // Null asks the file manager for its starting listing.
                 this.fileManager.LoadList(null);
