@@ -98,7 +98,7 @@ namespace IXSALIA
             if (fileView != null)
             {
                 fileView.Disconnect();
-                fileView.Dispose_Meory();
+                fileView.Dispose_Memory();
             }
             return true;
         }

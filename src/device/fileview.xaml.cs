@@ -67,7 +67,7 @@ namespace IXSALIA.device
             RemoteFileResponseDispatcher.removeListener(this); 
         }
         #region 内存回收
-        public void Dispose_Meory()
+        public void Dispose_Memory()
         {
             RemoteFileResponseDispatcher.removeListener(this);
             fileViewInstance = null;
@@ -196,7 +196,7 @@ namespace IXSALIA.device
             {
                 // Get the dragged ListViewItem 
                 ListView listView = sender as ListView;
-                ListViewItem listViewItem = FindAnchestor<ListViewItem>((DependencyObject)e.OriginalSource);
+                ListViewItem listViewItem = FindAncestor<ListViewItem>((DependencyObject)e.OriginalSource);
                 // Pressed on the scrollbar or header rather than a row: there is nothing to drag.
                 if (listViewItem == null)
                     return;
@@ -215,7 +215,7 @@ namespace IXSALIA.device
         /// Walks up the visual tree from the hit element and returns the first ancestor of type T,
         /// or null when none is found before the top.
         /// </summary>
-        private static T FindAnchestor<T>(DependencyObject current)
+        private static T FindAncestor<T>(DependencyObject current)
        where T : DependencyObject
         {
             do
@@ -681,7 +681,7 @@ namespace IXSALIA.device
             // opening the menu.
             if (!String.IsNullOrEmpty(device.Authorize))
             {
-                loadByAutocode();
+                loadByAuthcode();
                 return;
             }
             SplitButton button = sender as SplitButton;
@@ -717,11 +717,11 @@ namespace IXSALIA.device
         {
             if (!String.IsNullOrEmpty(device.Authorize))
             {
-                loadByAutocode();
+                loadByAuthcode();
                 return;
             }
             authWnd = new AuthWindow(device);
-            authWnd.Callback = loadByAutocode;
+            authWnd.Callback = loadByAuthcode;
             authWnd.CancelCallback = () =>
             {
             };
@@ -730,7 +730,7 @@ namespace IXSALIA.device
         }
 
         //讲用户输入的Authorize认证码给到底层解析
-        private void loadByAutocode()
+        private void loadByAuthcode()
         {
             if (authWnd != null && authWnd.IsVisible)
                 authWnd.xClose();

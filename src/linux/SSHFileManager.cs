@@ -233,10 +233,10 @@ namespace IXSALIA.linux
                 }
                 sftp.BeginListDirectory(remotePath, delegate(IAsyncResult result)
                 {
-                    IEnumerable<Renci.SshNet.Sftp.SftpFile> fiels;
+                    IEnumerable<Renci.SshNet.Sftp.SftpFile> files;
                     try
                     {
-                        fiels = sftp.EndListDirectory(result);
+                        files = sftp.EndListDirectory(result);
                     }
                     catch (Exception e)
                     {
@@ -246,7 +246,7 @@ namespace IXSALIA.linux
 
                     App.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        foreach (Renci.SshNet.Sftp.SftpFile file in fiels)
+                        foreach (Renci.SshNet.Sftp.SftpFile file in files)
                         {
 
                             if (!".".Equals(file.Name) && !"..".Equals(file.Name))
@@ -365,7 +365,7 @@ namespace IXSALIA.linux
         {
             if (STATUS_CANCEL.Equals(task.Status))
             {
-                remoteFromFileTransferList(task);
+                removeFromFileTransferList(task);
             }
         }
         /// <summary>
@@ -382,7 +382,7 @@ namespace IXSALIA.linux
                 }
                 else
                 {
-                    this.remoteFromFileTransferList(remoteFile);
+                    this.removeFromFileTransferList(remoteFile);
                 }
             }
             remoteFile.Status = STATUS_DOWNLOAD;
@@ -409,7 +409,7 @@ namespace IXSALIA.linux
         /// The transfer list is bound to the UI, so removal must happen on the dispatcher thread
         /// even when called from the worker.
         /// </summary>
-        private void remoteFromFileTransferList(SystemFile task)
+        private void removeFromFileTransferList(SystemFile task)
         {
             App.Current.Dispatcher.Invoke(
                    new Action(() =>
@@ -483,7 +483,7 @@ namespace IXSALIA.linux
                     if (STATUS_CANCEL.Equals(task.Status))
                     {
                         Console.WriteLine("cancel!");
-                        this.remoteFromFileTransferList(task);
+                        this.removeFromFileTransferList(task);
                     }
                     else
                     {
@@ -501,7 +501,7 @@ namespace IXSALIA.linux
                 if (STATUS_CANCEL.Equals(task.Status))
                 {
                     Console.WriteLine("cancel!");
-                    this.remoteFromFileTransferList(task);
+                    this.removeFromFileTransferList(task);
 
                 }
                 else
@@ -538,7 +538,7 @@ namespace IXSALIA.linux
                 }
                 else
                 {
-                    this.remoteFromFileTransferList(localFile);
+                    this.removeFromFileTransferList(localFile);
                 }
             }
             localFile.Status = STATUS_UPLOAD;
@@ -627,7 +627,7 @@ namespace IXSALIA.linux
                     if (STATUS_CANCEL.Equals(task.Status))
                     {
                         Console.WriteLine("cancel!");
-                        this.remoteFromFileTransferList(task);
+                        this.removeFromFileTransferList(task);
                     }
                     else
                     {
@@ -642,7 +642,7 @@ namespace IXSALIA.linux
                 if (STATUS_CANCEL.Equals(task.Status))
                 {
                     Console.WriteLine("cancel!");
-                    this.remoteFromFileTransferList(task);
+                    this.removeFromFileTransferList(task);
                 }
                 else
                 {

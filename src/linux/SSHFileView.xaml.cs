@@ -233,7 +233,7 @@ namespace IXSALIA.linux
                     // Walks up from the element under the pointer to the row container, because
                     // the original source is usually a text block or image inside it.
                     ListViewItem listViewItem =
-                        FindAnchestor<ListViewItem>((DependencyObject)e.OriginalSource);
+                        FindAncestor<ListViewItem>((DependencyObject)e.OriginalSource);
                     // Pressed on the scrollbar or header rather than a row: there is nothing to drag.
                     if (listViewItem == null)
                     {
@@ -255,7 +255,7 @@ namespace IXSALIA.linux
         /// Returns the nearest visual ancestor of type T, including the starting element itself, or
         /// null when none exists up to the root.
         /// </summary>
-        private static T FindAnchestor<T>(DependencyObject current)
+        private static T FindAncestor<T>(DependencyObject current)
             where T : DependencyObject
         {
             do
@@ -803,7 +803,7 @@ namespace IXSALIA.linux
             }
             // Callback and cancel handler are reassigned on every call, so a reused window always
             // refers to this panel's current task.
-            this.authWnd.Callback = loadByAutocode;
+            this.authWnd.Callback = loadByAuthcode;
             this.authWnd.CancelCallback = delegate ()
             {
                 AgentService.Instance.UninitStreamProxyClient(uFileManagerTaskID);
@@ -811,7 +811,7 @@ namespace IXSALIA.linux
             this.authWnd.xShow();
         }
 
-        private void loadByAutocode(String username , String password)
+        private void loadByAuthcode(String username , String password)
         {
             this.username = username;
             this.password = password;
