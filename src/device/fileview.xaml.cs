@@ -203,9 +203,9 @@ namespace IXSALIA.device
                 if (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance ||
                     Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance)
                 {
-                    SystemFile guideLineViewModel = listView.ItemContainerGenerator.ItemFromContainer(listViewItem) as SystemFile;
+                    SystemFile file = listView.ItemContainerGenerator.ItemFromContainer(listViewItem) as SystemFile;
 
-                    DataObject dragData = new DataObject("myFormat", guideLineViewModel);
+                    DataObject dragData = new DataObject("myFormat", file);
                     DragDrop.DoDragDrop(listViewItem, dragData, DragDropEffects.Move);
                 }
             }
@@ -303,9 +303,9 @@ namespace IXSALIA.device
                 {
                     // Each selected item is deleted one at a time; an exception stops the loop and
                     // skips the refresh, leaving the list stale.
-                    foreach (SystemFile localFileInfo in RemoteDataGrid.SelectedItems)
+                    foreach (SystemFile remoteFile in RemoteDataGrid.SelectedItems)
                     {
-                        RemoteFileManager.DeleteFile(localFileInfo);
+                        RemoteFileManager.DeleteFile(remoteFile);
                     }
                     remoteFileManager.RemoteRefresh();
                 }
@@ -325,40 +325,40 @@ namespace IXSALIA.device
                 MessageBox.Show("本地目录不可写，请先进入目标文件夹。", "系统提示");
                 return;
             }
-            foreach (SystemFile localFileInfo in RemoteDataGrid.SelectedItems)
+            foreach (SystemFile remoteFile in RemoteDataGrid.SelectedItems)
             {
                 // The local side uses "\" and the remote side "/". For example, with local "C:\a",
                 // remote "/b" and the name "x.txt", this gives "C:\a\x.txt" and "/b/x.txt".
-                localFileInfo.LocalPath = localCurrentPath + "\\" + localFileInfo.Name;
-                localFileInfo.RemotePath = remoteFileManager.CurrentPath + "/" + localFileInfo.Name;
+                remoteFile.LocalPath = localCurrentPath + "\\" + remoteFile.Name;
+                remoteFile.RemotePath = remoteFileManager.CurrentPath + "/" + remoteFile.Name;
                 // Files and folders take different manager calls, but both ask before replacing an
                 // existing local target.
-                if (!localFileInfo.IsDirectory)
+                if (!remoteFile.IsDirectory)
                 {
-                    if (File.Exists(localFileInfo.LocalPath))
+                    if (File.Exists(remoteFile.LocalPath))
                     {
                         if (MessageBox.Show("文件已存在，是否覆盖", "下载信息", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                         {
-                            remoteFileManager.DownloadFile(localFileInfo);
+                            remoteFileManager.DownloadFile(remoteFile);
                         }
                     }
                     else
                     {
-                        remoteFileManager.DownloadFile(localFileInfo);
+                        remoteFileManager.DownloadFile(remoteFile);
                     }
                 }
                 else
                 {
-                    if (Directory.Exists(localFileInfo.LocalPath))
+                    if (Directory.Exists(remoteFile.LocalPath))
                     {
                         if (MessageBox.Show("文件已存在，是否覆盖", "下载信息", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                         {
-                            remoteFileManager.DownloadDirectories(localFileInfo.RemotePath, localFileInfo.LocalPath);
+                            remoteFileManager.DownloadDirectories(remoteFile.RemotePath, remoteFile.LocalPath);
                         }
                     }
                     else
                     {
-                        remoteFileManager.DownloadDirectories(localFileInfo.RemotePath, localFileInfo.LocalPath);
+                        remoteFileManager.DownloadDirectories(remoteFile.RemotePath, remoteFile.LocalPath);
                     }
 
                 }
@@ -566,7 +566,7 @@ namespace IXSALIA.device
         private void UploadDirectories(string localPath, string remotePath)
         {
             string[] filePaths = Directory.GetFiles(localPath);
-            string[] directorePaths = Directory.GetDirectories(localPath);
+            string[] directoryPaths = Directory.GetDirectories(localPath);
             foreach (var path in filePaths)
             {
                 FileInfo fileInfo = new FileInfo(path);
@@ -585,7 +585,7 @@ namespace IXSALIA.device
                 RemoteFileManager.UploadFile(serverFileInfo);
             }
 
-            foreach (var path in directorePaths)
+            foreach (var path in directoryPaths)
             {
                 DirectoryInfo directoryInfo = new DirectoryInfo(path);
                 UploadDirectories(directoryInfo.FullName, remotePath + "\\" + directoryInfo.Name);

@@ -163,15 +163,15 @@ namespace IXSALIA.linux
                             }
                             else if (file.IsDirectory)
                             {
-                                String folderImage = "";
-                                ImageSource imgicon = FileSystemManager.GetFolderImageSource(file.FullName, ref folderImage);
+                                String type = "";
+                                ImageSource imgicon = FileSystemManager.GetFolderImageSource(file.FullName, ref type);
                                 SystemFile systemFile = new SystemFile()
                                 {
                                     Icon = imgicon,
                                     FullName = file.FullName,
                                     Name = file.Name,
                                     IsDirectory = true,
-                                    Type = folderImage
+                                    Type = type
                                 };
 
                                 this.FileItemList.Add(systemFile);
@@ -179,13 +179,13 @@ namespace IXSALIA.linux
                             }
                             else if (file.IsRegularFile)
                             {
-                                String fileImageStr = "";
+                                String type = "";
                                 ImageSource imgicon = null;
                                 // An icon lookup failure only leaves Icon null, so the file is
                                 // still listed.
                                 try
                                 {
-                                    imgicon = FileSystemManager.GetFileImageSource(file.FullName, ref fileImageStr);
+                                    imgicon = FileSystemManager.GetFileImageSource(file.FullName, ref type);
                                 }
                                 catch (Exception e)
                                 {
@@ -198,7 +198,7 @@ namespace IXSALIA.linux
                                     Size = StringUtils.formatSize(file.Length),
                                     IsDirectory = false,
                                     TotalSize = file.Length,
-                                    Type = fileImageStr
+                                    Type = type
                                 };
                                 this.FileItemList.Add(systemFile);
                             }
@@ -260,13 +260,13 @@ namespace IXSALIA.linux
                                 }
                                 else if (file.IsRegularFile)
                                 {
-                                    String fileImageStr = "";
+                                    String type = "";
                                     ImageSource imgicon = null;
                                     // As in LoadList, a failed icon lookup leaves Icon null, so the
                                     // rest of the folder is still queued.
                                     try
                                     {
-                                        imgicon = FileSystemManager.GetFileImageSource(file.FullName, ref fileImageStr);
+                                        imgicon = FileSystemManager.GetFileImageSource(file.FullName, ref type);
                                     }
                                     catch (Exception)
                                     {
@@ -279,7 +279,7 @@ namespace IXSALIA.linux
                                         Size = StringUtils.formatSize(file.Length),
                                         TotalSize = file.Length,
                                         IsDirectory = false,
-                                        Type = fileImageStr
+                                        Type = type
                                     };
                                     systemFile.RemotePath = file.FullName;
                                     systemFile.LocalPath = localPath + "\\" + file.Name;

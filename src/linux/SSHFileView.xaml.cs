@@ -240,10 +240,10 @@ namespace IXSALIA.linux
                         return;
                     }
 
-                    SystemFile fo = (SystemFile)listView.ItemContainerGenerator.
+                    SystemFile file = (SystemFile)listView.ItemContainerGenerator.
                             ItemFromContainer(listViewItem);
                     //数据
-                    DataObject dragData = new DataObject("myFormat", fo);
+                    DataObject dragData = new DataObject("myFormat", file);
 
                     DragDrop.DoDragDrop(listViewItem, dragData, DragDropEffects.Move);
 
@@ -286,10 +286,10 @@ namespace IXSALIA.linux
         {
             if (e.Data.GetDataPresent("myFormat"))
             {
-                SystemFile fo = e.Data.GetData("myFormat") as SystemFile;
+                SystemFile file = e.Data.GetData("myFormat") as SystemFile;
                 // The remote grid shows the remote listing (ItemsSource), so the dropped local entry
                 // is selected and uploaded into the current remote folder as the upload button does.
-                LocalDataGrid.SelectedItem = fo;
+                LocalDataGrid.SelectedItem = file;
                 UploadBtn_Click(sender, e);
             }
 
@@ -680,7 +680,7 @@ namespace IXSALIA.linux
             foreach (string file in files)
             {
                 FileInfo info = new FileInfo(file);
-                SystemFile o = new SystemFile()
+                SystemFile systemFile = new SystemFile()
                 {
                     FileInfo = info,
                     Icon = FileSystemManager.GetImageSource(info.FullName),
@@ -693,7 +693,7 @@ namespace IXSALIA.linux
                     LocalPath = info.FullName,
                     IsDirectory = false,
                 };
-                this.SSHFileManager.UploadFile(o);
+                this.SSHFileManager.UploadFile(systemFile);
             }
             foreach (string dir in dirs)
             {
