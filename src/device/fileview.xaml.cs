@@ -178,7 +178,7 @@ namespace IXSALIA.device
             // Only the type name is requested, so only szTypeName is filled; trailing padding is
             // trimmed for display.
             Win32.SHGetFileInfo(path, 0, out shFileInfo, (uint)Marshal.SizeOf(shFileInfo), Win32.SHGFI_TYPENAME);
-            return Convert.ToString(shFileInfo.szTypeName.Trim());
+            return shFileInfo.szTypeName.Trim();
         }
 
         private void LocalDataGrid_PreviewMouseLeftButtonDown_1(object sender, MouseButtonEventArgs e)

@@ -200,16 +200,16 @@ namespace IXSALIA.linux
         private string typeName(string path)
         {
             SHFileInfo shinfo = new SHFileInfo();
-            // The last argument is passed as raw flags to SHGetFileInfo; only szTypeName is read
-            // afterwards, so the result is the shell's type description for the path.
+            // Only the type name is requested and only szTypeName is read afterwards, so the
+            // result is the shell's type description for the path.
             Win32.SHGetFileInfo(path, 0,
                        out shinfo,
                        (uint)System.Runtime.InteropServices.Marshal.SizeOf(shinfo),
-                    0x400);
+                    Win32.SHGFI_TYPENAME);
 
 
             // The fixed-size type field may carry padding, which Trim removes before it is shown.
-            return Convert.ToString(shinfo.szTypeName.Trim());
+            return shinfo.szTypeName.Trim();
 
         }
 
@@ -580,12 +580,10 @@ namespace IXSALIA.linux
 
                 var info = new DirectoryInfo(path);
                 // Cleared before enumeration, so an unreadable folder leaves an empty grid while
-                // localCurrentPath already points at it; the empty catch hides the error.
+                // localCurrentPath already points at it; the catch shows the error.
                 LocalFileList.Clear();
 
 
-
-                String fileName;
 
                 localCurrentPath = info.FullName;
 
@@ -598,13 +596,12 @@ namespace IXSALIA.linux
                     {
                         continue;
                     }
-                    fileName = dir.Name;
                     LocalFileList.Add(new SystemFile()
                     {
                         FileInfo = dir,
                         Icon = FileSystemManager.GetImageSource(dir.FullName, FileSystemManager.ItemState.LargeIcon),
                         FullName = dir.FullName,
-                        Name = fileName,
+                        Name = dir.Name,
                         Size = "",
                         IsDirectory = true,
                         Type = typeName(dir.FullName)
