@@ -775,7 +775,7 @@ namespace IXSALIA.linux
                     {
                         AgentService.Instance.UninitStreamProxyClient(uFileManagerTaskID);
                     };
-                    this.loadingWnd.Owner = ((MainWindow)App.Instance.xMainWindow);
+                    this.loadingWnd.Owner = App.Instance.xMainWindow;
                 }
                 return loadingWnd;
             }
@@ -796,7 +796,7 @@ namespace IXSALIA.linux
             if (this.authWnd == null)
             {
                 this.authWnd = new SSHAuthWindow(this.device);
-                this.authWnd.Owner = ((MainWindow)App.Instance.xMainWindow);
+                this.authWnd.Owner = App.Instance.xMainWindow;
             }
             // Callback and cancel handler are reassigned on every call, so a reused window always
             // refers to this panel's current task.
