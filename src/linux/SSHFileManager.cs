@@ -54,10 +54,10 @@ namespace IXSALIA.linux
                 {
                     // Cuts at the last slash, e.g. "/home/user" gives "/home". For "/home" or "/"
                     // the cut leaves an empty string, which falls back to RootPath below.
-                    string str = this.CurrentPath.Substring(0, this.CurrentPath.LastIndexOf("/"));
-                    if (!string.IsNullOrEmpty(str))
+                    string parent = this.CurrentPath.Substring(0, this.CurrentPath.LastIndexOf("/"));
+                    if (!string.IsNullOrEmpty(parent))
                     {
-                        return str;
+                        return parent;
                     }
                     else
                     {
