@@ -67,7 +67,7 @@ namespace IXSALIA.device
             RemoteFileResponseDispatcher.removeListener(this); 
         }
         #region 内存回收
-        public void Dispose_Meory()
+        public void Dispose_Memory()
         {
             RemoteFileResponseDispatcher.removeListener(this);
             fileViewInstance = null;
@@ -178,7 +178,7 @@ namespace IXSALIA.device
             // Only the type name is requested, so only szTypeName is filled; trailing padding is
             // trimmed for display.
             Win32.SHGetFileInfo(path, 0, out shFileInfo, (uint)Marshal.SizeOf(shFileInfo), Win32.SHGFI_TYPENAME);
-            return Convert.ToString(shFileInfo.szTypeName.Trim());
+            return shFileInfo.szTypeName.Trim();
         }
 
         private void LocalDataGrid_PreviewMouseLeftButtonDown_1(object sender, MouseButtonEventArgs e)
@@ -196,16 +196,16 @@ namespace IXSALIA.device
             {
                 // Get the dragged ListViewItem 
                 ListView listView = sender as ListView;
-                ListViewItem listViewItem = FindAnchestor<ListViewItem>((DependencyObject)e.OriginalSource);
+                ListViewItem listViewItem = FindAncestor<ListViewItem>((DependencyObject)e.OriginalSource);
                 // Pressed on the scrollbar or header rather than a row: there is nothing to drag.
                 if (listViewItem == null)
                     return;
                 if (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance ||
                     Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance)
                 {
-                    SystemFile guideLineViewModel = listView.ItemContainerGenerator.ItemFromContainer(listViewItem) as SystemFile;
+                    SystemFile file = listView.ItemContainerGenerator.ItemFromContainer(listViewItem) as SystemFile;
 
-                    DataObject dragData = new DataObject("myFormat", guideLineViewModel);
+                    DataObject dragData = new DataObject("myFormat", file);
                     DragDrop.DoDragDrop(listViewItem, dragData, DragDropEffects.Move);
                 }
             }
@@ -215,7 +215,7 @@ namespace IXSALIA.device
         /// Walks up the visual tree from the hit element and returns the first ancestor of type T,
         /// or null when none is found before the top.
         /// </summary>
-        private static T FindAnchestor<T>(DependencyObject current)
+        private static T FindAncestor<T>(DependencyObject current)
        where T : DependencyObject
         {
             do
@@ -303,9 +303,9 @@ namespace IXSALIA.device
                 {
                     // Each selected item is deleted one at a time; an exception stops the loop and
                     // skips the refresh, leaving the list stale.
-                    foreach (SystemFile localFileInfo in RemoteDataGrid.SelectedItems)
+                    foreach (SystemFile remoteFile in RemoteDataGrid.SelectedItems)
                     {
-                        RemoteFileManager.DeleteFile(localFileInfo);
+                        RemoteFileManager.DeleteFile(remoteFile);
                     }
                     remoteFileManager.RemoteRefresh();
                 }
@@ -325,40 +325,40 @@ namespace IXSALIA.device
                 MessageBox.Show("本地目录不可写，请先进入目标文件夹。", "系统提示");
                 return;
             }
-            foreach (SystemFile localFileInfo in RemoteDataGrid.SelectedItems)
+            foreach (SystemFile remoteFile in RemoteDataGrid.SelectedItems)
             {
                 // The local side uses "\" and the remote side "/". For example, with local "C:\a",
                 // remote "/b" and the name "x.txt", this gives "C:\a\x.txt" and "/b/x.txt".
-                localFileInfo.LocalPath = localCurrentPath + "\\" + localFileInfo.Name;
-                localFileInfo.RemotePath = remoteFileManager.CurrentPath + "/" + localFileInfo.Name;
+                remoteFile.LocalPath = localCurrentPath + "\\" + remoteFile.Name;
+                remoteFile.RemotePath = remoteFileManager.CurrentPath + "/" + remoteFile.Name;
                 // Files and folders take different manager calls, but both ask before replacing an
                 // existing local target.
-                if (!localFileInfo.IsDirectory)
+                if (!remoteFile.IsDirectory)
                 {
-                    if (File.Exists(localFileInfo.LocalPath))
+                    if (File.Exists(remoteFile.LocalPath))
                     {
                         if (MessageBox.Show("文件已存在，是否覆盖", "下载信息", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                         {
-                            remoteFileManager.DownloadFile(localFileInfo);
+                            remoteFileManager.DownloadFile(remoteFile);
                         }
                     }
                     else
                     {
-                        remoteFileManager.DownloadFile(localFileInfo);
+                        remoteFileManager.DownloadFile(remoteFile);
                     }
                 }
                 else
                 {
-                    if (Directory.Exists(localFileInfo.LocalPath))
+                    if (Directory.Exists(remoteFile.LocalPath))
                     {
                         if (MessageBox.Show("文件已存在，是否覆盖", "下载信息", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                         {
-                            remoteFileManager.DownLoadDirecotries(localFileInfo.RemotePath, localFileInfo.LocalPath);
+                            remoteFileManager.DownloadDirectories(remoteFile.RemotePath, remoteFile.LocalPath);
                         }
                     }
                     else
                     {
-                        remoteFileManager.DownLoadDirecotries(localFileInfo.RemotePath, localFileInfo.LocalPath);
+                        remoteFileManager.DownloadDirectories(remoteFile.RemotePath, remoteFile.LocalPath);
                     }
 
                 }
@@ -566,7 +566,7 @@ namespace IXSALIA.device
         private void UploadDirectories(string localPath, string remotePath)
         {
             string[] filePaths = Directory.GetFiles(localPath);
-            string[] directorePaths = Directory.GetDirectories(localPath);
+            string[] directoryPaths = Directory.GetDirectories(localPath);
             foreach (var path in filePaths)
             {
                 FileInfo fileInfo = new FileInfo(path);
@@ -585,7 +585,7 @@ namespace IXSALIA.device
                 RemoteFileManager.UploadFile(serverFileInfo);
             }
 
-            foreach (var path in directorePaths)
+            foreach (var path in directoryPaths)
             {
                 DirectoryInfo directoryInfo = new DirectoryInfo(path);
                 UploadDirectories(directoryInfo.FullName, remotePath + "\\" + directoryInfo.Name);
@@ -681,7 +681,7 @@ namespace IXSALIA.device
             // opening the menu.
             if (!String.IsNullOrEmpty(device.Authorize))
             {
-                loadByAutocode();
+                loadByAuthcode();
                 return;
             }
             SplitButton button = sender as SplitButton;
@@ -717,11 +717,11 @@ namespace IXSALIA.device
         {
             if (!String.IsNullOrEmpty(device.Authorize))
             {
-                loadByAutocode();
+                loadByAuthcode();
                 return;
             }
             authWnd = new AuthWindow(device);
-            authWnd.Callback = loadByAutocode;
+            authWnd.Callback = loadByAuthcode;
             authWnd.CancelCallback = () =>
             {
             };
@@ -730,7 +730,7 @@ namespace IXSALIA.device
         }
 
         //讲用户输入的Authorize认证码给到底层解析
-        private void loadByAutocode()
+        private void loadByAuthcode()
         {
             if (authWnd != null && authWnd.IsVisible)
                 authWnd.xClose();
@@ -856,7 +856,7 @@ namespace IXSALIA.device
                 remoteFileManager = new RemoteFileManager(this, device, uFileManagerTaskID);
                 FileTransferView.Init(device, remoteFileManager);
                 RemoteDataGrid.ItemsSource = remoteFileManager.FileItemList;
-                ComboRemoteDisk.ItemsSource = remoteFileManager.ConboRemoteFiles;
+                ComboRemoteDisk.ItemsSource = remoteFileManager.ComboRemoteFiles;
                 // null asks the manager for its top-level listing.
                 remoteFileManager.LoadList(null);
             }

@@ -54,10 +54,10 @@ namespace IXSALIA.linux
                 {
                     // Cuts at the last slash, e.g. "/home/user" gives "/home". For "/home" or "/"
                     // the cut leaves an empty string, which falls back to RootPath below.
-                    string str = this.CurrentPath.Substring(0, this.CurrentPath.LastIndexOf("/"));
-                    if (!string.IsNullOrEmpty(str))
+                    string parent = this.CurrentPath.Substring(0, this.CurrentPath.LastIndexOf("/"));
+                    if (!string.IsNullOrEmpty(parent))
                     {
-                        return str;
+                        return parent;
                     }
                     else
                     {
@@ -69,7 +69,7 @@ namespace IXSALIA.linux
         }
 
         public ICollection<SystemFile> FileItemList = new ObservableCollection<SystemFile>();
-        public List<SystemFile> ConboRemoteFiles = new List<SystemFile>();
+        public List<SystemFile> ComboRemoteFiles = new List<SystemFile>();
         /// <summary>
         /// Synchronized because the UI thread enqueues while the worker thread dequeues.
         /// </summary>
@@ -163,15 +163,15 @@ namespace IXSALIA.linux
                             }
                             else if (file.IsDirectory)
                             {
-                                String folderImage = "";
-                                ImageSource imgicon = FileSystemManager.GetFolderImageSource(file.FullName, ref folderImage);
+                                String type = "";
+                                ImageSource imgicon = FileSystemManager.GetFolderImageSource(file.FullName, ref type);
                                 SystemFile systemFile = new SystemFile()
                                 {
                                     Icon = imgicon,
                                     FullName = file.FullName,
                                     Name = file.Name,
                                     IsDirectory = true,
-                                    Type = folderImage
+                                    Type = type
                                 };
 
                                 this.FileItemList.Add(systemFile);
@@ -179,13 +179,13 @@ namespace IXSALIA.linux
                             }
                             else if (file.IsRegularFile)
                             {
-                                String fileImageStr = "";
+                                String type = "";
                                 ImageSource imgicon = null;
                                 // An icon lookup failure only leaves Icon null, so the file is
                                 // still listed.
                                 try
                                 {
-                                    imgicon = FileSystemManager.GetFileImageSource(file.FullName, ref fileImageStr);
+                                    imgicon = FileSystemManager.GetFileImageSource(file.FullName, ref type);
                                 }
                                 catch (Exception e)
                                 {
@@ -198,7 +198,7 @@ namespace IXSALIA.linux
                                     Size = StringUtils.formatSize(file.Length),
                                     IsDirectory = false,
                                     TotalSize = file.Length,
-                                    Type = fileImageStr
+                                    Type = type
                                 };
                                 this.FileItemList.Add(systemFile);
                             }
@@ -216,7 +216,7 @@ namespace IXSALIA.linux
         /// </summary>
         /// <param name="remotePath"></param>
         /// <param name="localPath"></param>
-        public void DownLoadDirecotries(String remotePath, String localPath)
+        public void DownloadDirectories(String remotePath, String localPath)
         {
 
             if (string.IsNullOrEmpty(remotePath))
@@ -233,10 +233,10 @@ namespace IXSALIA.linux
                 }
                 sftp.BeginListDirectory(remotePath, delegate(IAsyncResult result)
                 {
-                    IEnumerable<Renci.SshNet.Sftp.SftpFile> fiels;
+                    IEnumerable<Renci.SshNet.Sftp.SftpFile> files;
                     try
                     {
-                        fiels = sftp.EndListDirectory(result);
+                        files = sftp.EndListDirectory(result);
                     }
                     catch (Exception e)
                     {
@@ -246,7 +246,7 @@ namespace IXSALIA.linux
 
                     App.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        foreach (Renci.SshNet.Sftp.SftpFile file in fiels)
+                        foreach (Renci.SshNet.Sftp.SftpFile file in files)
                         {
 
                             if (!".".Equals(file.Name) && !"..".Equals(file.Name))
@@ -255,18 +255,18 @@ namespace IXSALIA.linux
                                 {
                                     // Each subfolder starts its own asynchronous listing, so files
                                     // from different folders can be queued in any order.
-                                    DownLoadDirecotries(file.FullName, localPath + "\\" + file.Name);
+                                    DownloadDirectories(file.FullName, localPath + "\\" + file.Name);
 
                                 }
                                 else if (file.IsRegularFile)
                                 {
-                                    String fileImageStr = "";
+                                    String type = "";
                                     ImageSource imgicon = null;
                                     // As in LoadList, a failed icon lookup leaves Icon null, so the
                                     // rest of the folder is still queued.
                                     try
                                     {
-                                        imgicon = FileSystemManager.GetFileImageSource(file.FullName, ref fileImageStr);
+                                        imgicon = FileSystemManager.GetFileImageSource(file.FullName, ref type);
                                     }
                                     catch (Exception)
                                     {
@@ -279,7 +279,7 @@ namespace IXSALIA.linux
                                         Size = StringUtils.formatSize(file.Length),
                                         TotalSize = file.Length,
                                         IsDirectory = false,
-                                        Type = fileImageStr
+                                        Type = type
                                     };
                                     systemFile.RemotePath = file.FullName;
                                     systemFile.LocalPath = localPath + "\\" + file.Name;
@@ -365,7 +365,7 @@ namespace IXSALIA.linux
         {
             if (STATUS_CANCEL.Equals(task.Status))
             {
-                remoteFromFileTransferList(task);
+                removeFromFileTransferList(task);
             }
         }
         /// <summary>
@@ -382,7 +382,7 @@ namespace IXSALIA.linux
                 }
                 else
                 {
-                    this.remoteFromFileTransferList(remoteFile);
+                    this.removeFromFileTransferList(remoteFile);
                 }
             }
             remoteFile.Status = STATUS_DOWNLOAD;
@@ -409,7 +409,7 @@ namespace IXSALIA.linux
         /// The transfer list is bound to the UI, so removal must happen on the dispatcher thread
         /// even when called from the worker.
         /// </summary>
-        private void remoteFromFileTransferList(SystemFile task)
+        private void removeFromFileTransferList(SystemFile task)
         {
             App.Current.Dispatcher.Invoke(
                    new Action(() =>
@@ -483,7 +483,7 @@ namespace IXSALIA.linux
                     if (STATUS_CANCEL.Equals(task.Status))
                     {
                         Console.WriteLine("cancel!");
-                        this.remoteFromFileTransferList(task);
+                        this.removeFromFileTransferList(task);
                     }
                     else
                     {
@@ -501,7 +501,7 @@ namespace IXSALIA.linux
                 if (STATUS_CANCEL.Equals(task.Status))
                 {
                     Console.WriteLine("cancel!");
-                    this.remoteFromFileTransferList(task);
+                    this.removeFromFileTransferList(task);
 
                 }
                 else
@@ -538,7 +538,7 @@ namespace IXSALIA.linux
                 }
                 else
                 {
-                    this.remoteFromFileTransferList(localFile);
+                    this.removeFromFileTransferList(localFile);
                 }
             }
             localFile.Status = STATUS_UPLOAD;
@@ -627,7 +627,7 @@ namespace IXSALIA.linux
                     if (STATUS_CANCEL.Equals(task.Status))
                     {
                         Console.WriteLine("cancel!");
-                        this.remoteFromFileTransferList(task);
+                        this.removeFromFileTransferList(task);
                     }
                     else
                     {
@@ -642,7 +642,7 @@ namespace IXSALIA.linux
                 if (STATUS_CANCEL.Equals(task.Status))
                 {
                     Console.WriteLine("cancel!");
-                    this.remoteFromFileTransferList(task);
+                    this.removeFromFileTransferList(task);
                 }
                 else
                 {

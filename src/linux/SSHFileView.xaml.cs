@@ -200,16 +200,16 @@ namespace IXSALIA.linux
         private string typeName(string path)
         {
             SHFileInfo shinfo = new SHFileInfo();
-            // The last argument is passed as raw flags to SHGetFileInfo; only szTypeName is read
-            // afterwards, so the result is the shell's type description for the path.
+            // Only the type name is requested and only szTypeName is read afterwards, so the
+            // result is the shell's type description for the path.
             Win32.SHGetFileInfo(path, 0,
                        out shinfo,
                        (uint)System.Runtime.InteropServices.Marshal.SizeOf(shinfo),
-                    0x400);
+                    Win32.SHGFI_TYPENAME);
 
 
             // The fixed-size type field may carry padding, which Trim removes before it is shown.
-            return Convert.ToString(shinfo.szTypeName.Trim());
+            return shinfo.szTypeName.Trim();
 
         }
 
@@ -233,17 +233,17 @@ namespace IXSALIA.linux
                     // Walks up from the element under the pointer to the row container, because
                     // the original source is usually a text block or image inside it.
                     ListViewItem listViewItem =
-                        FindAnchestor<ListViewItem>((DependencyObject)e.OriginalSource);
+                        FindAncestor<ListViewItem>((DependencyObject)e.OriginalSource);
                     // Pressed on the scrollbar or header rather than a row: there is nothing to drag.
                     if (listViewItem == null)
                     {
                         return;
                     }
 
-                    SystemFile fo = (SystemFile)listView.ItemContainerGenerator.
+                    SystemFile file = (SystemFile)listView.ItemContainerGenerator.
                             ItemFromContainer(listViewItem);
                     //数据
-                    DataObject dragData = new DataObject("myFormat", fo);
+                    DataObject dragData = new DataObject("myFormat", file);
 
                     DragDrop.DoDragDrop(listViewItem, dragData, DragDropEffects.Move);
 
@@ -255,7 +255,7 @@ namespace IXSALIA.linux
         /// Returns the nearest visual ancestor of type T, including the starting element itself, or
         /// null when none exists up to the root.
         /// </summary>
-        private static T FindAnchestor<T>(DependencyObject current)
+        private static T FindAncestor<T>(DependencyObject current)
             where T : DependencyObject
         {
             do
@@ -286,10 +286,10 @@ namespace IXSALIA.linux
         {
             if (e.Data.GetDataPresent("myFormat"))
             {
-                SystemFile fo = e.Data.GetData("myFormat") as SystemFile;
+                SystemFile file = e.Data.GetData("myFormat") as SystemFile;
                 // The remote grid shows the remote listing (ItemsSource), so the dropped local entry
                 // is selected and uploaded into the current remote folder as the upload button does.
-                LocalDataGrid.SelectedItem = fo;
+                LocalDataGrid.SelectedItem = file;
                 UploadBtn_Click(sender, e);
             }
 
@@ -416,12 +416,12 @@ namespace IXSALIA.linux
                     {
                         if (MessageBox.Show("文件已存在，是否覆盖", "下载信息", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                         {
-                            fileManager.DownLoadDirecotries(file.RemotePath, file.LocalPath);
+                            fileManager.DownloadDirectories(file.RemotePath, file.LocalPath);
                         }
                     }
                     else
                     {
-                        fileManager.DownLoadDirecotries(file.RemotePath, file.LocalPath);
+                        fileManager.DownloadDirectories(file.RemotePath, file.LocalPath);
                     }
                 }
             }
@@ -580,12 +580,10 @@ namespace IXSALIA.linux
 
                 var info = new DirectoryInfo(path);
                 // Cleared before enumeration, so an unreadable folder leaves an empty grid while
-                // localCurrentPath already points at it; the empty catch hides the error.
+                // localCurrentPath already points at it; the catch shows the error.
                 LocalFileList.Clear();
 
 
-
-                String fileName;
 
                 localCurrentPath = info.FullName;
 
@@ -598,13 +596,12 @@ namespace IXSALIA.linux
                     {
                         continue;
                     }
-                    fileName = dir.Name;
                     LocalFileList.Add(new SystemFile()
                     {
                         FileInfo = dir,
                         Icon = FileSystemManager.GetImageSource(dir.FullName, FileSystemManager.ItemState.LargeIcon),
                         FullName = dir.FullName,
-                        Name = fileName,
+                        Name = dir.Name,
                         Size = "",
                         IsDirectory = true,
                         Type = typeName(dir.FullName)
@@ -680,7 +677,7 @@ namespace IXSALIA.linux
             foreach (string file in files)
             {
                 FileInfo info = new FileInfo(file);
-                SystemFile o = new SystemFile()
+                SystemFile systemFile = new SystemFile()
                 {
                     FileInfo = info,
                     Icon = FileSystemManager.GetImageSource(info.FullName),
@@ -693,7 +690,7 @@ namespace IXSALIA.linux
                     LocalPath = info.FullName,
                     IsDirectory = false,
                 };
-                this.SSHFileManager.UploadFile(o);
+                this.SSHFileManager.UploadFile(systemFile);
             }
             foreach (string dir in dirs)
             {
@@ -778,7 +775,7 @@ namespace IXSALIA.linux
                     {
                         AgentService.Instance.UninitStreamProxyClient(uFileManagerTaskID);
                     };
-                    this.loadingWnd.Owner = ((MainWindow)App.Instance.xMainWindow);
+                    this.loadingWnd.Owner = App.Instance.xMainWindow;
                 }
                 return loadingWnd;
             }
@@ -799,11 +796,11 @@ namespace IXSALIA.linux
             if (this.authWnd == null)
             {
                 this.authWnd = new SSHAuthWindow(this.device);
-                this.authWnd.Owner = ((MainWindow)App.Instance.xMainWindow);
+                this.authWnd.Owner = App.Instance.xMainWindow;
             }
             // Callback and cancel handler are reassigned on every call, so a reused window always
             // refers to this panel's current task.
-            this.authWnd.Callback = loadByAutocode;
+            this.authWnd.Callback = loadByAuthcode;
             this.authWnd.CancelCallback = delegate ()
             {
                 AgentService.Instance.UninitStreamProxyClient(uFileManagerTaskID);
@@ -811,7 +808,7 @@ namespace IXSALIA.linux
             this.authWnd.xShow();
         }
 
-        private void loadByAutocode(String username , String password)
+        private void loadByAuthcode(String username , String password)
         {
             this.username = username;
             this.password = password;
@@ -938,7 +935,7 @@ namespace IXSALIA.linux
                 this.FileTransferView.Init(this.device, fileManager);
                 RemoteDataGrid.ItemsSource = this.fileManager.FileItemList;
 
-                ComboRemoteDisk.ItemsSource = this.fileManager.ConboRemoteFiles;
+                ComboRemoteDisk.ItemsSource = this.fileManager.ComboRemoteFiles;
 
                 // Null asks the file manager for its starting listing.
                 this.fileManager.LoadList(null);
