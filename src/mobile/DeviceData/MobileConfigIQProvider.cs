@@ -12,11 +12,11 @@ namespace IXSALIA.mobile.DeviceData
     {
         public IQ parseIQ(XmlReader parser)
         {
-            MobileConfigIQ _moblieConfigIQ = new MobileConfigIQ();
+            MobileConfigIQ mobileConfigIQ = new MobileConfigIQ();
             // If no cmd element exists an empty IQ is returned, with neither error nor data.
             if (parser.IsStartElement("cmd"))
             {
-                _moblieConfigIQ.setParam(parser.GetAttribute("param"));
+                mobileConfigIQ.setParam(parser.GetAttribute("param"));
                 // Only the node right after cmd is checked, so an error or data element must come
                 // first.
                 if (parser.Read())
@@ -28,21 +28,20 @@ namespace IXSALIA.mobile.DeviceData
                         // treated as not_authorized.
                         if (parser.GetAttribute("reason") == "refused")
                         {
-                            _moblieConfigIQ.setError(new XMPPError(XMPPError.Condition.request_refused));
+                            mobileConfigIQ.setError(new XMPPError(XMPPError.Condition.request_refused));
                         }
                         else
                         {
-                            _moblieConfigIQ.setError(new XMPPError(XMPPError.Condition.not_authorized));
+                            mobileConfigIQ.setError(new XMPPError(XMPPError.Condition.not_authorized));
                         }
                     }
                     else if ("data".Equals(s))
                     {
-                        string res = parser.ReadString();
-                        _moblieConfigIQ.JsonData = res;
+                        mobileConfigIQ.JsonData = parser.ReadString();
                     }
                 }
             }
-            return _moblieConfigIQ;
+            return mobileConfigIQ;
         }
     }
 }
