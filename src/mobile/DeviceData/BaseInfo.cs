@@ -95,22 +95,22 @@ namespace IXSALIA.mobile.DeviceData
                  // Null or empty text leaves the previous width and height unchanged.
                  if (!string.IsNullOrEmpty(screenSize))
                  {
-                     string[] _size = new string[2];
+                     string[] size = new string[2];
                      // Either a lower or an upper case x is accepted; "720X1280" gives width 720
                      // and height 1280.
                      if (screenSize.Contains("x"))
                      {
-                         _size = screenSize.Split('x');
+                         size = screenSize.Split('x');
                          // Text that is not a number, or has a missing part such as "720x", throws
                          // here.
-                         ScreenWidth = Convert.ToDouble(_size[0]);
-                         ScreenHeight = Convert.ToDouble(_size[1]);
+                         ScreenWidth = Convert.ToDouble(size[0]);
+                         ScreenHeight = Convert.ToDouble(size[1]);
                      }
                      else if (screenSize.Contains("X"))
                      {
-                         _size = screenSize.Split('X');
-                         ScreenWidth = Convert.ToDouble(_size[0]);
-                         ScreenHeight = Convert.ToDouble(_size[1]);
+                         size = screenSize.Split('X');
+                         ScreenWidth = Convert.ToDouble(size[0]);
+                         ScreenHeight = Convert.ToDouble(size[1]);
                      }
                  }
              }

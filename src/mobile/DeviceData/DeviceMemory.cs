@@ -41,7 +41,7 @@ namespace IXSALIA.mobile.DeviceData
             set { free = value; }
         }
 
-        public double Precentage
+        public double Percentage
         {
             // Used share from Size minus Free: size 100 and free 25 give 75. A size of 0 yields
             // NaN instead of an exception, since this is double division.
