@@ -77,7 +77,7 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             param = "\"VisibilityTime\":" + rb5Min.Uid;
             if (device.Deviceinfo.bluetooth != null)
             {
-                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb5Min.Uid.ToString());
+                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb5Min.Uid);
             }
             doQuery();
         }
@@ -87,7 +87,7 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             param = "\"VisibilityTime\":" + rb1Hour.Uid;
             if (device.Deviceinfo.bluetooth != null)
             {
-                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb1Hour.Uid.ToString());
+                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb1Hour.Uid);
             }
             doQuery();
         }
@@ -97,7 +97,7 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             param = "\"VisibilityTime\":" + rbNeverout.Uid;
             if (device.Deviceinfo.bluetooth != null)
             {
-                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rbNeverout.Uid.ToString());
+                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rbNeverout.Uid);
             }
             doQuery();
         }
@@ -118,7 +118,7 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             param = "\"VisibilityTime\":" + rb2Min.Uid;
             if (device.Deviceinfo.bluetooth != null)
             {
-                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb2Min.Uid.ToString());
+                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb2Min.Uid);
             }
             doQuery();
         }

@@ -45,7 +45,7 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
                 {
                     this.Dispatcher.Invoke((Action)(() =>
                     {
-                        string json = (string)iqResult.JsonData;
+                        string json = iqResult.JsonData;
                     }));
                 }
             });

@@ -58,7 +58,7 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
                     // The reply arrives on a worker thread; only the dispatcher thread may touch
                     // the controls.
                     this.Dispatcher.Invoke(new Action(() => {
-                        string jsonData = (string)iqResult.JsonData;
+                        string jsonData = iqResult.JsonData;
                     }));
                 }
             };
