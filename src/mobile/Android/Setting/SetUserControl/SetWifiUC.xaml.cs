@@ -40,9 +40,9 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
         private void doQuery()
         {
             // A new listener is made for each click, so several requests can be in flight at once.
-            IQTaskListener seach = new IQTaskListener();
+            IQTaskListener listener = new IQTaskListener();
             //回调用线程
-            seach.Callback = delegate(IQ iqResult)
+            listener.Callback = delegate(IQ iqResult)
             {
                 if (iqResult.isError())
                 {
@@ -64,13 +64,13 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
                 }
             };
             //超时设置
-            seach.Timeout = () =>
+            listener.Timeout = () =>
             {
             };
             // param is the field set just before by the click handler, so it carries only the last
             // toggled key.
             MbSettingIQ iq = new MbSettingIQ(device.JID, device.Authorize, MbSettingIQ.RequestType.wifi, param);
-            seach.send(iq, 15, false);
+            listener.send(iq, 15, false);
         } 
         private void ChbWifi_Click_1(object sender, RoutedEventArgs e)
         {

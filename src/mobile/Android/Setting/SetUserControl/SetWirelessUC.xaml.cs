@@ -39,9 +39,9 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
         private void doQuery()
         {
             // A new listener is made for each click, so several requests can be in flight at once.
-            IQTaskListener seach = new IQTaskListener();
+            IQTaskListener listener = new IQTaskListener();
             //回调用线程
-            seach.Callback = delegate(IQ iqResult)
+            listener.Callback = delegate(IQ iqResult)
             {
                 if (iqResult.isError())
                 {
@@ -63,13 +63,13 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
                 }
             };
             //超时设置
-            seach.Timeout = () =>
+            listener.Timeout = () =>
             {
             };
             // All toggles of this panel go out as a network request; the key in param tells the
             // phone which setting to change.
             MbSettingIQ iq = new MbSettingIQ(device.JID, device.Authorize, MbSettingIQ.RequestType.network, param);
-            seach.send(iq, 15, false);
+            listener.send(iq, 15, false);
         }
 
         private void CbAirplane_Click_1(object sender, RoutedEventArgs e)
