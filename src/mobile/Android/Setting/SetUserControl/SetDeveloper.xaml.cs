@@ -99,9 +99,9 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             param = "\"GPURenderForce\":" + cbGpu.IsChecked.ToString();
             doQuery();
         }
-        private void cbNotKeppActivity_Click_1(object sender, RoutedEventArgs e)
+        private void cbNotKeepActivity_Click_1(object sender, RoutedEventArgs e)
         {
-            param = "\"NotKeepActivity\":" + cbNotKeppActivity.IsChecked.ToString();
+            param = "\"NotKeepActivity\":" + cbNotKeepActivity.IsChecked.ToString();
             doQuery();
         }
 

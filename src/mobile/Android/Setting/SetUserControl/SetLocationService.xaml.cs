@@ -60,9 +60,9 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             doQuery();
         }
 
-        private void bcGPS_Click_1(object sender, RoutedEventArgs e)
+        private void cbGPS_Click_1(object sender, RoutedEventArgs e)
         {
-            param = "\"GPSState\":" + bcGPS.IsChecked.ToString();
+            param = "\"GPSState\":" + cbGPS.IsChecked.ToString();
             doQuery();
         }
     }

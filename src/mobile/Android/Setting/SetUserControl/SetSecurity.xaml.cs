@@ -54,15 +54,15 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             Listener.send(iq, 15, false);
         }
 
-        private void cbPassedVisible_Click_1(object sender, RoutedEventArgs e)
+        private void cbPasswdVisible_Click_1(object sender, RoutedEventArgs e)
         {
-            param = "\"PasswdVisible\":" + cbPassedVisible.IsChecked.ToString();
+            param = "\"PasswdVisible\":" + cbPasswdVisible.IsChecked.ToString();
             doQuery();
         }
 
-        private void cbUnknowSource_Click_1(object sender, RoutedEventArgs e)
+        private void cbUnknownSource_Click_1(object sender, RoutedEventArgs e)
         {
-            param = "\"UnknownSource\":" + cbUnknowSource.IsChecked.ToString();
+            param = "\"UnknownSource\":" + cbUnknownSource.IsChecked.ToString();
             doQuery();
         }
     }
