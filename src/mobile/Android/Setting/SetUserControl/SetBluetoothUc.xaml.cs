@@ -69,7 +69,7 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             
         }
 
-        private void rb5Min_Checked_1(object sender, RoutedEventArgs e)
+        private void rb5Min_Click_1(object sender, RoutedEventArgs e)
         {
             // The fragment comes from the Uid in XAML, e.g. "\"VisibilityTime\":5"; the local
             // model's bluetooth part, when the phone sent one, is updated before sending, whatever
@@ -82,7 +82,7 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             doQuery();
         }
 
-        private void rb1Hour_Checked_1(object sender, RoutedEventArgs e)
+        private void rb1Hour_Click_1(object sender, RoutedEventArgs e)
         {
             param = "\"VisibilityTime\":" + rb1Hour.Uid;
             if (device.Deviceinfo.bluetooth != null)
@@ -92,7 +92,7 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             doQuery();
         }
 
-        private void rbNeverout_Checked_1(object sender, RoutedEventArgs e)
+        private void rbNeverout_Click_1(object sender, RoutedEventArgs e)
         {
             param = "\"VisibilityTime\":" + rbNeverout.Uid;
             if (device.Deviceinfo.bluetooth != null)

@@ -105,14 +105,14 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             doQuery();
         }
 
-        private void rbAnimoff_Click_1(object sender, RoutedEventArgs e)
+        private void rbAnimationScale_Click_1(object sender, RoutedEventArgs e)
         {
             RadioButton radioBtn = (RadioButton)sender;
             param = "\"AnimationScale\":" + radioBtn.Uid;
             doQuery();
         }
 
-        private void rbSlimit_Click_1(object sender, RoutedEventArgs e)
+        private void rbBgProcessLimit_Click_1(object sender, RoutedEventArgs e)
         {
             RadioButton radioBtn = (RadioButton)sender;
             param = "\"BgProcessLimit\":" + radioBtn.Uid;

@@ -68,14 +68,14 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             doQuery();
         }
 
-        private void rbSTime15s_Click_1(object sender, RoutedEventArgs e)
+        private void rbSleepTime_Click_1(object sender, RoutedEventArgs e)
         {
             RadioButton radioBtn = (RadioButton)sender;
             param = "\"SleepTime\":" + radioBtn.Uid;
             doQuery();
         }
 
-        private void rbSmallFont_Click_1(object sender, RoutedEventArgs e)
+        private void rbFontSize_Click_1(object sender, RoutedEventArgs e)
         {
             RadioButton radioBtn = (RadioButton)sender;
             param = "\"FontSize\":" + radioBtn.Uid;
