@@ -69,7 +69,7 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             
         }
 
-        private void rb5Min_Checked_1(object sender, RoutedEventArgs e)
+        private void rb5Min_Click_1(object sender, RoutedEventArgs e)
         {
             // The fragment comes from the Uid in XAML, e.g. "\"VisibilityTime\":5"; the local
             // model's bluetooth part, when the phone sent one, is updated before sending, whatever
@@ -77,27 +77,27 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             param = "\"VisibilityTime\":" + rb5Min.Uid;
             if (device.Deviceinfo.bluetooth != null)
             {
-                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb5Min.Uid.ToString());
+                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb5Min.Uid);
             }
             doQuery();
         }
 
-        private void rb1Hour_Checked_1(object sender, RoutedEventArgs e)
+        private void rb1Hour_Click_1(object sender, RoutedEventArgs e)
         {
             param = "\"VisibilityTime\":" + rb1Hour.Uid;
             if (device.Deviceinfo.bluetooth != null)
             {
-                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb1Hour.Uid.ToString());
+                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb1Hour.Uid);
             }
             doQuery();
         }
 
-        private void rbNeverout_Checked_1(object sender, RoutedEventArgs e)
+        private void rbNeverout_Click_1(object sender, RoutedEventArgs e)
         {
             param = "\"VisibilityTime\":" + rbNeverout.Uid;
             if (device.Deviceinfo.bluetooth != null)
             {
-                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rbNeverout.Uid.ToString());
+                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rbNeverout.Uid);
             }
             doQuery();
         }
@@ -118,7 +118,7 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             param = "\"VisibilityTime\":" + rb2Min.Uid;
             if (device.Deviceinfo.bluetooth != null)
             {
-                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb2Min.Uid.ToString());
+                device.Deviceinfo.bluetooth.VisibilityTime = int.Parse(rb2Min.Uid);
             }
             doQuery();
         }

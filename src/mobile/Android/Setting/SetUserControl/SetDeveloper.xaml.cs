@@ -44,7 +44,7 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
                 {
                     this.Dispatcher.Invoke((Action)(() =>
                     {
-                        string json = (string)iqResult.JsonData;
+                        string json = iqResult.JsonData;
                     }));
                 }
             });
@@ -99,20 +99,20 @@ namespace IXSALIA.mobile.Android.Setting.SetUserControl
             param = "\"GPURenderForce\":" + cbGpu.IsChecked.ToString();
             doQuery();
         }
-        private void cbNotKeppActivity_Click_1(object sender, RoutedEventArgs e)
+        private void cbNotKeepActivity_Click_1(object sender, RoutedEventArgs e)
         {
-            param = "\"NotKeepActivity\":" + cbNotKeppActivity.IsChecked.ToString();
+            param = "\"NotKeepActivity\":" + cbNotKeepActivity.IsChecked.ToString();
             doQuery();
         }
 
-        private void rbAnimoff_Click_1(object sender, RoutedEventArgs e)
+        private void rbAnimationScale_Click_1(object sender, RoutedEventArgs e)
         {
             RadioButton radioBtn = (RadioButton)sender;
             param = "\"AnimationScale\":" + radioBtn.Uid;
             doQuery();
         }
 
-        private void rbSlimit_Click_1(object sender, RoutedEventArgs e)
+        private void rbBgProcessLimit_Click_1(object sender, RoutedEventArgs e)
         {
             RadioButton radioBtn = (RadioButton)sender;
             param = "\"BgProcessLimit\":" + radioBtn.Uid;
