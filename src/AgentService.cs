@@ -66,10 +66,10 @@ namespace IXSALIA
 
         public static void Test_XmppMessageReieved(string xml)
         {
-            Instance.OnXmppMessageReieved(xml);
+            Instance.OnXmppMessageReceived(xml);
         }
 
-        public override void OnXmppMessageReieved(string msg)
+        public override void OnXmppMessageReceived(string msg)
         {
             try
             {

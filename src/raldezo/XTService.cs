@@ -163,7 +163,7 @@ namespace IXSALIA.raldezo
             // below.
             logCallbackFunc = OnLogCallback;
             xmppStateCallbackFunc = OnXmppStateChange;
-            xmppMsgRecvCallbackFunc = OnXmppMessageReieved;
+            xmppMsgRecvCallbackFunc = OnXmppMessageReceived;
             vncEventCallbackFunc = OnVNCEvent;
             vncFrameUpdateCallbackFunc = OnVNCFrameUpdate;
             requestCallbackFunc = OnReqest;
@@ -587,7 +587,7 @@ namespace IXSALIA.raldezo
             }
         }
 
-        public virtual void OnXmppMessageReieved(string msg)
+        public virtual void OnXmppMessageReceived(string msg)
         {
         }
 
