@@ -8,7 +8,7 @@ namespace IXSALIA.raldezo
         public delegate void ReceiveDelegate(uint transid, IntPtr uid, int type, IntPtr param0, IntPtr param1);
 
         /// <summary>
-        /// Called when a peer offers a file (XTService.OnReqest).
+        /// Called when a peer offers a file (XTService.OnRequest).
         /// </summary>
         public static ReceiveDelegate OnReceiveRequest;
 

@@ -166,7 +166,7 @@ namespace IXSALIA.raldezo
             xmppMsgRecvCallbackFunc = OnXmppMessageReceived;
             vncEventCallbackFunc = OnVNCEvent;
             vncFrameUpdateCallbackFunc = OnVNCFrameUpdate;
-            requestCallbackFunc = OnReqest;
+            requestCallbackFunc = OnRequest;
             fileTransCallbackFunc = OnFileTransferState;
             fileTransProgressCallbackFunc = OnFileTransferProgress;
             remoteFileResponseCallbackFunc = OnRemoteFileResponse;
@@ -706,7 +706,7 @@ namespace IXSALIA.raldezo
             VNCEventDispatcher.dispatchFrameUpdate(clientid, buf, size, x, y, width, height, type);
         }
 
-        public virtual void OnReqest(uint sid, IntPtr uid, int type, IntPtr param0, IntPtr param1)
+        public virtual void OnRequest(uint sid, IntPtr uid, int type, IntPtr param0, IntPtr param1)
         {
             // Request types other than remote control, assist or file transfer are dropped without
             // logging.

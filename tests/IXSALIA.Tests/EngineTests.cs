@@ -83,8 +83,8 @@ namespace IXSALIA.Tests
             IntPtr path = Marshal.StringToHGlobalAnsi("report.txt");
             try
             {
-                agent.OnReqest(7, uid, (int)eRequestType.REQUEST_FILE_TRANSFER, path, (IntPtr)2048);
-                agent.OnReqest(8, uid, 99, path, IntPtr.Zero);
+                agent.OnRequest(7, uid, (int)eRequestType.REQUEST_FILE_TRANSFER, path, (IntPtr)2048);
+                agent.OnRequest(8, uid, 99, path, IntPtr.Zero);
                 agent.OnFileTransferProgress(7, 100, 1024, 2048);
                 agent.OnFileTransferState(7, (int)FileTransState.COMPLETE, IntPtr.Zero, IntPtr.Zero);
 
