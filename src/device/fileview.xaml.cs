@@ -662,7 +662,7 @@ namespace IXSALIA.device
                     loadingWnd = new LoadingWindow(device.Name);
                     loadingWnd.CancelCallback = () =>
                     {
-                        AgentService.Instance.UnintRemoteFileManager(uFileManagerTaskID);
+                        AgentService.Instance.UninitRemoteFileManager(uFileManagerTaskID);
                     };
                     loadingWnd.Owner = App.Instance.xMainWindow;
                 }
@@ -925,7 +925,7 @@ namespace IXSALIA.device
             if (!IsConnected)
                 return;
 
-            AgentService.Instance.UnintRemoteFileManager(uFileManagerTaskID);
+            AgentService.Instance.UninitRemoteFileManager(uFileManagerTaskID);
         }
 
         #endregion

@@ -251,12 +251,12 @@ namespace IXSALIA.raldezo
         {
             // An empty string is passed as the remote path argument, and any value the native side
             // might produce there is not read back.
-            string rematePath = "";
-            int result = funcQueryRemoteFile(fulljid, password, command, param, rematePath);
+            string remotePath = "";
+            int result = funcQueryRemoteFile(fulljid, password, command, param, remotePath);
             return result;
         }
 
-        public int UnintRemoteFileManager(uint taskid)
+        public int UninitRemoteFileManager(uint taskid)
         {
             return funcUninitRemoteFileManager(taskid);
         }
