@@ -441,18 +441,18 @@ namespace IXSALIA.raldezo
 
         public int xtvSendCAD(uint clientid)
         {
-            // The right-hand Ctrl and Alt keys are sent, whatever the variable names say. Keys are
-            // released in the reverse of the order they were pressed.
-            uint lctrl = KeyMap.FindXKey(Key.RightCtrl, false);
-            uint lalt = KeyMap.FindXKey(Key.RightAlt, false);
+            // The right-hand Ctrl and Alt keys are sent. Keys are released in the reverse of the
+            // order they were pressed.
+            uint rctrl = KeyMap.FindXKey(Key.RightCtrl, false);
+            uint ralt = KeyMap.FindXKey(Key.RightAlt, false);
             uint del = KeyMap.FindXKey(Key.Delete, false);
 
-            xtvSendKeyEvent(clientid, (int)lctrl, 1);
-            xtvSendKeyEvent(clientid, (int)lalt, 1);
+            xtvSendKeyEvent(clientid, (int)rctrl, 1);
+            xtvSendKeyEvent(clientid, (int)ralt, 1);
             xtvSendKeyEvent(clientid, (int)del, 1);
             xtvSendKeyEvent(clientid, (int)del, 0);
-            xtvSendKeyEvent(clientid, (int)lalt, 0);
-            xtvSendKeyEvent(clientid, (int)lctrl, 0);
+            xtvSendKeyEvent(clientid, (int)ralt, 0);
+            xtvSendKeyEvent(clientid, (int)rctrl, 0);
 
             // Results of the individual key events are ignored, so this always returns 0.
             return 0;
