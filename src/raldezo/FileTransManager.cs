@@ -22,7 +22,7 @@ namespace IXSALIA.raldezo
     public enum eRequestType
     {
         REQUEST_REMOTE_CONTROL_FROM_SERVER = 0,
-        REQEUST_REMOTE_CONTROL_FROM_VIEWER = 0x0A,
+        REQUEST_REMOTE_CONTROL_FROM_VIEWER = 0x0A,
         REQUEST_FILE_TRANSFER = 0x01,
     }
 }
