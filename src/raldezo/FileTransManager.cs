@@ -82,13 +82,13 @@ namespace IXSALIA.raldezo
     {
         NONE,
         PROBE,
-        PROBE_EXECPTION,//对端无法检测
+        PROBE_EXCEPTION,//对端无法检测
         UNAVAILABLE,//对端无法访问文本传输功能
         UNAUTHORIZE,//对端未授权
         REQUEST,
         ACCEPT,
         REFUSE,//对端拒绝
-        REQUEST_EXECPTION,
+        REQUEST_EXCEPTION,
         UNKNOW_RESPONSE,
         TRANS_INIT,
         CONNECTING,
@@ -104,7 +104,7 @@ namespace IXSALIA.raldezo
     public enum FileRequestResponse
     {
         ACCEPT,
-        REFULSE,
+        REFUSE,
         NOANSWER
     }
     public enum ZoomMode
