@@ -25,7 +25,7 @@ namespace IXSALIA
     /// <summary>
     /// MainWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class MainWindow : Window, XmppStateListener, VNCEvenListener, IQHandler
+    public partial class MainWindow : Window, XmppStateListener, VNCEventListener, IQHandler
     {
         private ListCollectionView chatListView;
 

@@ -18,7 +18,7 @@ namespace IXSALIA.RemoteControl
 
     }
 
-    public class RemoteControlObject : VNCEvenListener
+    public class RemoteControlObject : VNCEventListener
     {
         private string requestUID;
         private string requestPWD;

@@ -20,7 +20,7 @@ using IXSALIA.raldezo;
 
 namespace IXSALIA.device
 {
-    public partial class RemoteView : UserControl, VNCEvenListener, ClipboardMonitorListener
+    public partial class RemoteView : UserControl, VNCEventListener, ClipboardMonitorListener
     {
         private Device device;
 

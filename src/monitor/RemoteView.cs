@@ -1,5 +1,5 @@
 namespace IXSALIA.monitor {
-    public partial class RemoteView : System.Windows.Controls.UserControl, IXSALIA.raldezo.VNCEvenListener,
+    public partial class RemoteView : System.Windows.Controls.UserControl, IXSALIA.raldezo.VNCEventListener,
     ClipboardMonitorListener, System.Windows.Markup.IComponentConnector {
         public static event RemoteView.UserRequest RemoteScreenHandler;
         private int DEFAULT_QUALITY = IXSALIA.raldezo.XTService.E_QUALITY_MIDDLE;

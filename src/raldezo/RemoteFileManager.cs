@@ -16,7 +16,7 @@ namespace IXSALIA.raldezo
 }
 namespace IXSALIA.raldezo
 {
-    public interface VNCEvenListener
+    public interface VNCEventListener
     {
 
         /// <summary>

@@ -5,8 +5,8 @@ namespace IXSALIA.raldezo
 {
    public static class VNCEventDispatcher
     {
-        static List<VNCEvenListener> listeners = new List<VNCEvenListener>();
-        public static void addListener(VNCEvenListener listener)
+        static List<VNCEventListener> listeners = new List<VNCEventListener>();
+        public static void addListener(VNCEventListener listener)
         {
             if (listener == null)
             {
@@ -14,7 +14,7 @@ namespace IXSALIA.raldezo
             }
             listeners.Add(listener);
         }
-        public static void removeListener(VNCEvenListener listener)
+        public static void removeListener(VNCEventListener listener)
         {
             listeners.Remove(listener);
         }
