@@ -43,7 +43,7 @@ namespace IXSALIA.device
         /// 远程新建文件夹
         /// </summary>
         public FileNameWindow(IRemoteFileManager manager)
-            : this(null, name => manager.CreateDirctory(name))
+            : this(null, name => manager.CreateDirectory(name))
         {
         }
 

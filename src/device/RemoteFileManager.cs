@@ -224,7 +224,7 @@ namespace IXSALIA.device
             }
         }
 
-        public void CreateDirctory(string name)
+        public void CreateDirectory(string name)
         {
             try
             {

@@ -698,7 +698,7 @@ namespace IXSALIA.linux
         /// <summary>
         /// The new folder is created inside CurrentPath, and the listing is reloaded on success.
         /// </summary>
-        public void CreateDirctory(string name)
+        public void CreateDirectory(string name)
         {
             try
             {

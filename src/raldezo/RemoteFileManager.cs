@@ -43,7 +43,7 @@ namespace IXSALIA.util
         void UploadFile(IXSALIA.device.SystemFile localFile);
 
         void DownloadFile(IXSALIA.device.SystemFile remoteFile);
-        void CreateDirctory(string name);
+        void CreateDirectory(string name);
         void Rename(string newname, IXSALIA.device.SystemFile file);
         void RemoteRefresh();
     }
