@@ -7,7 +7,7 @@ namespace IXSALIA.raldezo
     /// <summary>
     /// Win32 message and IME constant values for use with the imports below.
     /// </summary>
-    static class NativeContansts
+    static class NativeConstants
     {
         public const Int32 WM_IME_SETCONTEXT = 0x0281;
         public const Int32 WM_IME_COMPOSITION = 0x010F;
