@@ -87,7 +87,7 @@ namespace IXSALIA.raldezo
       {
          System.Console.WriteLine("x:" + e.X.ToString() + ", y:" + e.Y.ToString());
 
-         remoteForm.abc(e.X, e.Y);
+         remoteForm.ScrollToCenter(e.X, e.Y);
 
          point.X = e.X;
          point.Y = e.Y;

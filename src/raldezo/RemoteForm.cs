@@ -63,7 +63,7 @@ namespace IXSALIA.raldezo
         /// through (panel size − form size). For example, with form width 800, panel width 1920 and
         /// xoffset 1800, X becomes 1400 and is then clamped to 1120.
         /// </summary>
-        public void abc(int xoffset, int yoffset)
+        public void ScrollToCenter(int xoffset, int yoffset)
         {
             Point p = new Point();
             p.X = xoffset - this.Width / 2;
@@ -75,12 +75,12 @@ namespace IXSALIA.raldezo
             }
             else
             {
-                int r1 = paintPanel.Width - this.Width;
-                if (r1 > 0)
+                int maxX = paintPanel.Width - this.Width;
+                if (maxX > 0)
                 {
-                    if (p.X > r1)
+                    if (p.X > maxX)
                     {
-                        p.X = r1;
+                        p.X = maxX;
                     }
                 }
             }
@@ -91,12 +91,12 @@ namespace IXSALIA.raldezo
             }
             else
             {
-                int r2 = paintPanel.Height - this.Height;
-                if (r2 > 0)
+                int maxY = paintPanel.Height - this.Height;
+                if (maxY > 0)
                 {
-                    if (p.Y > r2)
+                    if (p.Y > maxY)
                     {
-                        p.Y = r2;
+                        p.Y = maxY;
                     }
                 }
             }
