@@ -40,7 +40,7 @@ namespace IXSALIA.raldezo
       double frameStart = 0;
       double frameCount = 0;
       double fps = 0;
-      int render_elpase = 0;
+      int render_elapse = 0;
       int max_render_elapse = 0;
 
       public int RfbUpdateFrameElapse = 0; // ms. 接收单个完整UPDATE FRAME的时间
@@ -254,7 +254,7 @@ namespace IXSALIA.raldezo
                   new Rectangle(show_left, show_top + 20 * 2, width, 20),
                   format);
 
-               info = string.Format("render(max): {0}({1}) ms", render_elpase, max_render_elapse);
+               info = string.Format("render(max): {0}({1}) ms", render_elapse, max_render_elapse);
                gr.DrawString(info,
                   new System.Drawing.Font("Arial", 12.0f),
                   new System.Drawing.SolidBrush(System.Drawing.Color.Yellow),
@@ -480,7 +480,7 @@ namespace IXSALIA.raldezo
 
             int b = Environment.TickCount;
 
-            render_elpase = (render_elpase + (b - a)) / 2;
+            render_elapse = (render_elapse + (b - a)) / 2;
          }
          catch (Exception ex)
          {
@@ -554,17 +554,17 @@ namespace IXSALIA.raldezo
       {
          Point pt = position;
          float x = pt.X;
-         float Y = pt.Y;
+         float y = pt.Y;
 
          RectangleF frameposition = GetFrameRect(noZoomOut);
          x -= frameposition.Left;
-         Y -= frameposition.Top;
+         y -= frameposition.Top;
        
          x /= frameZoom;
-         Y /= frameZoom;
+         y /= frameZoom;
 
          pt.X = (int)x;
-         pt.Y = (int)Y;
+         pt.Y = (int)y;
 
          return pt;
       }
