@@ -370,7 +370,7 @@ namespace IXSALIA.device
                 // re-creates the canvas and resets the zoom to original.
                 if (this.frameWidth > 0 && this.frameHeight > 0)
                 {
-                    this.RemoteCanvas.paintFromHost = this.PaintFormHost;
+                    this.RemoteCanvas.paintFormHost = this.PaintFormHost;
                     this.RemoteCanvas.InitFrame(this.frameWidth, this.frameHeight);
                     base.Dispatcher.BeginInvoke(new System.Action(delegate
                     {

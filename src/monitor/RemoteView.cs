@@ -137,7 +137,7 @@ namespace IXSALIA.monitor {
                 this.frameHeight = ((int)(param1));
                 if (((this.frameWidth > 0) 
                             && (this.frameHeight > 0))) {
-                    this.RemoteCanvas.paintFromHost = this.PaintFormHost;
+                    this.RemoteCanvas.paintFormHost = this.PaintFormHost;
                     this.RemoteCanvas.SwitchZoomMode("auto");
                     this.RemoteCanvas.InitFrame(this.frameWidth, this.frameHeight);
                     this.Dispatcher.BeginInvoke(new System.Action(delegate() {

@@ -277,7 +277,7 @@ namespace IXSALIA.raldezo
 
         public System.Windows.Controls.Image imgControl;
 
-        public System.Windows.Forms.Integration.WindowsFormsHost paintFromHost=null;
+        public System.Windows.Forms.Integration.WindowsFormsHost paintFormHost=null;
         #endregion
 
         public void InitRemoteCanvas(System.Windows.Window topWindow,uint vncClientID)
@@ -298,12 +298,12 @@ namespace IXSALIA.raldezo
             this.vncClientID=vncClientID;
           
 
-            if (paintFromHost != null)
+            if (paintFormHost != null)
             {
                 remoteForm = new RemoteForm(vncClientID,ZoomMode.ZOOM_MODE_AUTOSIZE);
                 remoteForm.TopLevel = false;
                 remoteForm.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-                paintFromHost.Child = remoteForm;
+                paintFormHost.Child = remoteForm;
                 remoteForm.InitFrame(frameWidth, frameHeight);
                 remoteForm.IsControl = isControl;
             }
@@ -329,7 +329,7 @@ namespace IXSALIA.raldezo
 
             if (remoteForm != null)
             {
-                paintFromHost.Child = null;
+                paintFormHost.Child = null;
 
                 remoteForm.Close();
                 remoteForm = null;
@@ -355,7 +355,7 @@ namespace IXSALIA.raldezo
             frameWidth = width;
             frameHeight = height;
 
-            if (paintFromHost != null)
+            if (paintFormHost != null)
             {
                 {
                     if (remoteForm != null)
@@ -366,7 +366,7 @@ namespace IXSALIA.raldezo
                     remoteForm = new RemoteForm(vncClientID, ZoomMode.ZOOM_MODE_AUTOSIZE);
                     remoteForm.TopLevel = false;
                     remoteForm.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-                    paintFromHost.Child = remoteForm;
+                    paintFormHost.Child = remoteForm;
 
                     remoteForm.InitFrame(frameWidth, frameHeight);
                     remoteForm.IsControl = isControl;
