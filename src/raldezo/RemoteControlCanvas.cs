@@ -786,16 +786,16 @@ namespace IXSALIA.raldezo
                 return;
             }
             int count=1;
-            int num = 0;
+            int times = 0;
             if (e.Delta > 0)
             {
-                num = e.Delta / 40;
+                times = e.Delta / 40;
                 mouseMask |= XTService.rfbWheelUpMask;
 
             }
             else
             {
-                num = e.Delta/-40;
+                times = e.Delta/-40;
 
                 mouseMask |= XTService.rfbWheelDownMask;
 
@@ -804,7 +804,7 @@ namespace IXSALIA.raldezo
             if (count != 0)
             {
                 System.Windows.Point framePosition = GetFramePoint(e.GetPosition(this));
-                for (int i = 0; i < num; ++i)
+                for (int i = 0; i < times; ++i)
                 {
                     SendPointEvent(framePosition);
                 }
