@@ -546,8 +546,7 @@ namespace IXSALIA.raldezo
 
       private bool PointInFrame(Point position)
       {
-         Point pt = position;
-         return GetFrameRect(noZoomOut).Contains(pt);
+         return GetFrameRect(noZoomOut).Contains(position);
       }
 
       private Point GetFramePoint(Point position)

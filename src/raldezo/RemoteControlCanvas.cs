@@ -150,8 +150,7 @@ namespace IXSALIA.raldezo
         }
         private bool PointInFrame(System.Windows.Point position)
         {
-            System.Windows.Point inposition = position;
-            if (GetFrameRect(true).Contains(inposition))
+            if (GetFrameRect(true).Contains(position))
             {
                 return true;
             }
