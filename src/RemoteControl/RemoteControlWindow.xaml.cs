@@ -76,9 +76,9 @@ namespace IXSALIA.RemoteControl
 
         /// <summary>
         /// Can be called from any thread. A window that is already visible is only activated, and
-        /// the maxmize flag is ignored then.
+        /// the maximize flag is ignored then.
         /// </summary>
-        public void xShow(bool maxmize)
+        public void xShow(bool maximize)
         {
             if (this.Dispatcher.CheckAccess())
             {// 如果调用是从UI线程来的，则可以立即执行。
@@ -101,16 +101,16 @@ namespace IXSALIA.RemoteControl
 
                 // Here maximizing means fitting the window to the remote screen size, not the
                 // Windows maximized state.
-                if (maxmize)
+                if (maximize)
                 {
-                    WindowMaxmize();
+                    WindowMaximize();
                 }
             }
             else
             {// 如果不是，则封送此调用到正确的UI线程。
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    xShow(maxmize);
+                    xShow(maximize);
                 }));
             }
         }
@@ -184,7 +184,7 @@ namespace IXSALIA.RemoteControl
         /// working area and centred in it. Example: a 1920x1080 remote screen on a 1366x728 working
         /// area gives a 1366x728 window at 0,0.
         /// </summary>
-        private void WindowMaxmize()
+        private void WindowMaximize()
         {
             var wih = new WindowInteropHelper(this);
             IntPtr hWnd = wih.Handle;
@@ -231,7 +231,7 @@ namespace IXSALIA.RemoteControl
             if (this.WindowState == WindowState.Maximized)
             {
                 this.WindowState = WindowState.Normal;
-                WindowMaxmize();
+                WindowMaximize();
             }
             else
             {
