@@ -150,7 +150,7 @@ namespace IXSALIA.RemoteControl
             // window and the id it was created with.
             if( remoteControlWindow == null )
             {
-                remoteControlWindow = new RemoteControlWindow( (uint)vncClientID );
+                remoteControlWindow = new RemoteControlWindow( vncClientID );
             }
         }
 

@@ -197,7 +197,7 @@ namespace IXSALIA.RemoteControl
                 rc.right = this.CanvasPaint.ScreenWidth;
                 rc.bottom = this.CanvasPaint.ScreenHeight;
 
-                int dwStyle = (int)Win32.GetWindowLong(hWnd, Win32.GWL_STYLE);
+                int dwStyle = Win32.GetWindowLong(hWnd, Win32.GWL_STYLE);
                 // Adds the border and caption size for the current style, so the client area, not
                 // the outer frame, equals the remote size.
                 Win32.AdjustWindowRect(ref rc, (uint)dwStyle, false);
