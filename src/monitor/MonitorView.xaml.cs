@@ -45,10 +45,10 @@ namespace IXSALIA.monitor
         /// <summary>
         ///草稿
         /// </summary>
-        public int ScreenSize = NOMAL_SCREEN;
+        public int ScreenSize = NORMAL_SCREEN;
         public static int FULL_SCREEN = 4;
         public const int SMALL_SCREEN = 1;
-        public const int NOMAL_SCREEN = 2;
+        public const int NORMAL_SCREEN = 2;
         public const int LARGE_SCREEN = 3;
 
         
@@ -122,14 +122,14 @@ namespace IXSALIA.monitor
             {
                 // The saved value is whatever FontSelectedChange stored, normally "1" to "3", and
                 // int.Parse throws on anything non-numeric. An unknown number matches no case, so
-                // no size is applied, no menu item is checked, and ScreenSize stays NOMAL_SCREEN.
+                // no size is applied, no menu item is checked, and ScreenSize stays NORMAL_SCREEN.
                 int size = int.Parse(userScreenSize);
                 switch (size)
                 {
                     case SMALL_SCREEN:
                         FontSmallItem_Click(null, null);
                         break;
-                    case NOMAL_SCREEN:
+                    case NORMAL_SCREEN:
                         FontNormalItem_Click(null, null);
                         break;
                     case LARGE_SCREEN:
@@ -141,7 +141,7 @@ namespace IXSALIA.monitor
             }
             else
             {
-                // With no saved value, the default NOMAL_SCREEN is applied and then stored.
+                // With no saved value, the default NORMAL_SCREEN is applied and then stored.
                 FontSelectedChange();
             }
 
@@ -240,7 +240,7 @@ namespace IXSALIA.monitor
 
         private void FontNormalItem_Click(object sender, RoutedEventArgs e)
         {
-            ScreenSize = NOMAL_SCREEN;
+            ScreenSize = NORMAL_SCREEN;
 
             FontSelectedChange();
         }
@@ -275,7 +275,7 @@ namespace IXSALIA.monitor
                     }
 
                     this.FontSmallItem.IsChecked = ScreenSize == SMALL_SCREEN;
-                    this.FontNormalItem.IsChecked = ScreenSize == NOMAL_SCREEN;
+                    this.FontNormalItem.IsChecked = ScreenSize == NORMAL_SCREEN;
                     this.FontBigItem.IsChecked = ScreenSize == LARGE_SCREEN;
                     App.UserDB.SetProperty("monitor.config", ScreenSize.ToString());
                 }
