@@ -29,11 +29,11 @@ namespace IXSALIA.monitor
     /// </summary>
     public class SelectedDevicesCollection : ObservableCollection<Device>
     {
-        private MonitorView mmonitor;
+        private MonitorView monitorView;
 
-        public SelectedDevicesCollection(MonitorView mvie)
+        public SelectedDevicesCollection(MonitorView monitorView)
         {
-            this.mmonitor = mvie;
+            this.monitorView = monitorView;
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace IXSALIA.monitor
                 this.AddDevice(o.ID);
                 // New devices go to the top of the list box, matching the newest-first saved
                 // order.
-                mmonitor.MonitorListBox.Items.Insert(0, o);
+                monitorView.MonitorListBox.Items.Insert(0, o);
             }
         }
 
@@ -82,13 +82,13 @@ namespace IXSALIA.monitor
             {
                 this.RemoveDevice(o.ID);
                 // The tile's session ends before its tile goes.
-                DependencyObject tile = mmonitor.MonitorListBox.ItemContainerGenerator.ContainerFromItem(o);
+                DependencyObject tile = monitorView.MonitorListBox.ItemContainerGenerator.ContainerFromItem(o);
                 RemoteView view = tile == null ? null : MonitorView.FindVisualChild<RemoteView>(tile);
                 if (view != null)
                 {
                     view.doDisconnect();
                 }
-                mmonitor.MonitorListBox.Items.Remove(o);
+                monitorView.MonitorListBox.Items.Remove(o);
             }
         }
 
