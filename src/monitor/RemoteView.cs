@@ -193,7 +193,7 @@ namespace IXSALIA.monitor {
                 }
                 if ((param1 == IXSALIA.raldezo.XTService.E_XTV_ERROR_SRV_SELF_DISCONNECT)) {
                     this.bottomTool.Visibility = System.Windows.Visibility.Hidden;
-                    this.changeRemoteControAuth();
+                    this.changeRemoteControlAuth();
                     System.Windows.MessageBox.Show("对方已关闭远程控制连接。");
                     return;
                 }
@@ -393,7 +393,7 @@ namespace IXSALIA.monitor {
             if (!this.IsRemoting) {
                 return;
             }
-            this.changeRemoteControAuth();
+            this.changeRemoteControlAuth();
             AgentService.Instance.xtvDisconnect(this.vncClientID);
             this.bottomTool.Visibility = System.Windows.Visibility.Hidden;
             this.changeMenuGetCtrlAuthText();
@@ -401,7 +401,7 @@ namespace IXSALIA.monitor {
         private void changeMenuGetCtrlAuthText() {
             this.mmenuGetCtrlAuth.Header =(this.RemoteCanvas.IsControl ? "释放控制" : "获取控制权");
         }
-        private void changeRemoteControAuth() {
+        private void changeRemoteControlAuth() {
             this.RemoteCanvas.IsControl = !(this.RemoteCanvas.IsControl);
             this.changeMenuGetCtrlAuthText();
         }
