@@ -279,13 +279,13 @@ namespace IXSALIA.monitor {
             this.sendLimitIQ(IXSALIA.xmpp.ext.LimitIQ.ACT_STOP);
             if ((IXSALIA.util.XTGlobals.IsRecordScreen 
                         && System.IO.File.Exists(this.recordFile))) {
-                string a = string.Format("{0}{1}({2})\\{3:yyyy-MM-dd}\\{4}({5})\\screen", IXSALIA.util.XTGlobals.getAppDataPath("Sync"), App.User.Name, App.User.ID, System.DateTime.Now, this.device.Name, this.device.ID);
-                IXSALIA.util.FileSync.MoveToSync(this.recordFile, a);
+                string dest = string.Format("{0}{1}({2})\\{3:yyyy-MM-dd}\\{4}({5})\\screen", IXSALIA.util.XTGlobals.getAppDataPath("Sync"), App.User.Name, App.User.ID, System.DateTime.Now, this.device.Name, this.device.ID);
+                IXSALIA.util.FileSync.MoveToSync(this.recordFile, dest);
             }
         }
         private void onConnected() {
             if (IXSALIA.util.XTGlobals.IsRecordScreen) {
-                this.recordFile = string.Format((string)("{0}{1}_{2}_{3:yyyyMMdd_HHmmss}.mp4"), IXSALIA.util.XTGlobals.getAppDataPath("Record"), App.User.ID, this.device.ID, System.DateTime.Now);
+                this.recordFile = string.Format("{0}{1}_{2}_{3:yyyyMMdd_HHmmss}.mp4", IXSALIA.util.XTGlobals.getAppDataPath("Record"), App.User.ID, this.device.ID, System.DateTime.Now);
                 AgentService.Instance.RemoteControlStartRecord(this.vncClientID, this.recordFile);
             }
             IXSALIA.xmpp.ext.EventIQ.Send(this.device.JID, "远程控制对方的计算机", IXSALIA.xmpp.ext.EventIQ.EventType.controller);
