@@ -392,9 +392,9 @@ namespace IXSALIA.device
                 }
                 if (vncEvent == XTService.EVENT_XTV_STATIC_INFO)
                 {
-                    int staticX = param0.ToInt32();
-                    int staticY = param1.ToInt32();
-                    this.RemoteCanvas.UpdateStaticInfo(staticX, staticY);
+                    int staticType = param0.ToInt32();
+                    int staticValue = param1.ToInt32();
+                    this.RemoteCanvas.UpdateStaticInfo(staticType, staticValue);
                 }
             }
         }
