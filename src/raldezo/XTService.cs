@@ -50,7 +50,7 @@ namespace IXSALIA.raldezo
         public static int XMPP_LOG_WARNING          = 3;  
         public static int XMPP_LOG_ERROR            = 4;  
 
-        // quality2
+        // encoding
         public static int E_ENC_TIGHT       = 0;
         public static int E_ENC_HEXTILE     = 1;
         public static int E_ENC_ZRLE        = 2;
