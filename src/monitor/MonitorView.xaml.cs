@@ -116,7 +116,7 @@ namespace IXSALIA.monitor
                     }
             ));
 
-            //初始化用户选择的商猫大小
+            //初始化用户选择的屏幕大小
             string userScreenSize = App.UserDB.GetProperty("monitor.config", null);
             if (!String.IsNullOrEmpty(userScreenSize))
             {
