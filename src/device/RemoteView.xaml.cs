@@ -20,7 +20,7 @@ using IXSALIA.raldezo;
 
 namespace IXSALIA.device
 {
-    public partial class RemoteView : UserControl, VNCEvenListener, ClipboardMonitorListener
+    public partial class RemoteView : UserControl, VNCEventListener, ClipboardMonitorListener
     {
         private Device device;
 
@@ -370,7 +370,7 @@ namespace IXSALIA.device
                 // re-creates the canvas and resets the zoom to original.
                 if (this.frameWidth > 0 && this.frameHeight > 0)
                 {
-                    this.RemoteCanvas.paintFromHost = this.PaintFormHost;
+                    this.RemoteCanvas.paintFormHost = this.PaintFormHost;
                     this.RemoteCanvas.InitFrame(this.frameWidth, this.frameHeight);
                     base.Dispatcher.BeginInvoke(new System.Action(delegate
                     {
@@ -392,9 +392,9 @@ namespace IXSALIA.device
                 }
                 if (vncEvent == XTService.EVENT_XTV_STATIC_INFO)
                 {
-                    int staticX = param0.ToInt32();
-                    int staticY = param1.ToInt32();
-                    this.RemoteCanvas.UpdateStaticInfo(staticX, staticY);
+                    int staticType = param0.ToInt32();
+                    int staticValue = param1.ToInt32();
+                    this.RemoteCanvas.UpdateStaticInfo(staticType, staticValue);
                 }
             }
         }

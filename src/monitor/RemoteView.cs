@@ -1,5 +1,5 @@
 namespace IXSALIA.monitor {
-    public partial class RemoteView : System.Windows.Controls.UserControl, IXSALIA.raldezo.VNCEvenListener,
+    public partial class RemoteView : System.Windows.Controls.UserControl, IXSALIA.raldezo.VNCEventListener,
     ClipboardMonitorListener, System.Windows.Markup.IComponentConnector {
         public static event RemoteView.UserRequest RemoteScreenHandler;
         private int DEFAULT_QUALITY = IXSALIA.raldezo.XTService.E_QUALITY_MIDDLE;
@@ -137,7 +137,7 @@ namespace IXSALIA.monitor {
                 this.frameHeight = ((int)(param1));
                 if (((this.frameWidth > 0) 
                             && (this.frameHeight > 0))) {
-                    this.RemoteCanvas.paintFromHost = this.PaintFormHost;
+                    this.RemoteCanvas.paintFormHost = this.PaintFormHost;
                     this.RemoteCanvas.SwitchZoomMode("auto");
                     this.RemoteCanvas.InitFrame(this.frameWidth, this.frameHeight);
                     this.Dispatcher.BeginInvoke(new System.Action(delegate() {
@@ -193,7 +193,7 @@ namespace IXSALIA.monitor {
                 }
                 if ((param1 == IXSALIA.raldezo.XTService.E_XTV_ERROR_SRV_SELF_DISCONNECT)) {
                     this.bottomTool.Visibility = System.Windows.Visibility.Hidden;
-                    this.changeRemoteControAuth();
+                    this.changeRemoteControlAuth();
                     System.Windows.MessageBox.Show("对方已关闭远程控制连接。");
                     return;
                 }
@@ -279,13 +279,13 @@ namespace IXSALIA.monitor {
             this.sendLimitIQ(IXSALIA.xmpp.ext.LimitIQ.ACT_STOP);
             if ((IXSALIA.util.XTGlobals.IsRecordScreen 
                         && System.IO.File.Exists(this.recordFile))) {
-                string a = string.Format("{0}{1}({2})\\{3:yyyy-MM-dd}\\{4}({5})\\screen", IXSALIA.util.XTGlobals.getAppDataPath("Sync"), App.User.Name, App.User.ID, System.DateTime.Now, this.device.Name, this.device.ID);
-                IXSALIA.util.FileSync.MoveToSync(this.recordFile, a);
+                string dest = string.Format("{0}{1}({2})\\{3:yyyy-MM-dd}\\{4}({5})\\screen", IXSALIA.util.XTGlobals.getAppDataPath("Sync"), App.User.Name, App.User.ID, System.DateTime.Now, this.device.Name, this.device.ID);
+                IXSALIA.util.FileSync.MoveToSync(this.recordFile, dest);
             }
         }
         private void onConnected() {
             if (IXSALIA.util.XTGlobals.IsRecordScreen) {
-                this.recordFile = string.Format((string)("{0}{1}_{2}_{3:yyyyMMdd_HHmmss}.mp4"), IXSALIA.util.XTGlobals.getAppDataPath("Record"), App.User.ID, this.device.ID, System.DateTime.Now);
+                this.recordFile = string.Format("{0}{1}_{2}_{3:yyyyMMdd_HHmmss}.mp4", IXSALIA.util.XTGlobals.getAppDataPath("Record"), App.User.ID, this.device.ID, System.DateTime.Now);
                 AgentService.Instance.RemoteControlStartRecord(this.vncClientID, this.recordFile);
             }
             IXSALIA.xmpp.ext.EventIQ.Send(this.device.JID, "远程控制对方的计算机", IXSALIA.xmpp.ext.EventIQ.EventType.controller);
@@ -393,7 +393,7 @@ namespace IXSALIA.monitor {
             if (!this.IsRemoting) {
                 return;
             }
-            this.changeRemoteControAuth();
+            this.changeRemoteControlAuth();
             AgentService.Instance.xtvDisconnect(this.vncClientID);
             this.bottomTool.Visibility = System.Windows.Visibility.Hidden;
             this.changeMenuGetCtrlAuthText();
@@ -401,7 +401,7 @@ namespace IXSALIA.monitor {
         private void changeMenuGetCtrlAuthText() {
             this.mmenuGetCtrlAuth.Header =(this.RemoteCanvas.IsControl ? "释放控制" : "获取控制权");
         }
-        private void changeRemoteControAuth() {
+        private void changeRemoteControlAuth() {
             this.RemoteCanvas.IsControl = !(this.RemoteCanvas.IsControl);
             this.changeMenuGetCtrlAuthText();
         }

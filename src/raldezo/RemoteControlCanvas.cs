@@ -150,8 +150,7 @@ namespace IXSALIA.raldezo
         }
         private bool PointInFrame(System.Windows.Point position)
         {
-            System.Windows.Point inposition = position;
-            if (GetFrameRect(true).Contains(inposition))
+            if (GetFrameRect(true).Contains(position))
             {
                 return true;
             }
@@ -277,7 +276,7 @@ namespace IXSALIA.raldezo
 
         public System.Windows.Controls.Image imgControl;
 
-        public System.Windows.Forms.Integration.WindowsFormsHost paintFromHost=null;
+        public System.Windows.Forms.Integration.WindowsFormsHost paintFormHost=null;
         #endregion
 
         public void InitRemoteCanvas(System.Windows.Window topWindow,uint vncClientID)
@@ -298,12 +297,12 @@ namespace IXSALIA.raldezo
             this.vncClientID=vncClientID;
           
 
-            if (paintFromHost != null)
+            if (paintFormHost != null)
             {
                 remoteForm = new RemoteForm(vncClientID,ZoomMode.ZOOM_MODE_AUTOSIZE);
                 remoteForm.TopLevel = false;
                 remoteForm.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-                paintFromHost.Child = remoteForm;
+                paintFormHost.Child = remoteForm;
                 remoteForm.InitFrame(frameWidth, frameHeight);
                 remoteForm.IsControl = isControl;
             }
@@ -329,7 +328,7 @@ namespace IXSALIA.raldezo
 
             if (remoteForm != null)
             {
-                paintFromHost.Child = null;
+                paintFormHost.Child = null;
 
                 remoteForm.Close();
                 remoteForm = null;
@@ -355,7 +354,7 @@ namespace IXSALIA.raldezo
             frameWidth = width;
             frameHeight = height;
 
-            if (paintFromHost != null)
+            if (paintFormHost != null)
             {
                 {
                     if (remoteForm != null)
@@ -366,7 +365,7 @@ namespace IXSALIA.raldezo
                     remoteForm = new RemoteForm(vncClientID, ZoomMode.ZOOM_MODE_AUTOSIZE);
                     remoteForm.TopLevel = false;
                     remoteForm.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-                    paintFromHost.Child = remoteForm;
+                    paintFormHost.Child = remoteForm;
 
                     remoteForm.InitFrame(frameWidth, frameHeight);
                     remoteForm.IsControl = isControl;
@@ -786,16 +785,16 @@ namespace IXSALIA.raldezo
                 return;
             }
             int count=1;
-            int num = 0;
+            int times = 0;
             if (e.Delta > 0)
             {
-                num = e.Delta / 40;
+                times = e.Delta / 40;
                 mouseMask |= XTService.rfbWheelUpMask;
 
             }
             else
             {
-                num = e.Delta/-40;
+                times = e.Delta/-40;
 
                 mouseMask |= XTService.rfbWheelDownMask;
 
@@ -804,7 +803,7 @@ namespace IXSALIA.raldezo
             if (count != 0)
             {
                 System.Windows.Point framePosition = GetFramePoint(e.GetPosition(this));
-                for (int i = 0; i < num; ++i)
+                for (int i = 0; i < times; ++i)
                 {
                     SendPointEvent(framePosition);
                 }

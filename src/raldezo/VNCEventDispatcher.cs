@@ -5,8 +5,8 @@ namespace IXSALIA.raldezo
 {
    public static class VNCEventDispatcher
     {
-        static List<VNCEvenListener> listeners = new List<VNCEvenListener>();
-        public static void addListener(VNCEvenListener listener)
+        static List<VNCEventListener> listeners = new List<VNCEventListener>();
+        public static void addListener(VNCEventListener listener)
         {
             if (listener == null)
             {
@@ -14,7 +14,7 @@ namespace IXSALIA.raldezo
             }
             listeners.Add(listener);
         }
-        public static void removeListener(VNCEvenListener listener)
+        public static void removeListener(VNCEventListener listener)
         {
             listeners.Remove(listener);
         }
@@ -54,7 +54,7 @@ namespace IXSALIA.raldezo
             {
                 try
                 {
-                    if (type == 10 || type == 0)
+                    if (type == (int)eRequestType.REQUEST_REMOTE_CONTROL_FROM_VIEWER || type == (int)eRequestType.REQUEST_REMOTE_CONTROL_FROM_SERVER)
                     { 
                         listeners[i].onRemoteControlRequest(sid, uid, type, param0, param1);
                     }

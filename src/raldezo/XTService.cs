@@ -50,7 +50,7 @@ namespace IXSALIA.raldezo
         public static int XMPP_LOG_WARNING          = 3;  
         public static int XMPP_LOG_ERROR            = 4;  
 
-        // quality2
+        // encoding
         public static int E_ENC_TIGHT       = 0;
         public static int E_ENC_HEXTILE     = 1;
         public static int E_ENC_ZRLE        = 2;
@@ -163,10 +163,10 @@ namespace IXSALIA.raldezo
             // below.
             logCallbackFunc = OnLogCallback;
             xmppStateCallbackFunc = OnXmppStateChange;
-            xmppMsgRecvCallbackFunc = OnXmppMessageReieved;
+            xmppMsgRecvCallbackFunc = OnXmppMessageReceived;
             vncEventCallbackFunc = OnVNCEvent;
             vncFrameUpdateCallbackFunc = OnVNCFrameUpdate;
-            requestCallbackFunc = OnReqest;
+            requestCallbackFunc = OnRequest;
             fileTransCallbackFunc = OnFileTransferState;
             fileTransProgressCallbackFunc = OnFileTransferProgress;
             remoteFileResponseCallbackFunc = OnRemoteFileResponse;
@@ -251,12 +251,12 @@ namespace IXSALIA.raldezo
         {
             // An empty string is passed as the remote path argument, and any value the native side
             // might produce there is not read back.
-            string rematePath = "";
-            int result = funcQueryRemoteFile(fulljid, password, command, param, rematePath);
+            string remotePath = "";
+            int result = funcQueryRemoteFile(fulljid, password, command, param, remotePath);
             return result;
         }
 
-        public int UnintRemoteFileManager(uint taskid)
+        public int UninitRemoteFileManager(uint taskid)
         {
             return funcUninitRemoteFileManager(taskid);
         }
@@ -441,18 +441,18 @@ namespace IXSALIA.raldezo
 
         public int xtvSendCAD(uint clientid)
         {
-            // The right-hand Ctrl and Alt keys are sent, whatever the variable names say. Keys are
-            // released in the reverse of the order they were pressed.
-            uint lctrl = KeyMap.FindXKey(Key.RightCtrl, false);
-            uint lalt = KeyMap.FindXKey(Key.RightAlt, false);
+            // The right-hand Ctrl and Alt keys are sent. Keys are released in the reverse of the
+            // order they were pressed.
+            uint rctrl = KeyMap.FindXKey(Key.RightCtrl, false);
+            uint ralt = KeyMap.FindXKey(Key.RightAlt, false);
             uint del = KeyMap.FindXKey(Key.Delete, false);
 
-            xtvSendKeyEvent(clientid, (int)lctrl, 1);
-            xtvSendKeyEvent(clientid, (int)lalt, 1);
+            xtvSendKeyEvent(clientid, (int)rctrl, 1);
+            xtvSendKeyEvent(clientid, (int)ralt, 1);
             xtvSendKeyEvent(clientid, (int)del, 1);
             xtvSendKeyEvent(clientid, (int)del, 0);
-            xtvSendKeyEvent(clientid, (int)lalt, 0);
-            xtvSendKeyEvent(clientid, (int)lctrl, 0);
+            xtvSendKeyEvent(clientid, (int)ralt, 0);
+            xtvSendKeyEvent(clientid, (int)rctrl, 0);
 
             // Results of the individual key events are ignored, so this always returns 0.
             return 0;
@@ -587,7 +587,7 @@ namespace IXSALIA.raldezo
             }
         }
 
-        public virtual void OnXmppMessageReieved(string msg)
+        public virtual void OnXmppMessageReceived(string msg)
         {
         }
 
@@ -706,11 +706,11 @@ namespace IXSALIA.raldezo
             VNCEventDispatcher.dispatchFrameUpdate(clientid, buf, size, x, y, width, height, type);
         }
 
-        public virtual void OnReqest(uint sid, IntPtr uid, int type, IntPtr param0, IntPtr param1)
+        public virtual void OnRequest(uint sid, IntPtr uid, int type, IntPtr param0, IntPtr param1)
         {
             // Request types other than remote control, assist or file transfer are dropped without
             // logging.
-            if (type == (int)eRequestType.REQUEST_REMOTE_CONTROL_FROM_SERVER || type == (int)eRequestType.REQEUST_REMOTE_CONTROL_FROM_VIEWER)
+            if (type == (int)eRequestType.REQUEST_REMOTE_CONTROL_FROM_SERVER || type == (int)eRequestType.REQUEST_REMOTE_CONTROL_FROM_VIEWER)
             {
                 VNCEventDispatcher.dispatchRequest(sid, uid, type, param0, param1);
             }
