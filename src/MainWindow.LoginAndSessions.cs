@@ -367,13 +367,13 @@ namespace IXSALIA
 
         public void onRemoteControlRequest(uint clientid, IntPtr uid, int type, IntPtr param0, IntPtr param1)
         {
-            if (type == 0)
+            if (type == (int)eRequestType.REQUEST_REMOTE_CONTROL_FROM_SERVER)
             {
                 string jid = Marshal.PtrToStringAnsi(uid);
                 this.Dispatcher.BeginInvoke(new RemoteControlRequestDelegate(BeginInvokeRemoteControlRequest), clientid, jid);
 
             }
-            else if (type == 10)
+            else if (type == (int)eRequestType.REQEUST_REMOTE_CONTROL_FROM_VIEWER)
             {
                 string jid = Marshal.PtrToStringAnsi(uid);
                 string pwd = Marshal.PtrToStringAnsi(param0);

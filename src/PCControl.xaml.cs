@@ -71,7 +71,7 @@ namespace IXSALIA
                     return;
                 }
             }
-            AgentService.Instance.ResponseFileRequest(transid, FileRequestResponse.REFUSE, "");
+            AgentService.Instance.ResponseFileRequest(transid, FileRequestResponse.REFULSE, "");
         }
 
         /// <summary>

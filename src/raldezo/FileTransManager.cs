@@ -22,7 +22,7 @@ namespace IXSALIA.raldezo
     public enum eRequestType
     {
         REQUEST_REMOTE_CONTROL_FROM_SERVER = 0,
-        REQUEST_REMOTE_CONTROL_FROM_VIEWER = 0x0A,
+        REQEUST_REMOTE_CONTROL_FROM_VIEWER = 0x0A,
         REQUEST_FILE_TRANSFER = 0x01,
     }
 }
@@ -82,13 +82,13 @@ namespace IXSALIA.raldezo
     {
         NONE,
         PROBE,
-        PROBE_EXCEPTION,//对端无法检测
+        PROBE_EXECPTION,//对端无法检测
         UNAVAILABLE,//对端无法访问文本传输功能
         UNAUTHORIZE,//对端未授权
         REQUEST,
         ACCEPT,
         REFUSE,//对端拒绝
-        REQUEST_EXCEPTION,
+        REQUEST_EXECPTION,
         UNKNOW_RESPONSE,
         TRANS_INIT,
         CONNECTING,
@@ -104,7 +104,7 @@ namespace IXSALIA.raldezo
     public enum FileRequestResponse
     {
         ACCEPT,
-        REFUSE,
+        REFULSE,
         NOANSWER
     }
     public enum ZoomMode

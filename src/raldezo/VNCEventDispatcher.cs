@@ -54,7 +54,7 @@ namespace IXSALIA.raldezo
             {
                 try
                 {
-                    if (type == (int)eRequestType.REQUEST_REMOTE_CONTROL_FROM_VIEWER || type == (int)eRequestType.REQUEST_REMOTE_CONTROL_FROM_SERVER)
+                    if (type == (int)eRequestType.REQEUST_REMOTE_CONTROL_FROM_VIEWER || type == (int)eRequestType.REQUEST_REMOTE_CONTROL_FROM_SERVER)
                     { 
                         listeners[i].onRemoteControlRequest(sid, uid, type, param0, param1);
                     }

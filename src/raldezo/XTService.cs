@@ -710,7 +710,7 @@ namespace IXSALIA.raldezo
         {
             // Request types other than remote control, assist or file transfer are dropped without
             // logging.
-            if (type == (int)eRequestType.REQUEST_REMOTE_CONTROL_FROM_SERVER || type == (int)eRequestType.REQUEST_REMOTE_CONTROL_FROM_VIEWER)
+            if (type == (int)eRequestType.REQUEST_REMOTE_CONTROL_FROM_SERVER || type == (int)eRequestType.REQEUST_REMOTE_CONTROL_FROM_VIEWER)
             {
                 VNCEventDispatcher.dispatchRequest(sid, uid, type, param0, param1);
             }
